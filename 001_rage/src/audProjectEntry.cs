@@ -28,6 +28,15 @@ namespace rage
             set { this.m_Node.SetAttribute("password", value); }
         }
 
+        /// <summary>
+        /// The path of the project's settings file.
+        /// </summary>
+        public string ProjectSettings
+        {
+            get { return this.GetValue("projectSettings"); }
+            set { this.m_Node.SetAttribute("projectSettings", value); }
+        }
+
         public bool GrabLatestPS3
         {
             get { return this.GetFlag("grabLatestPS3"); }

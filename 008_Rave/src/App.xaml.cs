@@ -58,7 +58,7 @@ namespace Rave
             RaveInstance.RaveAssetManager = new RaveAssetManager();
         }
 
-        private AutoSave autoSave;
+        private AutoSave.AutoSave autoSave;
 
         public static App Instance { get; private set; }
 
@@ -521,7 +521,7 @@ namespace Rave
             ErrorManager.WriteToLog("Info", "Starting remote control");
             RaveInstance.RemoteControl.Start();
 
-            autoSave = new AutoSave();
+            autoSave = new AutoSave.AutoSave();
             // Restoring runs before periodic saving starts.
             autoSave.RunAutoRestore();
             autoSave.Start();

@@ -15,5 +15,16 @@ namespace rage.ToolLib
         {
             return XElement.Parse(node.OuterXml);
         }
+
+        /// <summary>
+        /// Copies an XmlDocument into a new XDocument.
+        /// </summary>
+        public static XDocument ToXDoc(this XmlDocument document)
+        {
+            using (var reader = new XmlNodeReader(document))
+            {
+                return XDocument.Load(reader);
+            }
+        }
     }
 }

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Rave.Instance;
+using Rave.TypeDefinitions.Infrastructure.Interfaces;
+using Rave.Types.Infrastructure.Enums;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Rave.Types.Infrastructure.Interfaces.Objects;
+using Rave.Types.Infrastructure.Structs;
+using Rave.Types.Objects;
+using Rave.Utils;
+
+namespace Rave.Types.ObjectBanks
+{
+    /// <summary>
+    /// One bank file: an XML document whose root is Objects. In an object bank the root's
+    /// children are objects, entered in the lookup table of the bank's type and episode; in a
+    /// template bank they are Template elements.
+    /// </summary>
+    public class XmlBank : IXmlBank
+    {
+        private readonly List<ObjectInstance> m_Objects = new List<ObjectInstance>();
+        private readonly List<Template> m_Templates = new List<Template>();
+
+        public XmlBank(string filePath, string episode, string type, ITypeDefinitions typeDefinitions, BankTypes bankType)
+        {
+            FilePath = filePath;
+            Episode = episode;
+            Type = type;
+            TypeDefinitions = typeDefinitions;
+            BankType = bankType;
+            Load();
+        }
+
+        public string Name
+        {
+            get { return Path.GetFileNameWithoutExtension(FilePath); }
+        }
+
+        public string FilePath { get; private set; }
+
+        public string Episode { get; private set; }
+
+        public string Type { get; private set; }
+
+        public BankTypes BankType { get; private set; }
+
+        public ITypeDefinitions TypeDefinitions { get; private set; }
+
+        public XmlDocument Document { get; private set; }
+
+        public bool IsDirty { get; private set; }
+
+        public IEnumerable<IObjectInstance> Objects
+        {
+            get { return m_Objects; }
+        }
+
+        public IEnumerable<Template> Templates
+        {
+            get { return m_Templates; }
+        }
+
+        public bool Save()
+        {
+            try
+            {
+                Document.Save(FilePath);
+                IsDirty = false;
+                return true;
+            }
+            catch (Exception e)
+            {
+                ErrorManager.WriteToLog("Error", "Failed to save bank: " + e.Message, FilePath);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Reads the file again, replacing the bank's objects, and finds their references.
+        /// </summary>
+        public void Reload()
+        {
+            Load();
+            ComputeReferences();
+        }
+
+        public void ComputeReferences()
+        {
+            foreach (ObjectInstance objectInstance in m_Objects)
+            {
+                objectInstance.ComputeReferences();
+            }
+        }
+
+        /// <summary>
+        /// A bank whose file is writable counts as checked out, as the asset manager leaves files
+        /// read-only until they are opened for edit; RaveInstance.CheckedOutBanks follows it.
+        /// </summary>
+        public void UpdateStatus()
+        {
+            bool checkedOut = File.Exists(FilePath) && !new FileInfo(FilePath).IsReadOnly;
+            List<IXmlBank> checkedOutBanks = RaveInstance.CheckedOutBanks;
+            lock (checkedOutBanks)
+            {
+                checkedOutBanks.Remove(this);
+                if (checkedOut)
+                {
+                    checkedOutBanks.Add(this);
+                }
+            }
+        }
+
+        private void Load()
+        {
+            Dictionary<string, IObjectInstance> lookupTable = null;
+            if (BankType == BankTypes.Object)
+            {
+                lookupTable = RaveInstance.ObjectLookupTables[new ObjectLookupId(Type, Episode)];
+                foreach (ObjectInstance objectInstance in m_Objects)
+                {
+                    lookupTable.Remove(objectInstance.Name);
+                }
+            }
+            m_Objects.Clear();
+            m_Templates.Clear();
+
+            var document = new XmlDocument();
+            document.Load(FilePath);
+            foreach (XmlElement node in document.DocumentElement.ChildNodes.OfType<XmlElement>())
+            {
+                if (BankType == BankTypes.Template)
+                {
+                    var template = new Template(node, this);
+                    m_Templates.Add(template);
+                    m_Objects.AddRange(template.ProxyObjects);
+                }
+                else
+                {
+                    var objectInstance = new ObjectInstance(node, this);
+                    m_Objects.Add(objectInstance);
+                    lookupTable.Add(objectInstance.Name, objectInstance);
+                }
+            }
+
+            document.NodeChanged += Document_Changed;
+            document.NodeInserted += Document_Changed;
+            document.NodeRemoved += Document_Changed;
+            Document = document;
+            IsDirty = false;
+        }
+
+        private void Document_Changed(object sender, XmlNodeChangedEventArgs e)
+        {
+            IsDirty = true;
+        }
+    }
+}
