@@ -1,8 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Rave.Instance;
+using Rave.ObjectBrowser.Infrastructure.Interfaces;
+using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.Utils;
 
 namespace RaveReportHost
 {
+    /// <summary>
+    /// Loads a Rave project and runs one of its report plug-ins, as Rave's Reports menu does, then
+    /// keeps the report window open until it is closed.
+    /// </summary>
     public static class Program
     {
         [STAThread]
@@ -15,10 +26,24 @@ namespace RaveReportHost
             }
 
             ErrorManager.Init(Configuration.LogDirectoryPath);
-            if (!ProjectLoading.LoadProject(args[0]))
+            if (!ProjectLoading.LoadProject(Path.GetFullPath(args[0])))
             {
                 return 1;
             }
+
+            IRAVEReportPlugin report = null == RaveInstance.PluginManager
+                                           ? null
+                                           : RaveInstance.PluginManager.ReportPlugins.FirstOrDefault(plugin => plugin.GetName() == args[1]);
+            if (null == report)
+            {
+                Console.Error.WriteLine("No report named " + args[1]);
+                return 1;
+            }
+
+            // As the main window's Report_Click; the host has no wave browser or object browsers.
+            report.DisplayResults(RaveInstance.WaveBrowser, new Dictionary<string, IObjectBrowser>());
+            Console.WriteLine("Report written to " + Path.Combine(Path.GetTempPath(), args[1] + "_report.html"));
+            Application.Run(Application.OpenForms.Cast<Form>().Last());
             return 0;
         }
     }

@@ -7,6 +7,7 @@ using rage.ToolLib;
 using rage.ToolLib.Logging;
 using Rave.Instance;
 using Rave.Metadata;
+using Rave.Plugins;
 using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
@@ -17,8 +18,8 @@ namespace RaveReportHost
 {
     /// <summary>
     /// Loads a project through Rave's core classes in the order Rave's start-up (App.LoadProject)
-    /// uses them: settings, type definitions, templates, objects, references. The syncs, the
-    /// remote control and the windows of that start-up are left out.
+    /// uses them: settings, plug-ins, type definitions, templates, objects, references. The syncs,
+    /// the remote control and the windows of that start-up are left out.
     /// </summary>
     public static class ProjectLoading
     {
@@ -33,6 +34,11 @@ namespace RaveReportHost
             if (!Configuration.LoadProjectSettings())
             {
                 return false;
+            }
+
+            if (null != Configuration.RavePlugins)
+            {
+                RaveInstance.PluginManager = new PluginManager(Configuration.RavePlugins);
             }
 
             LoadTypeDefinitions();

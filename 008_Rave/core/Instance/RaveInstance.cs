@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Rave.Metadata;
+using Rave.Plugins;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.ObjectBanks;
+using Rave.WaveBrowser.Infrastructure.Interfaces;
 
 namespace Rave.Instance
 {
@@ -45,6 +47,13 @@ namespace Rave.Instance
         public static XmlBankMetaDataCompiler XmlBankCompiler { get; set; }
 
         public static XmlBankMetaDataCompiler TempCompiler { get; set; }
+
+        /// <summary>
+        /// The project's plug-ins; null when the project lists none.
+        /// </summary>
+        public static PluginManager PluginManager { get; set; }
+
+        public static IWaveBrowser WaveBrowser { get; set; }
 
         /// <summary>
         /// The owner of dialogs; null until the main window shows.
