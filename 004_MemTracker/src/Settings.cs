@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Text;
 using MemTrackerControls;
+using EMemoryType = MemTrackerControls.Allocation.MemoryTypeIndex;
 
 namespace MemTracker
 {

@@ -162,7 +162,7 @@ namespace MemTrackerControls
         }
 
         // Functions to update the machine's available memory amounts.
-        private void AddToAvailableMemory(Allocation theAllocation)
+        private void RemoveFromAvailableMemory(Allocation theAllocation)
         {
             switch (theAllocation.MemoryType)
             {
@@ -198,10 +198,10 @@ namespace MemTrackerControls
             }
         }
         /// <summary>
-        /// Exact inverse of AddToAvailableMemory. The two must stay symmetric, because a tally
-        /// applies this one and the matching free or overwrite undoes it with the other.
+        /// Exact inverse of RemoveFromAvailableMemory. The two must stay symmetric, because a tally
+        /// applies the other one and the matching free or overwrite undoes it with this one.
         /// </summary>
-        private void RemoveFromAvailableMemory(Allocation theAllocation)
+        private void AddToAvailableMemory(Allocation theAllocation)
         {
             switch (theAllocation.MemoryType)
             {
@@ -768,6 +768,7 @@ namespace MemTrackerControls
             }
             Allocation.FileNameDictionary.Add(hashKey, filename);
             m_filenameMutex.ReleaseMutex();
+            OnFilenameAdded(filename, hashKey);
         }
 
         #endregion
@@ -886,6 +887,7 @@ namespace MemTrackerControls
                     {
                         TallyAllocationAction addAction = lastAction as TallyAllocationAction;
                         m_allocationDictionary.Remove(addAction.TheAllocation.DecimalAddress);
+                        AddToAvailableMemory(addAction.TheAllocation);
                         break;
                     }
                     case TrackerAction.Action.UntallyAllocation:
@@ -894,6 +896,7 @@ namespace MemTrackerControls
                         // Dictionary.Add throws ArgumentException if the address was tallied again
                         // after this free.
                         m_allocationDictionary.Add(delAction.TheAllocation.DecimalAddress, delAction.TheAllocation);
+                        RemoveFromAvailableMemory(delAction.TheAllocation);
                         break;
                     }
                 }
@@ -986,8 +989,8 @@ namespace MemTrackerControls
                 sw.Write("0;Pl;");
                 sw.Write(m_platform);
                 sw.Write(";");
-                // Writes the tracked figures as they stand when saving.
-                foreach (uint memory in m_availableMemory)
+                // Writes the initial figures, the state the saved actions start from.
+                foreach (uint memory in m_initialAvailableMemory)
                 {
                     sw.Write(";");
                     sw.Write(memory);
