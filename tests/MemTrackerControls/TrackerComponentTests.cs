@@ -7,6 +7,9 @@ using Xunit;
 
 namespace Tests.MemTrackerControls
 {
+    // Shares the static name dictionaries of Allocation with the stream reader tests, so the two
+    // never run at once.
+    [Collection("Allocation names")]
     public class TrackerComponentTests
     {
         const uint GameVirtual = (uint)Allocation.MemoryTypeIndex.GameVirtual;
