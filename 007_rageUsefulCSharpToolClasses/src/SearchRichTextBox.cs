@@ -223,6 +223,8 @@ namespace rageUsefulCSharpToolClasses
 
             if (result != -1)
             {
+                // Selected here too, as Find selects the match on Windows but not under Mono.
+                m_richTextBox.Select(result, options.FindText.Length);
                 options.NoHighlight = prevNoHighlight;
                 return new rageSearchReplaceResultData(result, true, false, false, result + options.FindText.Length);
             }
@@ -244,6 +246,7 @@ namespace rageUsefulCSharpToolClasses
                     result = m_richTextBox.Find(options.FindText, startOffset, -1, options.Finds);
                     if (result != -1)
                     {
+                        m_richTextBox.Select(result, options.FindText.Length);
                         options.NoHighlight = prevNoHighlight;
                         return new rageSearchReplaceResultData(result, true, false, false, result);
                     }
@@ -267,6 +270,7 @@ namespace rageUsefulCSharpToolClasses
                 result = m_richTextBox.Find(options.FindText, 0, options.Finds);
                 if (result != -1)
                 {
+                    m_richTextBox.Select(result, options.FindText.Length);
                     options.NoHighlight = prevNoHighlight;
                     return new rageSearchReplaceResultData(result, true, false, false, result + options.FindText.Length);
                 }

@@ -306,7 +306,7 @@ namespace rageUsefulCSharpToolClasses
         /// Returns the custom enumerator, which reads through the indexer, so each step is bounds
         /// checked against the current Count.
         /// </summary>
-        System.Collections.Generic.IEnumerator<T> System.Collections.Generic.IEnumerable<T>.GetEnumerator()
+        public System.Collections.Generic.IEnumerator<T> GetEnumerator()
         {
             return(new rageSerializableListEnumerator<T>(this));
         }

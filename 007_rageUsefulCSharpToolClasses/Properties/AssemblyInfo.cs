@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach SearchRichTextBox, which is internal.
+[assembly: InternalsVisibleTo("Tests")]
