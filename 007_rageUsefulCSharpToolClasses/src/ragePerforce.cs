@@ -488,7 +488,7 @@ namespace rageUsefulCSharpToolClasses
             obExecuteCommand.Command = ragePerforce.m_perforceCommand;
             // "changes -m1" against the "#have" revisions returns the single highest changelist
             // the workspace has synced for the path.
-            obExecuteCommand.Arguments = CommonPerforceOptions + "changes -m1 \"#have\" \"" + strPerforcePathToUse + "\"";
+            obExecuteCommand.Arguments = CommonPerforceOptions + "changes -m1 \"" + strPerforcePathToUse + "#have\"";
             obExecuteCommand.UpdateLogAfterEverySoManyLines = 500;
             obExecuteCommand.LogToHtmlFile = false;
             obExecuteCommand.RemoveLog = true;
@@ -1836,8 +1836,7 @@ namespace rageUsefulCSharpToolClasses
 
             //Should parse this line for the changelist number
             List<string> Results = obExecuteCommand.GetLogAsArray();
-            // A result of a single line is not parsed, so it returns no changelists.
-            if (Results.Count > 1)
+            if (Results.Count > 0)
             {
                 foreach (string sResult in Results)
                 {
@@ -2308,7 +2307,7 @@ namespace rageUsefulCSharpToolClasses
             obExecuteCommand.Command = ragePerforce.m_perforceCommand;
             // "have" lists the file only if the workspace has synced it. A failed command returns
             // false with the failing status.
-            obExecuteCommand.Arguments = string.Format("{0}have \"{1}\"", Port != "" ? string.Format("-p {0} ", Port) : "", strFilename);
+            obExecuteCommand.Arguments = string.Format("{0}have \"{1}\"", CommonPerforceOptions, strFilename);
             obExecuteCommand.UseBusySpinner = false;
             obExecuteCommand.UpdateLogFileInRealTime = false;
             obExecuteCommand.LogToHtmlFile = false;
