@@ -8,6 +8,8 @@ namespace ToolClassesExample
     /// Example of rageUsefulCSharpToolClasses:
     ///   sync SOURCE DEST   mirrors SOURCE into DEST and compares the two folders
     ///   run COMMAND [ARGS] runs a command and prints its log and exit code
+    ///   p4 DEPOT_FOLDER    syncs a Perforce folder to the latest revisions and compares it with
+    ///                      the workspace's copy
     /// </summary>
     class Program
     {
@@ -34,7 +36,22 @@ namespace ToolClassesExample
                 Console.WriteLine("exit code " + obCommand.GetExitCode() + (obStatus.Success() ? ", success" : ", failed"));
                 return obStatus.Success() ? 0 : 1;
             }
-            Console.WriteLine("Usage: ToolClassesExample sync SOURCE DEST | run COMMAND [ARGS]");
+            if (args.Length >= 2 && args[0] == "p4")
+            {
+                rageStatus obStatus;
+                ragePerforce.SyncFolder(args[1], out obStatus);
+                if (!obStatus.Success())
+                {
+                    Console.WriteLine(obStatus.ErrorString);
+                    return 1;
+                }
+                Console.WriteLine("Have changelist " + ragePerforce.GetHaveChangesetOfPerforceFolder(args[1], out obStatus) + " in " + ragePerforce.GetLocalPathFromPerforcePath(args[1], out obStatus));
+                List<string> onlyLocal, onlyInPerforce, newerLocal, newerInPerforce, same;
+                ragePerforce.CompareFolders(args[1], out onlyLocal, out onlyInPerforce, out newerLocal, out newerInPerforce, out same);
+                Console.WriteLine("Same: " + string.Join(", ", same.ToArray()) + "; only local: " + string.Join(", ", onlyLocal.ToArray()));
+                return 0;
+            }
+            Console.WriteLine("Usage: ToolClassesExample sync SOURCE DEST | run COMMAND [ARGS] | p4 DEPOT_FOLDER");
             return 2;
         }
     }

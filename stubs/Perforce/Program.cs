@@ -266,9 +266,14 @@ namespace PerforceStandIn
                 strPath = strArg.Substring(0, iRev);
             }
             Client obClient = CurrentClient();
+            if (strPath.Length == 0)
+            {
+                // A revision alone, such as "#have", names the whole workspace.
+                strPath = "//" + m_strClient + "/...";
+            }
             if (!strPath.StartsWith("//"))
             {
-                strPath = LocalToClient(obClient ?? new Client(), Path.GetFullPath(strPath.Length == 0 ? "..." : strPath));
+                strPath = LocalToClient(obClient ?? new Client(), Path.GetFullPath(strPath));
                 if (obClient == null || strPath == null)
                 {
                     return obSpec;
@@ -394,8 +399,14 @@ namespace PerforceStandIn
             Dictionary<string, string> obFlags = new Dictionary<string, string>();
             while (astrArgs.Count > 0 && astrArgs[0].StartsWith("-") && astrArgs[0].Length > 1)
             {
-                string strFlag = astrArgs[0];
-                astrArgs.RemoveAt(0);
+                string strFlag = Pop(astrArgs);
+                string strGlued = strFlag.Substring(0, 2);
+                if (strFlag.Length > 2 && Array.IndexOf(astrWithValue, strGlued) >= 0)
+                {
+                    // A value written onto its flag, as in "-m1".
+                    obFlags[strGlued] = strFlag.Substring(2);
+                    continue;
+                }
                 obFlags[strFlag] = (Array.IndexOf(astrWithValue, strFlag) >= 0 && astrArgs.Count > 0) ? Pop(astrArgs) : "";
             }
             return obFlags;
@@ -505,7 +516,7 @@ namespace PerforceStandIn
                     if (iHave == 0) continue;
                     iFound++;
                     string strLocal = DepotToLocal(strPath);
-                    Record(strPath + "#" + iHave + " - " + strLocal, "depotFile", strPath, "clientFile", strLocal, "path", strLocal, "haveRev", iHave.ToString());
+                    Record(strPath + "#" + iHave + " - " + strLocal, "depotFile", strPath, "clientFile", MapView(CurrentClient(), strPath, true), "path", strLocal, "haveRev", iHave.ToString());
                 }
                 if (iFound == 0) Warn(strArg + " - file(s) not on client.");
             }
