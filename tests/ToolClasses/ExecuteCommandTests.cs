@@ -41,11 +41,13 @@ namespace Tests.ToolClasses
             Assert.False(status.Success());
             Assert.Equal(3, failing.GetExitCode());
             Assert.Contains("bad", status.ErrorString);
-            Assert.False(File.Exists(failing.GetLogFilename()) && failing.GetLogAsArray().Count == 0);
+            Assert.Equal(new[] { "bad" }, File.ReadAllLines(failing.GetLogFilename()));
+            File.Delete(failing.GetLogFilename());
 
             rageExecuteCommand missing = new rageExecuteCommand("no-such-program-here", "", out status);
             Assert.False(status.Success());
             Assert.Equal(-1, missing.GetExitCode());
+            File.Delete(missing.GetLogFilename());
         }
 
         [Fact]

@@ -24,7 +24,10 @@ namespace Tests.ToolClasses
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             }
             string stubs = Path.Combine(root, "stubs");
-            Environment.SetEnvironmentVariable("PATH", stubs + "/Perforce:" + stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
+            {
+                Environment.SetEnvironmentVariable("PATH", stubs + "/Perforce:" + stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
+            }
             Environment.SetEnvironmentVariable("TEMP", Temp.Path);
             Environment.SetEnvironmentVariable("COMPUTERNAME", "PC1");
             Environment.SetEnvironmentVariable("USERNAME", "bob");
