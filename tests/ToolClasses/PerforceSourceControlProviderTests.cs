@@ -27,7 +27,7 @@ namespace Tests.ToolClasses
 
                 provider.CheckOut(a, out status);
                 Assert.True(status.Success(), status.ErrorString);
-                Assert.Equal(FileAttributes.Normal, File.GetAttributes(a) & FileAttributes.ReadOnly | FileAttributes.Normal);
+                Assert.True((File.GetAttributes(a) & FileAttributes.ReadOnly) == 0);
                 provider.RevertIfUnchanged(a, out status);
                 Assert.True((File.GetAttributes(a) & FileAttributes.ReadOnly) != 0);
                 ragePerforce.DeleteChangelist(status);
