@@ -64,7 +64,7 @@ namespace Solvitra.Rave.Reports.CutsceneWaves
                 throw new Exception("Cutscene built waves depot path required");
             }
 
-            assetManager = AssetManagerFactory.GetInstance(AssetManagerType.PerforcePlugin);
+            assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
             if (assetManager == null)
             {
                 throw new Exception("Failed to get instance of Perforce asset manager");

@@ -49,15 +49,6 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
         /// <returns>True if everything is okay, otherwise false.</returns>
         public bool Init(XmlNode settings)
         {
-            waveTimestamps = new Dictionary<string, string>();
-
-            errors = new Dictionary<string, IList<string>>();
-            // These keys are also the section headings in the report, and the checks add to them
-            // by exact key.
-            errors["Missing Waves"] = new List<string>();
-            errors["Out of Date Custom Anim Files"] = new List<string>();
-            errors["General Errors"] = new List<string>();
-
             // Create asset manager instance
             assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
             if (null == assetManager)
@@ -103,6 +94,15 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
         /// </summary>
         public void DisplayResults(IWaveBrowser waveBrowser, Dictionary<string, IObjectBrowser> browsers)
         {
+            waveTimestamps = new Dictionary<string, string>();
+
+            errors = new Dictionary<string, IList<string>>();
+            // These keys are also the section headings in the report, and the checks add to them
+            // by exact key.
+            errors["Missing Waves"] = new List<string>();
+            errors["Out of Date Custom Anim Files"] = new List<string>();
+            errors["General Errors"] = new List<string>();
+
             // The wave list must be filled before the anim check runs, because anims are matched
             // against it; the page is written last from the collected errors.
             InitWaveList();

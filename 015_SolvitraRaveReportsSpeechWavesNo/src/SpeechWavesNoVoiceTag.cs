@@ -74,7 +74,7 @@ namespace Solvitra.Rave.Reports.SpeechWavesNoVoiceTag
 			if (string.IsNullOrEmpty(name)) throw new Exception("Report name required");
 			if (string.IsNullOrEmpty(builtWavesDepotPath)) throw new Exception("Built waves depot path required");
 
-			assetManager = AssetManagerFactory.GetInstance(AssetManagerType.PERFORCE);
+			assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
 			if (assetManager == null) throw new Exception("Failed to get instance of Perforce asset manager");
 
 			return true;

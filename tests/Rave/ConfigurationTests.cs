@@ -20,7 +20,7 @@ namespace Tests.Rave
                 Assert.Equal(new[] { "SOUNDS", "GAMEOBJECTS" }, Configuration.MetadataTypes.Select(t => t.Type));
                 Assert.Equal(2, Configuration.MetadataFiles.Length);
                 Assert.Equal("PC", Configuration.PlatformSettings.Single().PlatformTag);
-                Assert.Equal(2, Configuration.RavePlugins.Length);
+                Assert.Equal(7, Configuration.RavePlugins.Length);
             }
         }
 

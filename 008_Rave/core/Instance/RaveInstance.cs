@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Rave.AssetManager.Infrastructure.Interfaces;
 using Rave.Metadata;
 using Rave.Plugins;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
@@ -7,6 +8,7 @@ using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.ObjectBanks;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
+using Solvitra.AssetManager.Interfaces;
 
 namespace Rave.Instance
 {
@@ -54,6 +56,13 @@ namespace Rave.Instance
         public static PluginManager PluginManager { get; set; }
 
         public static IWaveBrowser WaveBrowser { get; set; }
+
+        /// <summary>
+        /// The asset manager the project loader connected.
+        /// </summary>
+        public static IAssetManager AssetManager { get; set; }
+
+        public static IRaveAssetManager RaveAssetManager { get; set; }
 
         /// <summary>
         /// The owner of dialogs; null until the main window shows.

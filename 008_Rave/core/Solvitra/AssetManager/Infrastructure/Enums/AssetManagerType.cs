@@ -1,0 +1,7 @@
+namespace Solvitra.AssetManager.Infrastructure.Enums
+{
+    public enum AssetManagerType
+    {
+        Perforce
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvitra.AssetManager.Infrastructure.Enums
+{
+    public enum RequestStatus
+    {
+        Succeeded,
+        Failed
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using P4API;
+using rage;
+using Rave.Utils;
+using Solvitra.AssetManager.Infrastructure.Enums;
+using Solvitra.AssetManager.Interfaces;
+
+namespace Solvitra.AssetManager.Perforce
+{
+    /// <summary>
+    /// The asset manager on a Perforce server. It connects, on its first request and on Reconnect,
+    /// with the current project's settings: the server is AssetPaths/AssetServer, the workspace
+    /// and user are BuildServer/AssetClient and AssetUser.
+    /// </summary>
+    public class PerforceAssetManager : IAssetManager
+    {
+        private readonly P4RequestHandler m_RequestHandler = new P4RequestHandler();
+
+        public object RequestHandler
+        {
+            get { return Handler; }
+        }
+
+        private P4RequestHandler Handler
+        {
+            get
+            {
+                if (null == m_RequestHandler.Connection)
+                {
+                    Reconnect();
+                }
+                return m_RequestHandler;
+            }
+        }
+
+        public bool GetLatest(string path, bool force)
+        {
+            if (force)
+            {
+                Run("sync", "-f", ToP4Path(path));
+            }
+            else
+            {
+                Run("sync", ToP4Path(path));
+            }
+            return true;
+        }
+
+        public bool GetLatestForceErrors(string path)
+        {
+            P4RunCmdRequest request = Request("sync", ToP4Path(path));
+            return request.Status != RequestStatus.Failed || GetLatest(path, true);
+        }
+
+        public string GetLocalPath(string path)
+        {
+            return Run("where", ToP4Path(path)).First().Fields["path"];
+        }
+
+        /// <summary>
+        /// A path in depot syntax (//depot/...) is its own depot path.
+        /// </summary>
+        public string GetDepotPath(string path)
+        {
+            return path.StartsWith("//") ? path : Run("where", ToP4Path(path)).First().Fields["depotFile"];
+        }
+
+        public bool ExistsAsAsset(string path)
+        {
+            P4RunCmdRequest request = Request("fstat", ToP4Path(path));
+            return request.Status != RequestStatus.Failed
+                   && request.RecordSet.Any(record => record.Fields.ContainsKey("headAction") && !record.Fields["headAction"].Contains("delete"));
+        }
+
+        /// <summary>
+        /// Asks what a sync would bring: nothing means the workspace has the latest.
+        /// </summary>
+        public bool HaveLatest(string path)
+        {
+            return !Run("sync", "-n", ToP4Path(path)).Any();
+        }
+
+        public void Disconnect()
+        {
+            m_RequestHandler.Connection = null;
+        }
+
+        public void Reconnect()
+        {
+            audProjectSettings settings = Configuration.ProjectSettings;
+            m_RequestHandler.Connection = new P4Connection
+                                              {
+                                                  Port = settings.GetAssetServer(),
+                                                  Client = settings.GetBuildAssetClient(),
+                                                  User = settings.GetBuildAssetUser()
+                                              };
+        }
+
+        private P4RunCmdRequest Request(string command, params string[] args)
+        {
+            var request = new P4RunCmdRequest(command, args);
+            Handler.ActionRequest(request);
+            return request;
+        }
+
+        private P4RecordSet Run(string command, params string[] args)
+        {
+            P4RunCmdRequest request = Request(command, args);
+            if (request.Status == RequestStatus.Failed)
+            {
+                throw new Exception(request.FormattedErrors);
+            }
+            return request.RecordSet;
+        }
+
+        /// <summary>
+        /// A folder path, ending in a separator, becomes the Perforce path of all files below it.
+        /// </summary>
+        private static string ToP4Path(string path)
+        {
+            return path.EndsWith("/") || path.EndsWith("\\") ? path.TrimEnd('/', '\\') + "/..." : path;
+        }
+    }
+}
