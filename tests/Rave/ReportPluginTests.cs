@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -18,12 +19,17 @@ namespace Tests.Rave
     {
         /// <summary>
         /// Runs the named report of the loaded sample as the main window's Report_Click does, and
-        /// returns the report file it wrote; the report window it opened is closed.
+        /// returns the report file it wrote; the report window it opened is closed. Prepare, when
+        /// given, readies the sample's copy before it loads.
         /// </summary>
-        private static string RunReport(string name)
+        internal static string RunReport(string name, Action<RaveSample> prepare = null)
         {
             using (var sample = new RaveSample())
             {
+                if (null != prepare)
+                {
+                    prepare(sample);
+                }
                 sample.Load();
                 RaveInstance.PluginManager.ReportPlugins.Single(plugin => plugin.GetName() == name)
                     .DisplayResults(null, new Dictionary<string, IObjectBrowser>());
