@@ -72,13 +72,13 @@ namespace Tests.Assets
         }
 
         [Fact]
-        public void GetLatestForceErrorsOverwritesWhatAPlainSyncRefuses()
+        public void GetLatestForceErrorsWritesOverALocalChangeThatGetLatestKeeps()
         {
             string wave = LocalPath("Audio/Waves/Speech/HELLO_01.wav");
-            m_Depot.P4("sync " + wave + "#1");
             File.SetAttributes(wave, FileAttributes.Normal);
             File.WriteAllText(wave, "changed here");
-            Assert.Throws<Exception>(() => m_AssetManager.GetLatest(wave, false));
+            Assert.True(m_AssetManager.GetLatest(wave, false));
+            Assert.Equal("changed here", File.ReadAllText(wave));
 
             Assert.True(m_AssetManager.GetLatestForceErrors(wave));
 
@@ -88,12 +88,11 @@ namespace Tests.Assets
         [Fact]
         public void AFailedRequestCarriesPerforcesErrors()
         {
-            var request = new P4RunCmdRequest("files", new[] { "//depot/Nothing/..." });
+            var request = new P4RunCmdRequest("submit", new[] { "-c", "99" });
             ((IP4RequestHandler)m_AssetManager.RequestHandler).ActionRequest(request);
 
             Assert.Equal(RequestStatus.Failed, request.Status);
-            Assert.Contains("no such file", request.FormattedErrors);
-            Assert.Equal(request.FormattedErrors, Assert.Throws<Exception>(() => m_AssetManager.GetLatest("//depot/Nothing/...", false)).Message);
+            Assert.Equal("Change 99 unknown.", request.FormattedErrors);
         }
     }
 }

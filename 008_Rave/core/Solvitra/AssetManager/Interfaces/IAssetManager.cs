@@ -20,7 +20,7 @@ namespace Solvitra.AssetManager.Interfaces
         bool GetLatest(string path, bool force);
 
         /// <summary>
-        /// Gets the latest revision of the path, forcing it over the files that failed.
+        /// Gets the latest revision of the path, forced, and throws on errors.
         /// </summary>
         bool GetLatestForceErrors(string path);
 

@@ -47,10 +47,12 @@ namespace Solvitra.AssetManager.Perforce
             return true;
         }
 
+        /// <summary>
+        /// A forced get: files the workspace has are written again, so local changes to them go.
+        /// </summary>
         public bool GetLatestForceErrors(string path)
         {
-            P4RunCmdRequest request = Request("sync", ToP4Path(path));
-            return request.Status != RequestStatus.Failed || GetLatest(path, true);
+            return GetLatest(path, true);
         }
 
         public string GetLocalPath(string path)
