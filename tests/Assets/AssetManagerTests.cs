@@ -45,6 +45,7 @@ namespace Tests.Assets
             Assert.Equal("//depot/Game/Data/peds.meta", m_AssetManager.GetDepotPath(LocalPath("Game/Data/peds.meta")));
             // A folder with its trailing separator, as App passes the compiler's folder.
             Assert.Equal("//depot/Game/Data/...", m_AssetManager.GetDepotPath(LocalPath("Game/Data") + "\\"));
+            Assert.Null(m_AssetManager.GetLocalPath("//other/Game/peds.meta"));
         }
 
         [Fact]

@@ -55,17 +55,21 @@ namespace Solvitra.AssetManager.Perforce
             return GetLatest(path, true);
         }
 
+        /// <summary>
+        /// Null for a path outside the workspace's view.
+        /// </summary>
         public string GetLocalPath(string path)
         {
-            return Run("where", ToP4Path(path)).First().Fields["path"];
+            return Where(path, "path");
         }
 
         /// <summary>
-        /// A path in depot syntax (//depot/...) is its own depot path.
+        /// A path in depot syntax (//depot/...) is its own depot path; null for a path outside the
+        /// workspace's view.
         /// </summary>
         public string GetDepotPath(string path)
         {
-            return path.StartsWith("//") ? path : Run("where", ToP4Path(path)).First().Fields["depotFile"];
+            return path.StartsWith("//") ? path : Where(path, "depotFile");
         }
 
         public bool ExistsAsAsset(string path)
@@ -114,6 +118,15 @@ namespace Solvitra.AssetManager.Perforce
                 throw new Exception(request.FormattedErrors);
             }
             return request.RecordSet;
+        }
+
+        /// <summary>
+        /// The field of the path's mapping through the workspace's view, or null when unmapped.
+        /// </summary>
+        private string Where(string path, string field)
+        {
+            P4Record mapping = Run("where", ToP4Path(path)).FirstOrDefault();
+            return null == mapping ? null : mapping.Fields[field];
         }
 
         /// <summary>
