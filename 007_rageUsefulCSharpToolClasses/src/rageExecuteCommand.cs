@@ -226,7 +226,8 @@ namespace rageUsefulCSharpToolClasses
             m_obLogFile = new rageLogFile(m_strLogFilenameUsed, m_bUpdateLogFileInRealTime, m_iUpdateLogAfterEverySoManyLines);
 
             Process obProcess = new Process();
-            obProcess.StartInfo.FileName = m_strCommand;
+            // A quoted program name is taken as Windows takes it.
+            obProcess.StartInfo.FileName = m_strCommand.Trim('"');
             obProcess.StartInfo.Arguments = m_strArguments;
             string strExtension = Path.GetExtension(m_strCommand).ToLower();
             if (strExtension == ".bat" || strExtension == ".cmd")

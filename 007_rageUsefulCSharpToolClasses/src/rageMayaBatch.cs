@@ -83,7 +83,7 @@ namespace rageUsefulCSharpToolClasses
             if (strMayaFile.EndsWith(".mb"))
             {
                 m_obExecuteCommand = new rageExecuteCommand();
-                m_obExecuteCommand.Command = "t:/rage/tools/modules/base/rage/exes/rageCleanMayaFileOfUnknowns.exe";
+                m_obExecuteCommand.Command = Path.GetDirectoryName(m_strBatFileToSetupEnvironment) + "/rageCleanMayaFileOfUnknowns.exe";
                 m_obExecuteCommand.Arguments = '\"' + strMayaFile + '\"';
                 m_obExecuteCommand.TimeOutWithoutOutputInSeconds = fTimeOutWithoutOutputInSeconds;
 
