@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.ToolClasses
 {
-    [Collection("Alienbrain")]
+    [Collection("Perforce")]
     public class AlienbrainSourceControlProviderTests
     {
         [Fact]

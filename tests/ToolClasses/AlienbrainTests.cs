@@ -8,9 +8,10 @@ namespace Tests.ToolClasses
 {
     /// <summary>
     /// rageNXN through the alienbrain stand-in. rageNXN keeps its namespace helper and its logged
-    /// on projects in statics, so these tests never run in parallel.
+    /// on projects in statics, so these tests never run in parallel; they set PATH, as the
+    /// Perforce tests do, so they share those tests' collection.
     /// </summary>
-    [Collection("Alienbrain")]
+    [Collection("Perforce")]
     public class AlienbrainTests
     {
         [Fact]
@@ -157,6 +158,38 @@ namespace Tests.ToolClasses
                 Assert.True(status.Success(), status.ErrorString);
                 Assert.Equal("b1", File.ReadAllText(dest + "/sub/b.txt"));
                 Assert.False(File.Exists(dest + "/a.txt"));
+            }
+        }
+
+        [Fact]
+        public void SynchronisesAFolderToALabelAndToTheLatestUnlessAFileIsHeld()
+        {
+            using (AlienbrainProject project = new AlienbrainProject())
+            {
+                // handle.exe is looked for in the ';'-separated PATH, as on Windows.
+                System.Environment.SetEnvironmentVariable("PATH", System.Environment.GetEnvironmentVariable("PATH") + ":;" + Stubs.Folder + "/handle/bin");
+                project.Label("art/sub/b.txt", "rel1");
+                rageStatus status;
+                rageNXN.CheckOutFile("Proj/art/sub/b.txt", "", false, out status);
+                File.WriteAllText(project.Local("art/sub/b.txt"), "b2");
+                rageNXN.CheckInFile("Proj/art/sub/b.txt", "", "Second.", out status);
+                string dest = project.Temp.Path + "/sync";
+                string old = project.Temp.Write("sync/old.txt", "old");
+
+                rageNXN.SynchroniseWithVersion("Proj/art", dest, "rel1", out status);
+                Assert.True(status.Success(), status.ErrorString);
+                Assert.Equal("b1", File.ReadAllText(dest + "/sub/b.txt"));
+                Assert.False(File.Exists(old));
+                rageNXN.SynchroniseWithVersion("Proj/art", dest, "Latest", out status);
+                Assert.Equal("b2", File.ReadAllText(dest + "/sub/b.txt"));
+                Assert.Equal("a1", File.ReadAllText(dest + "/a.txt"));
+
+                using (File.OpenRead(dest + "/a.txt"))
+                {
+                    rageNXN.SynchroniseWithVersion("Proj/art", dest, "rel1", out status);
+                }
+                Assert.StartsWith("Unable to delete " + dest + " because the following processes are holding onto it:", status.ErrorString);
+                Assert.Contains("is holding onto " + dest + "/a.txt", status.ErrorString);
             }
         }
     }

@@ -21,12 +21,7 @@ namespace Tests.ToolClasses
 
         public MayaBatchTests()
         {
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-            {
-                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            }
-            stubs = Path.Combine(stubs, "stubs");
+            string stubs = Stubs.Folder;
             Environment.SetEnvironmentVariable("PATH", stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("TEMP", m_temp.Path);
             m_maya.SetMayaPathAndFilename(stubs + "/Maya/bin/mayabatch.exe");
