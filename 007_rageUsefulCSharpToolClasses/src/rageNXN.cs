@@ -474,7 +474,7 @@ namespace rageUsefulCSharpToolClasses
 				obNxNXMLParameter.XML, (int)0 );
 			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
 			{
-				obStatus = new rageStatus("A problem occurred checking out "+strAlienBrainPath);
+				obStatus = new rageStatus("A problem occurred checking in "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
 				return;
 			}

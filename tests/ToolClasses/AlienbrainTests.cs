@@ -100,7 +100,7 @@ namespace Tests.ToolClasses
                 Assert.True(status.Success(), status.ErrorString);
                 Assert.True((File.GetAttributes(a) & FileAttributes.ReadOnly) != 0);
                 rageNXN.CheckInFile("Proj/art/a.txt", "", "Again.", out status);
-                Assert.False(status.Success());
+                Assert.Equal("A problem occurred checking in Proj/art/a.txt", status.ErrorString);
 
                 rageNXN.CheckOutFile("Proj/art/a.txt", a, true, out status);
                 File.WriteAllText(a, "a3");
