@@ -286,7 +286,7 @@ namespace rageUsefulCSharpToolClasses
 
             lock (m_astrLog)
             {
-                m_obLogFile.Close();
+                m_obLogFile.Close(m_astrLog);
                 m_obLogFile = null;
             }
             if (m_bLogToHtmlFile)

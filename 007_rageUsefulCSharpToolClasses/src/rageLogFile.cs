@@ -6,7 +6,7 @@ namespace current_log_output
     /// <summary>
     /// The log file of the command rageExecuteCommand is running. In real time the lines go to
     /// the file as they come and are flushed after every so many lines; otherwise the file is
-    /// written once, when the command has finished.
+    /// written once, from the command's log, when the command has finished.
     /// </summary>
     internal class rageLogFile
     {
@@ -15,7 +15,6 @@ namespace current_log_output
         private int m_iUpdateAfterEverySoManyLines;
         private int m_iLinesSinceUpdate;
         private StreamWriter m_obWriter;
-        private List<string> m_astrLines = new List<string>();
 
         public rageLogFile(string strFilename, bool bUpdateInRealTime, int iUpdateAfterEverySoManyLines)
         {
@@ -32,7 +31,6 @@ namespace current_log_output
         {
             if (!m_bUpdateInRealTime)
             {
-                m_astrLines.Add(strLine);
                 return;
             }
 
@@ -45,7 +43,7 @@ namespace current_log_output
             }
         }
 
-        public void Close()
+        public void Close(List<string> astrLog)
         {
             if (m_bUpdateInRealTime)
             {
@@ -53,7 +51,7 @@ namespace current_log_output
             }
             else
             {
-                File.WriteAllLines(m_strFilename, m_astrLines.ToArray());
+                File.WriteAllLines(m_strFilename, astrLog.ToArray());
             }
         }
     }
