@@ -4,6 +4,7 @@ using System.IO;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Main;
 using Tests.Rave;
+using Tests.ToolClasses;
 using Xunit;
 
 namespace Tests.Assets
@@ -16,11 +17,15 @@ namespace Tests.Assets
     {
         public SampleDepot()
         {
-            Folder = Path.Combine(Path.GetTempPath(), "RaveDepot_" + Guid.NewGuid().ToString("N"));
             Run("bash", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaveSample", "make-depot.sh") + "\" " + Folder);
         }
 
-        public string Folder { get; private set; }
+        private readonly TempFolder m_Temp = new TempFolder();
+
+        public string Folder
+        {
+            get { return m_Temp.Path; }
+        }
 
         public string Workspace
         {
@@ -57,11 +62,7 @@ namespace Tests.Assets
 
         public void Dispose()
         {
-            foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
-            {
-                File.SetAttributes(file, FileAttributes.Normal);
-            }
-            Directory.Delete(Folder, true);
+            m_Temp.Dispose();
         }
     }
 }

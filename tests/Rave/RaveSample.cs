@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Rave.Instance;
 using RaveReportHost;
+using Tests.ToolClasses;
 using Xunit;
 
 namespace Tests.Rave
@@ -24,7 +25,6 @@ namespace Tests.Rave
     {
         public RaveSample()
         {
-            Folder = Path.Combine(Path.GetTempPath(), "RaveSample_" + Guid.NewGuid().ToString("N"));
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaveSample");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -40,7 +40,12 @@ namespace Tests.Rave
             RaveInstance.CheckedOutBanks.Clear();
         }
 
-        public string Folder { get; private set; }
+        private readonly TempFolder m_Temp = new TempFolder();
+
+        public string Folder
+        {
+            get { return m_Temp.Path; }
+        }
 
         public string SettingsPath { get; private set; }
 
@@ -51,11 +56,7 @@ namespace Tests.Rave
 
         public void Dispose()
         {
-            foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
-            {
-                File.SetAttributes(file, FileAttributes.Normal);
-            }
-            Directory.Delete(Folder, true);
+            m_Temp.Dispose();
         }
     }
 

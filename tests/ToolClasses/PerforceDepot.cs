@@ -18,12 +18,7 @@ namespace Tests.ToolClasses
 
         public PerforceDepot()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
-            string stubs = Path.Combine(root, "stubs");
+            string stubs = Stubs.Folder;
             if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
             {
                 Environment.SetEnvironmentVariable("PATH", stubs + "/Perforce:" + stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
