@@ -1,10 +1,11 @@
 // Stands in for P4.Net's P4Connection (P4API): a connection to a Perforce server, given by its
 // port, client workspace and user. Each Run starts the p4 command line found on PATH with tagged
-// output (-ztag) and reads its records.
+// output (-ztag) and reads its records; a pending changelist is made with p4 change -i.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace P4API
 {
@@ -31,6 +32,33 @@ namespace P4API
         /// </summary>
         public P4RecordSet Run(string command, params string[] args)
         {
+            string output;
+            string[] errors = Execute(null, command, args, out output);
+            return new P4RecordSet(output, errors);
+        }
+
+        /// <summary>
+        /// Makes a pending changelist with the description (p4 change -i); throws with p4's errors
+        /// when it is refused.
+        /// </summary>
+        public P4PendingChangelist CreatePendingChangelist(string description)
+        {
+            string output;
+            string[] errors = Execute("Change:\tnew\nDescription:\n\t" + description + "\n", "change", new[] { "-i" }, out output);
+            Match created = Regex.Match(output, @"Change (\d+) created");
+            if (!created.Success)
+            {
+                throw new InvalidOperationException(string.Join(Environment.NewLine, errors));
+            }
+            return new P4PendingChangelist(int.Parse(created.Groups[1].Value));
+        }
+
+        /// <summary>
+        /// Runs p4 with the input, when not null, on its standard input; returns its errors when it
+        /// failed.
+        /// </summary>
+        private string[] Execute(string input, string command, string[] args, out string output)
+        {
             var arguments = new List<string>();
             AddOption(arguments, "-p", Port);
             AddOption(arguments, "-c", Client);
@@ -42,19 +70,24 @@ namespace P4API
             var startInfo = new ProcessStartInfo("p4", string.Join(" ", arguments.Select(Quote)))
                                 {
                                     UseShellExecute = false,
+                                    RedirectStandardInput = true,
                                     RedirectStandardOutput = true,
                                     RedirectStandardError = true,
                                     CreateNoWindow = true
                                 };
             using (Process process = Process.Start(startInfo))
             {
+                if (null != input)
+                {
+                    process.StandardInput.Write(input);
+                }
+                process.StandardInput.Close();
                 var errorTask = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                string[] errors = 0 == process.ExitCode
-                                      ? new string[0]
-                                      : errorTask.Result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                return new P4RecordSet(output, errors);
+                return 0 == process.ExitCode
+                           ? new string[0]
+                           : errorTask.Result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 

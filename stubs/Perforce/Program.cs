@@ -493,13 +493,21 @@ namespace PerforceStandIn
                     string strLocal = DepotToLocal(strPath);
                     int iHave = HaveRev(strPath);
                     bool bLong = obFlags.ContainsKey("-Ol") && obHead != null;
-                    Tagged("depotFile", strPath, "clientFile", strLocal, "isMapped", strLocal != null ? "" : null,
+                    List<string> astrFields = new List<string> { "depotFile", strPath, "clientFile", strLocal, "isMapped", strLocal != null ? "" : null,
                         "headAction", obHead == null ? null : obHead.Action, "headType", obHead == null ? null : obHead.Type,
                         "headTime", obHead == null ? null : obHead.Time.ToString(), "headRev", obHead == null ? null : obHead.Rev.ToString(),
                         "headChange", obHead == null ? null : obHead.Change.ToString(), "headModTime", obHead == null ? null : obHead.ModTime.ToString(),
                         "haveRev", iHave > 0 ? iHave.ToString() : null,
                         "action", obOpened == null ? null : obOpened.Action, "change", obOpened == null ? null : (obOpened.Change == 0 ? "default" : obOpened.Change.ToString()),
-                        "fileSize", bLong ? obHead.Size.ToString() : null, "digest", bLong ? obHead.Digest : null);
+                        "fileSize", bLong ? obHead.Size.ToString() : null, "digest", bLong ? obHead.Digest : null };
+                    // The other workspaces that have the file open: their count, then each as user@client.
+                    List<Opened> aobOthers = m_depot.OpenedFiles.FindAll(delegate(Opened o) { return o.Path == strPath && o.Client != m_strClient; });
+                    astrFields.AddRange(new string[] { "otherOpen", aobOthers.Count > 0 ? aobOthers.Count.ToString() : null });
+                    for (int i = 0; i < aobOthers.Count; i++)
+                    {
+                        astrFields.AddRange(new string[] { "otherOpen" + i, aobOthers[i].User + "@" + aobOthers[i].Client });
+                    }
+                    Tagged(astrFields.ToArray());
                 }
                 if (iFound == 0) Warn(strArg + " - no such file(s).");
             }

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using Rave.Instance;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Main;
@@ -84,6 +87,54 @@ namespace Tests.Assets
             Assert.True(m_AssetManager.GetLatestForceErrors(wave));
 
             Assert.Equal("HELLO_01 take 2\n", File.ReadAllText(wave));
+        }
+
+        [Fact]
+        public void ACheckOutIsOpenInItsChangelistUntilItIsReverted()
+        {
+            string meta = LocalPath("Game/Data/peds.meta");
+            string added = LocalPath("Game/Data/added.meta");
+            File.WriteAllText(added, "new");
+            int changelist = m_AssetManager.CreateChangelist("Rave check-out");
+
+            m_AssetManager.CheckOut(meta, changelist);
+            m_AssetManager.CheckOut(added, changelist);
+
+            Assert.False(new FileInfo(meta).IsReadOnly);
+            Assert.Equal(changelist, m_AssetManager.GetChangelist(meta));
+            Assert.Equal("Rave check-out", m_AssetManager.GetPendingChangelists()[changelist]);
+            Assert.Equal(new[] { added, meta }, m_AssetManager.GetOpenedFiles(changelist).OrderBy(path => path));
+
+            m_AssetManager.Revert(changelist);
+
+            Assert.True(new FileInfo(meta).IsReadOnly);
+            Assert.Equal(-1, m_AssetManager.GetChangelist(meta));
+            Assert.Empty(m_AssetManager.GetPendingChangelists());
+        }
+
+        [Fact]
+        public void ABankIsCheckedOutUntilItIsRevertedOrCheckedIn()
+        {
+            using (RaveSample sample = m_Depot.SubmittedSample())
+            {
+                sample.Load();
+                RaveInstance.AssetManager = m_AssetManager;
+                IXmlBank synths = RaveInstance.AllBankManagers["SOUNDS"].FindObjectBankByName("Synths");
+                Assert.Empty(RaveInstance.CheckedOutBanks);
+
+                synths.CheckOut(false);
+                Assert.Equal(new[] { synths }, RaveInstance.CheckedOutBanks);
+                synths.Document.DocumentElement.RemoveAll();
+                synths.Revert();
+                Assert.Empty(RaveInstance.CheckedOutBanks);
+                Assert.Equal(6, synths.Document.DocumentElement.ChildNodes.Count);
+
+                synths.CheckOut(false);
+                synths.Document.DocumentElement.RemoveAll();
+                synths.CheckIn();
+                Assert.Empty(RaveInstance.CheckedOutBanks);
+                Assert.Contains("headRev 2", m_Depot.P4("fstat " + synths.FilePath));
+            }
         }
 
         [Fact]

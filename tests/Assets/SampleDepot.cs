@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Main;
 using Tests.Rave;
@@ -43,20 +44,39 @@ namespace Tests.Assets
         }
 
         /// <summary>
-        /// Runs p4 as the sample's user in the sample's workspace.
+        /// A copy of the sample project in a folder of its own in the workspace, pointed at this
+        /// depot, and submitted: its banks are read-only until checked out.
         /// </summary>
-        public void P4(string arguments)
+        public RaveSample SubmittedSample()
         {
-            Run("p4", "-p " + Path.Combine(Folder, "Depot") + " -c RaveSample -u rave " + arguments);
+            var sample = new RaveSample(Workspace);
+            Prepare(sample);
+            P4("add " + string.Join(" ", Directory.GetFiles(sample.Folder, "*", SearchOption.AllDirectories).Select(file => "\"" + file + "\"")));
+            string created = P4("change -i", "Change: new\nDescription:\n\tSample project\nFiles:\n\t//depot/...\n");
+            P4("submit -c " + created.Split(' ')[1]);
+            return sample;
         }
 
-        private static void Run(string program, string arguments)
+        /// <summary>
+        /// Runs p4 as the sample's user in the sample's workspace, with the input given on its
+        /// standard input, and returns what it printed.
+        /// </summary>
+        public string P4(string arguments, string input = "")
         {
-            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            return Run("p4", "-p " + Path.Combine(Folder, "Depot") + " -c RaveSample -u rave " + arguments, input);
+        }
+
+        private static string Run(string program, string arguments, string input = "")
+        {
+            var startInfo = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (Process process = Process.Start(startInfo))
             {
-                process.StandardOutput.ReadToEnd();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 Assert.Equal(0, process.ExitCode);
+                return output;
             }
         }
 

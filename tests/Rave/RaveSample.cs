@@ -23,8 +23,16 @@ namespace Tests.Rave
     /// </summary>
     public sealed class RaveSample : IDisposable
     {
-        public RaveSample()
+        public RaveSample() : this(Path.GetTempPath())
         {
+        }
+
+        /// <summary>
+        /// The copy in a fresh folder under the parent folder given.
+        /// </summary>
+        public RaveSample(string parent)
+        {
+            m_Temp = new TempFolder(parent);
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaveSample");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -40,7 +48,7 @@ namespace Tests.Rave
             RaveInstance.CheckedOutBanks.Clear();
         }
 
-        private readonly TempFolder m_Temp = new TempFolder();
+        private readonly TempFolder m_Temp;
 
         public string Folder
         {

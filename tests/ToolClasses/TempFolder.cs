@@ -8,10 +8,18 @@ namespace Tests.ToolClasses
     /// </summary>
     public sealed class TempFolder : IDisposable
     {
-        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rageTests_" + Guid.NewGuid().ToString("N"));
+        public readonly string Path;
 
-        public TempFolder()
+        public TempFolder() : this(System.IO.Path.GetTempPath())
         {
+        }
+
+        /// <summary>
+        /// A fresh folder under the parent folder given.
+        /// </summary>
+        public TempFolder(string parent)
+        {
+            Path = System.IO.Path.Combine(parent, "rageTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
         }
 

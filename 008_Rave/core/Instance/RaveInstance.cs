@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Rave.AssetManager.Infrastructure.Interfaces;
+using Rave.BuildManager.Infrastructure.Interfaces;
 using Rave.Metadata;
 using Rave.Plugins;
+using Rave.RemoteControl.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
@@ -56,6 +58,13 @@ namespace Rave.Instance
         public static PluginManager PluginManager { get; set; }
 
         public static IWaveBrowser WaveBrowser { get; set; }
+
+        /// <summary>
+        /// The connection to the running game.
+        /// </summary>
+        public static IRemoteControl RemoteControl { get; set; }
+
+        public static IBuildManager BuildManager { get; set; }
 
         /// <summary>
         /// The asset manager the project loader connected.

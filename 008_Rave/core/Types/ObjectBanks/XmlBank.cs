@@ -11,6 +11,7 @@ using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.Objects;
 using Rave.Utils;
+using Solvitra.AssetManager.Interfaces;
 
 namespace Rave.Types.ObjectBanks
 {
@@ -93,6 +94,39 @@ namespace Rave.Types.ObjectBanks
             {
                 objectInstance.ComputeReferences();
             }
+        }
+
+        /// <summary>
+        /// Throws, naming them, when other workspaces have the bank open and allowMultiCheckout is
+        /// not set.
+        /// </summary>
+        public void CheckOut(bool allowMultiCheckout)
+        {
+            IAssetManager assetManager = RaveInstance.AssetManager;
+            IList<string> others = assetManager.GetOtherOpeners(FilePath);
+            if (others.Any() && !allowMultiCheckout)
+            {
+                throw new ApplicationException(Name + " is checked out by " + string.Join(", ", others));
+            }
+            assetManager.CheckOut(FilePath, assetManager.CreateChangelist("Rave: " + Name));
+            UpdateStatus();
+        }
+
+        public void CheckIn()
+        {
+            if (IsDirty && !Save())
+            {
+                throw new ApplicationException("Failed to save bank: " + FilePath);
+            }
+            RaveInstance.AssetManager.Submit(RaveInstance.AssetManager.GetChangelist(FilePath));
+            UpdateStatus();
+        }
+
+        public void Revert()
+        {
+            RaveInstance.AssetManager.Revert(RaveInstance.AssetManager.GetChangelist(FilePath));
+            Reload();
+            UpdateStatus();
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Solvitra.AssetManager.Interfaces
 {
     /// <summary>
@@ -37,6 +39,46 @@ namespace Solvitra.AssetManager.Interfaces
         /// Whether the workspace has the latest revision of everything at the path.
         /// </summary>
         bool HaveLatest(string path);
+
+        /// <summary>
+        /// Makes a pending changelist with the description and returns its number.
+        /// </summary>
+        int CreateChangelist(string description);
+
+        /// <summary>
+        /// Opens the file in the pending changelist: for edit, which makes it writable, or for add
+        /// when the store has no live revision of it.
+        /// </summary>
+        void CheckOut(string path, int changelist);
+
+        /// <summary>
+        /// The other workspaces that have the file open, as user@workspace.
+        /// </summary>
+        IList<string> GetOtherOpeners(string path);
+
+        /// <summary>
+        /// The number of the pending changelist the file is open in: 0 for the default changelist,
+        /// -1 when the file is not open.
+        /// </summary>
+        int GetChangelist(string path);
+
+        /// <summary>
+        /// The workspace's pending changelists: their descriptions by number.
+        /// </summary>
+        IDictionary<int, string> GetPendingChangelists();
+
+        /// <summary>
+        /// The local paths of the files open in the pending changelist.
+        /// </summary>
+        IList<string> GetOpenedFiles(int changelist);
+
+        void Submit(int changelist);
+
+        /// <summary>
+        /// Reverts the files open in the pending changelist, so that they are as the workspace had
+        /// them and read-only again, and deletes the changelist.
+        /// </summary>
+        void Revert(int changelist);
 
         void Disconnect();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using P4API;
 using rage;
@@ -85,6 +86,62 @@ namespace Solvitra.AssetManager.Perforce
         public bool HaveLatest(string path)
         {
             return !Run("sync", "-n", ToP4Path(path)).Any();
+        }
+
+        public int CreateChangelist(string description)
+        {
+            return Handler.Connection.CreatePendingChangelist(description).Number;
+        }
+
+        public void CheckOut(string path, int changelist)
+        {
+            Run(ExistsAsAsset(path) ? "edit" : "add", "-c", changelist.ToString(), path);
+        }
+
+        /// <summary>
+        /// Read from fstat's otherOpen0, otherOpen1, ... fields.
+        /// </summary>
+        public IList<string> GetOtherOpeners(string path)
+        {
+            P4Record record = Run("fstat", path).FirstOrDefault();
+            return null == record
+                       ? new List<string>()
+                       : record.Fields.Where(field => field.Key.StartsWith("otherOpen") && field.Key != "otherOpen").Select(field => field.Value).ToList();
+        }
+
+        public int GetChangelist(string path)
+        {
+            P4Record record = Run("fstat", path).FirstOrDefault();
+            string change;
+            if (null == record || !record.Fields.TryGetValue("change", out change))
+            {
+                return -1;
+            }
+            return change == "default" ? 0 : int.Parse(change);
+        }
+
+        public IDictionary<int, string> GetPendingChangelists()
+        {
+            return Run("changes", "-s", "pending", "-c", Handler.Connection.Client).ToDictionary(record => int.Parse(record.Fields["change"]),
+                                                                                                  record => record.Fields["desc"]);
+        }
+
+        public IList<string> GetOpenedFiles(int changelist)
+        {
+            string change = 0 == changelist ? "default" : changelist.ToString();
+            return Run("fstat", "//...").Where(record => record.Fields.ContainsKey("change") && record.Fields["change"] == change)
+                                        .Select(record => record.Fields["clientFile"]).ToList();
+        }
+
+        public void Submit(int changelist)
+        {
+            Run("submit", "-c", changelist.ToString());
+        }
+
+        public void Revert(int changelist)
+        {
+            Run("revert", "-c", changelist.ToString(), "//...");
+            Run("change", "-d", changelist.ToString());
         }
 
         public void Disconnect()
