@@ -15,6 +15,11 @@ namespace Rave.Utils
         private static string m_LogFilePath;
 
         /// <summary>
+        /// Raised with each line written to the log, on the thread that wrote it.
+        /// </summary>
+        public static event Action<string> LineWritten;
+
+        /// <summary>
         /// Starts a log file, named after the time Rave started, in the given folder. Until this
         /// is called nothing is logged.
         /// </summary>
@@ -41,6 +46,11 @@ namespace Rave.Utils
             lock (m_LogLock)
             {
                 File.AppendAllText(m_LogFilePath, line + Environment.NewLine);
+            }
+            Action<string> lineWritten = LineWritten;
+            if (null != lineWritten)
+            {
+                lineWritten(line);
             }
         }
 
