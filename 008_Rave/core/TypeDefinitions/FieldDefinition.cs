@@ -5,7 +5,8 @@ namespace Rave.TypeDefinitions
 {
     /// <summary>
     /// A Field element: name, type, and for a field of type ObjectRef (it names another object)
-    /// the metadata type of the object it names, when that differs from its own.
+    /// the metadata type of the object it names, when that differs from its own. A field of type
+    /// TemplateRef names a template of its own metadata type.
     /// </summary>
     public class FieldDefinition
     {
@@ -14,6 +15,7 @@ namespace Rave.TypeDefinitions
             Name = node.Attributes["name"].Value;
             XmlAttribute type = node.Attributes["type"];
             IsReference = null != type && string.Equals(type.Value, "ObjectRef", StringComparison.OrdinalIgnoreCase);
+            IsTemplateReference = null != type && string.Equals(type.Value, "TemplateRef", StringComparison.OrdinalIgnoreCase);
             XmlAttribute metadataType = node.Attributes["metadataType"];
             MetadataType = null == metadataType ? null : metadataType.Value;
         }
@@ -23,5 +25,7 @@ namespace Rave.TypeDefinitions
         public bool IsReference { get; private set; }
 
         public string MetadataType { get; private set; }
+
+        public bool IsTemplateReference { get; private set; }
     }
 }

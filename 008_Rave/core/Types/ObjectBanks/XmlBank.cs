@@ -147,6 +147,31 @@ namespace Rave.Types.ObjectBanks
             }
         }
 
+        /// <summary>
+        /// Takes an object out of the bank's document (the bank becomes dirty), its objects and its
+        /// lookup table.
+        /// </summary>
+        public void DeleteObject(IObjectInstance objectInstance)
+        {
+            objectInstance.Node.ParentNode.RemoveChild(objectInstance.Node);
+            m_Objects.Remove((ObjectInstance)objectInstance);
+            RaveInstance.ObjectLookupTables[new ObjectLookupId(Type, Episode)].Remove(objectInstance.Name);
+        }
+
+        /// <summary>
+        /// Takes a template and its objects out of the bank's document (the bank becomes dirty) and
+        /// its lists.
+        /// </summary>
+        public void DeleteTemplate(Template template)
+        {
+            template.Node.ParentNode.RemoveChild(template.Node);
+            m_Templates.Remove(template);
+            foreach (TemplateProxyObject proxyObject in template.ProxyObjects)
+            {
+                m_Objects.Remove(proxyObject);
+            }
+        }
+
         private void Load()
         {
             Dictionary<string, IObjectInstance> lookupTable = null;

@@ -83,6 +83,15 @@ namespace Rave.Types.ObjectBanks
             return null;
         }
 
+        /// <summary>
+        /// The loaded objects of the given metadata type, from every episode.
+        /// </summary>
+        public static IEnumerable<IObjectInstance> FindObjects(string type)
+        {
+            return RaveInstance.ObjectLookupTables.Where(lookupTable => string.Equals(lookupTable.Key.Type, type, StringComparison.OrdinalIgnoreCase))
+                               .SelectMany(lookupTable => lookupTable.Value.Values);
+        }
+
         public static void UpdateBanksStatus()
         {
             foreach (XmlBank bank in AllBanks(RaveInstance.AllBankManagers))

@@ -19,10 +19,18 @@ namespace Rave.Types.Objects
         public Template(XmlNode node, XmlBank bank)
         {
             m_Bank = bank;
+            Node = node;
             ProxyObjects = node.ChildNodes.OfType<XmlElement>().Select(child => new TemplateProxyObject(child, bank, this)).ToList();
         }
 
         public IList<TemplateProxyObject> ProxyObjects { get; private set; }
+
+        public XmlNode Node { get; private set; }
+
+        public string Name
+        {
+            get { return Node.Attributes["name"].Value; }
+        }
 
         public IXmlBank TemplateBank
         {
