@@ -109,7 +109,7 @@ namespace Tests.Rave
         }
 
         [Fact]
-        public void DeletesFromABankOnlyOnceItIsCheckedOut()
+        public void ABankIsCheckedOutAsAllowedAndDeletedFromOnlyOnceCheckedOut()
         {
             using (RaveSample sample = m_Depot.SubmittedSample())
             using (var form = new Form())
@@ -132,7 +132,19 @@ namespace Tests.Rave
                 }
                 Assert.False(bank.IsDirty);
 
+                // Another workspace has the bank open: only a multiple check-out is allowed.
+                string depotPath = RaveInstance.AssetManager.GetDepotPath(bank.FilePath);
+                m_Depot.P4("-c Other client -i", "Client:\tOther\nRoot:\t" + m_Depot.Folder + "/Other\nView:\n\t//depot/... //Other/...\n");
+                m_Depot.P4("-c Other sync " + depotPath);
+                m_Depot.P4("-c Other edit " + depotPath);
                 browser.FindObjectBank(bank);
+                using (var answer = new MessageBoxAnswer("OK"))
+                {
+                    Click(tree, "Check Out");
+                    Assert.Equal(new[] { "Error" }, answer.Captions);
+                }
+                Assert.True(new FileInfo(bank.FilePath).IsReadOnly);
+                browser.AllowMultiCheckout = true;
                 Click(tree, "Check Out");
                 Assert.False(new FileInfo(bank.FilePath).IsReadOnly);
                 Assert.Equal(Color.Blue, tree.SelectedNode.ForeColor);

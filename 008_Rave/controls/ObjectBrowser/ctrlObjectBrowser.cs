@@ -64,6 +64,10 @@ namespace Rave.ObjectBrowser
             get { return ((SoundNode)Tree.SelectedNode).ObjectInstance; }
         }
 
+        /// <summary>
+        /// Shows the bank manager's banks, which are all of the type, in their folders below the
+        /// data path (relative to the object folder).
+        /// </summary>
         public void Init(string type, string dataPath, XmlBankManager bankManager, ITypeDefinitions typeDefinitions)
         {
             Build(Configuration.ObjectXmlPath + dataPath, bankManager.Banks);
