@@ -166,8 +166,11 @@ namespace Tests.ToolClasses
         {
             using (AlienbrainProject project = new AlienbrainProject())
             {
-                // handle.exe is looked for in the ';'-separated PATH, as on Windows.
-                System.Environment.SetEnvironmentVariable("PATH", System.Environment.GetEnvironmentVariable("PATH") + ":;" + Stubs.Folder + "/handle/bin");
+                // handle.exe is looked for in the ';'-separated PATH, as on Windows, and its folder is
+                // lowercased there: run a copy from a lowercase folder, wherever the checkout is.
+                string handle = project.Temp.Write("handle/handle.exe", "");
+                File.Copy(Stubs.Folder + "/handle/bin/handle.exe", handle, true);
+                System.Environment.SetEnvironmentVariable("PATH", System.Environment.GetEnvironmentVariable("PATH") + ":;" + Path.GetDirectoryName(handle));
                 project.Label("art/sub/b.txt", "rel1");
                 rageStatus status;
                 rageNXN.CheckOutFile("Proj/art/sub/b.txt", "", false, out status);

@@ -4,11 +4,11 @@ using System.IO;
 namespace Tests.ToolClasses
 {
     /// <summary>
-    /// A fresh folder under the temp folder, removed again on Dispose.
+    /// A fresh folder under the temp folder, its name lowercase, removed again on Dispose.
     /// </summary>
     public sealed class TempFolder : IDisposable
     {
-        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rageTests_" + Guid.NewGuid().ToString("N"));
+        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ragetests_" + Guid.NewGuid().ToString("N"));
 
         public TempFolder()
         {
