@@ -251,6 +251,8 @@ namespace PerforceStandIn
         {
             public string Arg;
             public string DepotPattern;
+            // The client-syntax path, for one wider than a single view line (no DepotPattern).
+            public string ClientPattern;
             public string RevSpec = "";
         }
 
@@ -281,6 +283,7 @@ namespace PerforceStandIn
             }
             if (obClient != null && strPath.StartsWith("//" + obClient.Name + "/"))
             {
+                obSpec.ClientPattern = strPath;
                 strPath = MapView(obClient, strPath, false);
             }
             obSpec.DepotPattern = strPath;
@@ -293,18 +296,20 @@ namespace PerforceStandIn
         private List<string> Match(FileSpec obSpec)
         {
             List<string> astrPaths = new List<string>();
-            if (obSpec.DepotPattern == null)
+            if (obSpec.DepotPattern == null && obSpec.ClientPattern == null)
             {
                 return astrPaths;
             }
-            System.Text.RegularExpressions.Regex obPattern = Depot.Pattern(obSpec.DepotPattern, false);
+            System.Text.RegularExpressions.Regex obPattern = Depot.Pattern(obSpec.DepotPattern ?? obSpec.ClientPattern, false);
+            // A client path that no one view line maps is matched against each file's client path.
+            Predicate<string> obMatches = delegate(string p) { return obPattern.IsMatch((obSpec.DepotPattern != null ? p : MapView(CurrentClient(), p, true)) ?? ""); };
             foreach (DepotFile obFile in m_depot.Files)
             {
-                if (obPattern.IsMatch(obFile.Path)) astrPaths.Add(obFile.Path);
+                if (obMatches(obFile.Path)) astrPaths.Add(obFile.Path);
             }
             foreach (Opened obOpened in m_depot.OpenedFiles)
             {
-                if (obOpened.Client == m_strClient && obPattern.IsMatch(obOpened.Path) && !astrPaths.Contains(obOpened.Path)) astrPaths.Add(obOpened.Path);
+                if (obOpened.Client == m_strClient && obMatches(obOpened.Path) && !astrPaths.Contains(obOpened.Path)) astrPaths.Add(obOpened.Path);
             }
             astrPaths.Sort(string.CompareOrdinal);
             return astrPaths;
