@@ -1865,8 +1865,9 @@ namespace rageUsefulCSharpToolClasses
                 return;
             }
 
-            // Changelists are deleted in order, and the first failure stops the loop with its
-            // status.
+            // Changelists are deleted in order; one Perforce refuses to delete (it holds files) is
+            // left and the rest go on, the status of the first refusal being returned.
+            rageStatus obRefused = null;
             foreach (string strChangelist in astrChangelists)
             {
                 rageExecuteCommand obExecuteCommand = new rageExecuteCommand();
@@ -1884,12 +1885,13 @@ namespace rageUsefulCSharpToolClasses
 
                 obExecuteCommand.Execute(out obStatus);
 
-                if (!obStatus.Success())
+                if (!obStatus.Success() && obRefused == null)
                 {
-                    return;
+                    obRefused = obStatus;
                 }
 
             }
+            obStatus = obRefused ?? obStatus;
         }
 
         /// <summary>

@@ -205,15 +205,16 @@ namespace Tests.ToolClasses
             using (PerforceDepot depot = new PerforceDepot())
             {
                 rageStatus status;
-                ragePerforce.CheckOutFile(depot.Local("proj/a.txt"), "Keep.", out status);
-                ragePerforce.DeleteChangelist(status);
                 ragePerforce.CheckOutFile(depot.Local("proj/sub/b.txt"), "Empty soon.", out status);
+                ragePerforce.DeleteChangelist(status);
+                ragePerforce.CheckOutFile(depot.Local("proj/a.txt"), "Keep.", out status);
                 ragePerforce.RevertFile(depot.Local("proj/sub/b.txt"), false, out status);
                 Assert.Equal(new[] { "3", "2" }, ragePerforce.GetMyPendingChangeLists(out status));
 
+                // The refused change 3 is listed first; the empty change 2 after it goes all the same.
                 ragePerforce.DeleteEmptyPendingChangeLists(out status);
-                Assert.Contains("Change 2 has 1 open file(s) associated with it and can't be deleted.", status.ErrorString);
-                Assert.Equal(new[] { "2" }, ragePerforce.GetMyPendingChangeLists(out status));
+                Assert.Contains("Change 3 has 1 open file(s) associated with it and can't be deleted.", status.ErrorString);
+                Assert.Equal(new[] { "3" }, ragePerforce.GetMyPendingChangeLists(out status));
             }
         }
 
