@@ -2234,7 +2234,8 @@ namespace rageUsefulCSharpToolClasses
                             viewItem.PerforcePath = pair[0].ToLower().Trim();
                             viewItem.LocalPath = pair[1].ToLower().Trim();
 
-                            // The client prefix "//client/" is swapped for the lowercased Root.
+                            // The client prefix "//client/" is swapped for the lowercased Root and
+                            // one separator.
                             // When Root is null it is simply removed, leaving a path relative to
                             // the workspace. The Client line must already have been parsed for
                             // this to match.
@@ -2246,7 +2247,7 @@ namespace rageUsefulCSharpToolClasses
                             }
                             else
                             {
-                                viewItem.LocalPath = viewItem.LocalPath.Replace(clientTemplate, clientspec.Root.ToLower());
+                                viewItem.LocalPath = viewItem.LocalPath.Replace(clientTemplate, clientspec.Root.ToLower().TrimEnd('/', '\\') + "/");
                             }
 
                             // convert to slashes

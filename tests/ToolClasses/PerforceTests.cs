@@ -59,6 +59,7 @@ namespace Tests.ToolClasses
                 Assert.False(read.AllWriteOption);
                 Assert.Equal(ragePerforce.ragePerforceClientspec.LineEndType.Local, read.LineEnd);
                 Assert.Equal("//depot/proj/", read.Views[0].PerforcePath);
+                Assert.Equal((depot.Temp.Path + "/spec/p/").ToLower().Replace('/', '\\'), read.Views[0].LocalPath);
 
                 ragePerforce.CreateCompleteWorkSpace("//depot/", "pc1_all", "bob", "pc1", depot.Temp.Path + "/all");
                 Assert.Equal("pc1_all", ragePerforce.WorkspaceName);
