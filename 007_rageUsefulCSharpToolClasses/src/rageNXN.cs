@@ -382,7 +382,7 @@ namespace rageUsefulCSharpToolClasses
                 obNxNXMLParameter.set_ParamIn( "CheckOutPath", strLocalLocation );
             }
 			
-			obNxNXMLParameter.set_ParamIn( "GetLocal", bGetLocal ? "0" : "1" );
+			obNxNXMLParameter.set_ParamIn( "GetLocal", bGetLocal ? "1" : "0" );
 			obNxNXMLParameter.set_ParamIn( "ShowDialog", "0" );
 			obNxNXMLParameter.set_ParamIn( "ShowMainDialog", "0" );
 		

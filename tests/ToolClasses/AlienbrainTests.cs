@@ -102,7 +102,10 @@ namespace Tests.ToolClasses
                 rageNXN.CheckInFile("Proj/art/a.txt", "", "Again.", out status);
                 Assert.Equal("A problem occurred checking in Proj/art/a.txt", status.ErrorString);
 
+                File.SetAttributes(a, FileAttributes.Normal);
+                File.WriteAllText(a, "stale");
                 rageNXN.CheckOutFile("Proj/art/a.txt", a, true, out status);
+                Assert.Equal("a2", File.ReadAllText(a));
                 File.WriteAllText(a, "a3");
                 rageNXN.UndoCheckOutFile("Proj/art/a.txt", true, out status);
                 Assert.Equal("a3", File.ReadAllText(a));
