@@ -189,7 +189,7 @@ namespace MemTracker
 		{
 			List<ToolStripLocation> locations = new List<ToolStripLocation>();
 			locations.Add( new ToolStripLocation( m_fileToolStrip ) );
-			locations.Add( new ToolStripLocation( m_viewToolStrip, DockStyle.Top, new Point( 0, 1 ) ) );
+			locations.Add( new ToolStripLocation( m_viewToolStrip, DockStyle.Top, new Point( m_fileToolStrip.PreferredSize.Width, 0 ) ) );
 			if ( File.Exists( SettingsFilename ) )
 			{
 				foreach ( string line in File.ReadAllLines( SettingsFilename ) )
@@ -216,8 +216,8 @@ namespace MemTracker
 		}
 
 		/// <summary>
-		/// Docks each strip to its edge, one row or column each, in the order of their places
-		/// there: a strip docks further out the nearer its place lies to its edge.
+		/// Joins each strip to the tool-strip panel of its edge at its place there, in the order
+		/// of their places, so that no strip pushes aside one placed before it.
 		/// </summary>
 		void LayOutToolStrips( List<ToolStripLocation> locations )
 		{
@@ -225,9 +225,10 @@ namespace MemTracker
 			SuspendLayout();
 			List<ToolStrip> horizontal = new List<ToolStrip>();
 			List<ToolStrip> vertical = new List<ToolStrip>();
+			Dictionary<ToolStrip, DockStyle> docks = new Dictionary<ToolStrip, DockStyle>();
 			foreach ( ToolStripLocation location in locations )
 			{
-				location.Strip.Dock = location.Dock;
+				docks[location.Strip] = location.Dock;
 				location.Strip.Location = location.Location;
 				if ( location.Dock == DockStyle.Left || location.Dock == DockStyle.Right )
 					vertical.Add( location.Strip );
@@ -237,15 +238,13 @@ namespace MemTracker
 			horizontal.Sort( new ToolStripHorizontalSortComparer() );
 			vertical.Sort( new ToolStripVerticalSortComparer() );
 			horizontal.AddRange( vertical );
-			// Controls further back in the z-order dock further out.
 			foreach ( ToolStrip strip in horizontal )
 			{
-				if ( strip.Dock == DockStyle.Top || strip.Dock == DockStyle.Left )
-					strip.BringToFront();
-				else
-					strip.SendToBack();
+				ToolStripPanel panel = docks[strip] == DockStyle.Bottom ? m_toolStripContainer.BottomToolStripPanel
+					: docks[strip] == DockStyle.Left ? m_toolStripContainer.LeftToolStripPanel
+					: docks[strip] == DockStyle.Right ? m_toolStripContainer.RightToolStripPanel : m_toolStripContainer.TopToolStripPanel;
+				panel.Join( strip, strip.Location );
 			}
-			m_mainSplit.BringToFront();
 			ResumeLayout();
 		}
 
@@ -256,7 +255,7 @@ namespace MemTracker
 			lines.Add( new AllocationsTreeListControlSettings( m_allocations.Name, 0, m_allocations ).Serialize() );
 			foreach ( ToolStrip strip in new[] { m_fileToolStrip, m_viewToolStrip } )
 			{
-				ToolStripLocation location = new ToolStripLocation( strip, strip.Dock, strip.Location );
+				ToolStripLocation location = new ToolStripLocation( strip, strip.Parent.Dock, strip.Location );
 				lines.Add( string.Format( "ToolStrip;{0};{1};{2};{3}", location.Strip.Name, location.Dock, location.Location.X, location.Location.Y ) );
 			}
 			Directory.CreateDirectory( Path.GetDirectoryName( SettingsFilename ) );
@@ -324,9 +323,11 @@ namespace MemTracker
 			m_mainSplit = NewSplit( Orientation.Vertical, listsSplit, rightSplit );
 
 			ClientSize = new Size( 1200, 760 );
-			Controls.Add( m_mainSplit );
-			Controls.Add( m_fileToolStrip );
-			Controls.Add( m_viewToolStrip );
+			// LoadSettings joins the strips to the container's edge panels, where they can be dragged.
+			m_toolStripContainer = new ToolStripContainer();
+			m_toolStripContainer.Dock = DockStyle.Fill;
+			m_toolStripContainer.ContentPanel.Controls.Add( m_mainSplit );
+			Controls.Add( m_toolStripContainer );
 			Text = "MemTracker";
 			m_mainSplit.SplitterDistance = 360;
 			rightSplit.SplitterDistance = 560;
@@ -360,6 +361,7 @@ namespace MemTracker
 		TrackerComponent m_tracker;
 		TrackingStreamReader m_reader;
 		SplitContainer m_mainSplit;
+		ToolStripContainer m_toolStripContainer;
 		ToolStrip m_fileToolStrip;
 		ToolStrip m_viewToolStrip;
 		ToolStripItem m_saveAllButton;
