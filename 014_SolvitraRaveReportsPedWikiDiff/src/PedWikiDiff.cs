@@ -68,11 +68,6 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
         /// <returns></returns>
         public bool Init(XmlNode settings)
         {
-            // The sets are created once here and never cleared, so a second Generate Report adds
-            // to the names from earlier runs.
-            pedsInWiki = new HashSet<string>();
-            pedsInGame = new HashSet<string>();
-
             foreach (XmlNode node in settings)
             {
                 switch (node.Name)
@@ -111,6 +106,8 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
         /// <param name="browsers"></param>
         public void DisplayResults(IWaveBrowser waveBrowser, Dictionary<string, IObjectBrowser> browsers)
         {
+            pedsInWiki = new HashSet<string>();
+            pedsInGame = new HashSet<string>();
             LoadPedWikiData();
             LoadPedGameData();
             DisplayResults();

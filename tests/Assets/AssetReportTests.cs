@@ -40,6 +40,18 @@ namespace Tests.Assets
             return Regex.Matches(section, "<li>(.*?)</li>").Cast<Match>().Select(match => match.Groups[1].Value).ToArray();
         }
 
+        /// <summary>
+        /// Runs the loaded plug-in again, as a second Generate Report does (the plug-in stays loaded
+        /// between runs of the Reports menu), and returns its report.
+        /// </summary>
+        private static string RunAgain(string name)
+        {
+            RaveInstance.PluginManager.ReportPlugins.Single(plugin => plugin.GetName() == name)
+                .DisplayResults(null, new Dictionary<string, IObjectBrowser>());
+            Application.OpenForms.OfType<frmReport>().Single().Close();
+            return System.IO.File.ReadAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name + "_report.html")).Replace("\r\n", "\n");
+        }
+
         [Fact]
         public void CutsceneWavesFlagsWavesWithoutWavExtensionOrChannelSuffix()
         {
@@ -59,11 +71,7 @@ namespace Tests.Assets
             Assert.Equal(new[] { "//depot/Anims/Custom/HELLO_01.anim" }, Items(report, "<h2>Out of Date Custom Anim Files</h2>"));
             Assert.Empty(Items(report, "<h2>General Errors</h2>"));
 
-            // The plug-in stays loaded between runs of the Reports menu.
-            RaveInstance.PluginManager.ReportPlugins.Single(plugin => plugin.GetName() == "LipsyncOldAnims")
-                .DisplayResults(null, new Dictionary<string, IObjectBrowser>());
-            Application.OpenForms.OfType<frmReport>().Single().Close();
-            Assert.Equal(report, System.IO.File.ReadAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LipsyncOldAnims_report.html")).Replace("\r\n", "\n"));
+            Assert.Equal(report, RunAgain("LipsyncOldAnims"));
         }
 
         [Fact]
@@ -90,6 +98,13 @@ namespace Tests.Assets
             Assert.Contains("<li>Peds in Game: 4</li>", report);
             Assert.Equal(new[] { "s_m_y_cop_01" }, Items(report, "<h2>Peds in Game but not in Wiki</h2>"));
             Assert.Equal(new[] { "u_m_y_retired_01" }, Items(report, "<h2>Peds in Wiki but not in Game</h2>"));
+
+            // A second run reads the page anew: the peds of the first run are gone.
+            string wiki = System.IO.Path.Combine(m_Depot.Folder, "Wiki", "Peds.html");
+            System.IO.File.WriteAllText(wiki, System.IO.File.ReadAllText(wiki).Replace("U_M_Y_Retired_01", "S_M_Y_Cop_01"));
+            report = RunAgain("PedWikiDiff");
+            Assert.Empty(Items(report, "<h2>Peds in Game but not in Wiki</h2>"));
+            Assert.Empty(Items(report, "<h2>Peds in Wiki but not in Game</h2>"));
         }
 
         [Fact]
