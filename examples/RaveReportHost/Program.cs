@@ -26,8 +26,17 @@ namespace RaveReportHost
             }
 
             ErrorManager.Init(Configuration.LogDirectoryPath);
-            if (!ProjectLoading.LoadProject(Path.GetFullPath(args[0])))
+            try
             {
+                if (!ProjectLoading.LoadProject(Path.GetFullPath(args[0])))
+                {
+                    return 1;
+                }
+            }
+            catch (Exception e)
+            {
+                // As Rave's start-up: the error is logged and shown, and the host ends.
+                ErrorManager.HandleError(e);
                 return 1;
             }
 
