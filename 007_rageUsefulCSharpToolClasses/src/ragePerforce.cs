@@ -1865,8 +1865,9 @@ namespace rageUsefulCSharpToolClasses
                 return;
             }
 
-            // Changelists are deleted in order, and the first failure stops the loop with its
-            // status.
+            // Changelists are deleted in order; one Perforce refuses to delete (it holds files) is
+            // left and the rest go on, the status of the first refusal being returned.
+            rageStatus obRefused = null;
             foreach (string strChangelist in astrChangelists)
             {
                 rageExecuteCommand obExecuteCommand = new rageExecuteCommand();
@@ -1884,12 +1885,13 @@ namespace rageUsefulCSharpToolClasses
 
                 obExecuteCommand.Execute(out obStatus);
 
-                if (!obStatus.Success())
+                if (!obStatus.Success() && obRefused == null)
                 {
-                    return;
+                    obRefused = obStatus;
                 }
 
             }
+            obStatus = obRefused ?? obStatus;
         }
 
         /// <summary>
@@ -2232,7 +2234,8 @@ namespace rageUsefulCSharpToolClasses
                             viewItem.PerforcePath = pair[0].ToLower().Trim();
                             viewItem.LocalPath = pair[1].ToLower().Trim();
 
-                            // The client prefix "//client/" is swapped for the lowercased Root.
+                            // The client prefix "//client/" is swapped for the lowercased Root and
+                            // one separator.
                             // When Root is null it is simply removed, leaving a path relative to
                             // the workspace. The Client line must already have been parsed for
                             // this to match.
@@ -2244,7 +2247,7 @@ namespace rageUsefulCSharpToolClasses
                             }
                             else
                             {
-                                viewItem.LocalPath = viewItem.LocalPath.Replace(clientTemplate, clientspec.Root.ToLower());
+                                viewItem.LocalPath = viewItem.LocalPath.Replace(clientTemplate, clientspec.Root.ToLower().TrimEnd('/', '\\') + "/");
                             }
 
                             // convert to slashes

@@ -102,7 +102,10 @@ namespace Tests.ToolClasses
                 rageNXN.CheckInFile("Proj/art/a.txt", "", "Again.", out status);
                 Assert.Equal("A problem occurred checking in Proj/art/a.txt", status.ErrorString);
 
+                File.SetAttributes(a, FileAttributes.Normal);
+                File.WriteAllText(a, "stale");
                 rageNXN.CheckOutFile("Proj/art/a.txt", a, true, out status);
+                Assert.Equal("a2", File.ReadAllText(a));
                 File.WriteAllText(a, "a3");
                 rageNXN.UndoCheckOutFile("Proj/art/a.txt", true, out status);
                 Assert.Equal("a3", File.ReadAllText(a));
@@ -166,8 +169,11 @@ namespace Tests.ToolClasses
         {
             using (AlienbrainProject project = new AlienbrainProject())
             {
-                // handle.exe is looked for in the ';'-separated PATH, as on Windows.
-                System.Environment.SetEnvironmentVariable("PATH", System.Environment.GetEnvironmentVariable("PATH") + ":;" + Stubs.Folder + "/handle/bin");
+                // handle.exe is looked for in the ';'-separated PATH, as on Windows, and its folder is
+                // lowercased there: run a copy from a lowercase folder, wherever the checkout is.
+                string handle = project.Temp.Write("handle/handle.exe", "");
+                File.Copy(Stubs.Folder + "/handle/bin/handle.exe", handle, true);
+                System.Environment.SetEnvironmentVariable("PATH", System.Environment.GetEnvironmentVariable("PATH") + ":;" + Path.GetDirectoryName(handle));
                 project.Label("art/sub/b.txt", "rel1");
                 rageStatus status;
                 rageNXN.CheckOutFile("Proj/art/sub/b.txt", "", false, out status);

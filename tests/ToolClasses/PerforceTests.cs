@@ -59,6 +59,7 @@ namespace Tests.ToolClasses
                 Assert.False(read.AllWriteOption);
                 Assert.Equal(ragePerforce.ragePerforceClientspec.LineEndType.Local, read.LineEnd);
                 Assert.Equal("//depot/proj/", read.Views[0].PerforcePath);
+                Assert.Equal((depot.Temp.Path + "/spec/p/").ToLower().Replace('/', '\\'), read.Views[0].LocalPath);
 
                 ragePerforce.CreateCompleteWorkSpace("//depot/", "pc1_all", "bob", "pc1", depot.Temp.Path + "/all");
                 Assert.Equal("pc1_all", ragePerforce.WorkspaceName);
@@ -205,15 +206,16 @@ namespace Tests.ToolClasses
             using (PerforceDepot depot = new PerforceDepot())
             {
                 rageStatus status;
-                ragePerforce.CheckOutFile(depot.Local("proj/a.txt"), "Keep.", out status);
-                ragePerforce.DeleteChangelist(status);
                 ragePerforce.CheckOutFile(depot.Local("proj/sub/b.txt"), "Empty soon.", out status);
+                ragePerforce.DeleteChangelist(status);
+                ragePerforce.CheckOutFile(depot.Local("proj/a.txt"), "Keep.", out status);
                 ragePerforce.RevertFile(depot.Local("proj/sub/b.txt"), false, out status);
                 Assert.Equal(new[] { "3", "2" }, ragePerforce.GetMyPendingChangeLists(out status));
 
+                // The refused change 3 is listed first; the empty change 2 after it goes all the same.
                 ragePerforce.DeleteEmptyPendingChangeLists(out status);
-                Assert.Contains("Change 2 has 1 open file(s) associated with it and can't be deleted.", status.ErrorString);
-                Assert.Equal(new[] { "2" }, ragePerforce.GetMyPendingChangeLists(out status));
+                Assert.Contains("Change 3 has 1 open file(s) associated with it and can't be deleted.", status.ErrorString);
+                Assert.Equal(new[] { "3" }, ragePerforce.GetMyPendingChangeLists(out status));
             }
         }
 

@@ -4,7 +4,7 @@ using System.IO;
 namespace Tests.ToolClasses
 {
     /// <summary>
-    /// A fresh folder under the temp folder, removed again on Dispose.
+    /// A fresh folder under the temp folder, its name lowercase, removed again on Dispose.
     /// </summary>
     public sealed class TempFolder : IDisposable
     {
@@ -19,7 +19,7 @@ namespace Tests.ToolClasses
         /// </summary>
         public TempFolder(string parent)
         {
-            Path = System.IO.Path.Combine(parent, "rageTests_" + Guid.NewGuid().ToString("N"));
+            Path = System.IO.Path.Combine(parent, "ragetests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
         }
 
