@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Controls;
 using Rave.Controls.Forms.WaveBrowser;
 
 namespace Rave.WaveBrowser.Infrastructure.Interfaces
@@ -24,7 +23,12 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
 
         void LoadWaveLists(bool changelistUpdate);
 
-        void InitMainMenu(MenuItem waveBrowserMenu, MenuItem buildMenu);
+        /// <summary>
+        /// Fills the main window's Wave Browser and Build menus, WPF MenuItems. They are passed as
+        /// objects so that a wave browser loads where WPF is absent (Mono resolves the signatures
+        /// of a class's virtual methods when it loads the class).
+        /// </summary>
+        void InitMainMenu(object waveBrowserMenu, object buildMenu);
 
         /// <summary>
         /// False when the browser must stay open.
