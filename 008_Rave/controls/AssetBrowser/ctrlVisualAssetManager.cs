@@ -28,7 +28,7 @@ namespace Rave.AssetBrowser
             menu.Items.Add("Revert", null, (sender, e) => EndChangelist(false));
             menu.Opening += (sender, e) => e.Cancel = null == m_Tree.SelectedNode;
             m_Tree.ContextMenuStrip = menu;
-            m_Tree.NodeMouseClick += (sender, e) => m_Tree.SelectedNode = e.Node;
+            m_Tree.MouseDown += (sender, e) => m_Tree.SelectedNode = m_Tree.GetNodeAt(e.Location) ?? m_Tree.SelectedNode;
             m_Tree.AfterSelect += Tree_AfterSelect;
             var toolStrip = new ToolStrip();
             toolStrip.Items.Add("Refresh", null, (sender, e) => Refresh_Click());

@@ -39,7 +39,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             menu.Items.AddRange(new ToolStripItem[] { m_AddWaves, m_RemoveWave, m_Audition, m_FindObjects });
             menu.Opening += Menu_Opening;
             m_Tree.ContextMenuStrip = menu;
-            m_Tree.NodeMouseClick += (sender, e) => m_Tree.SelectedNode = e.Node;
+            m_Tree.MouseDown += (sender, e) => m_Tree.SelectedNode = m_Tree.GetNodeAt(e.Location) ?? m_Tree.SelectedNode;
             Controls.Add(m_Tree);
         }
 
