@@ -20,9 +20,9 @@ namespace Tests.Rave
                 sample.Load();
 
                 var sounds = RaveInstance.ObjectLookupTables[new ObjectLookupId("SOUNDS", "BASE")];
-                Assert.Equal(14, sounds.Count);
+                Assert.Equal(18, sounds.Count);
                 Assert.Equal("Synths", ((XmlBank)sounds["turbo_synth"].Bank).Name);
-                Assert.Equal(new[] { "Collisions", "ScriptSounds", "Synths" }, RaveInstance.AllBankManagers["SOUNDS"].Banks.Select(b => b.Name));
+                Assert.Equal(new[] { "Collisions", "Doors", "ScriptSounds", "Synths" }, RaveInstance.AllBankManagers["SOUNDS"].Banks.Select(b => b.Name));
                 Assert.NotNull(RaveInstance.AllBankManagers["SOUNDS"].FindObjectBankByName("SYNTHS"));
 
                 var glass = RaveInstance.ObjectLookupTables[new ObjectLookupId("GAMEOBJECTS", "BASE")]["GLASS"];

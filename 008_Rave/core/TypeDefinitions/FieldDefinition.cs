@@ -5,7 +5,9 @@ namespace Rave.TypeDefinitions
 {
     /// <summary>
     /// A Field element: name, type, and for a field of type ObjectRef (it names another object)
-    /// the metadata type of the object it names, when that differs from its own.
+    /// or TemplateRef (it names a template) the metadata type of the object or template it
+    /// names, when that differs from its own. A WaveRef field names a wave as "BANK/WAVE" (the
+    /// bank's path, then the wave's name after the last '/'), a WaveBankRef field a wave bank.
     /// </summary>
     public class FieldDefinition
     {
@@ -13,12 +15,18 @@ namespace Rave.TypeDefinitions
         {
             Name = node.Attributes["name"].Value;
             XmlAttribute type = node.Attributes["type"];
+            Type = null == type ? null : type.Value;
             IsReference = null != type && string.Equals(type.Value, "ObjectRef", StringComparison.OrdinalIgnoreCase);
             XmlAttribute metadataType = node.Attributes["metadataType"];
             MetadataType = null == metadataType ? null : metadataType.Value;
         }
 
         public string Name { get; private set; }
+
+        /// <summary>
+        /// The type attribute, e.g. string, yesno, ObjectRef, TemplateRef, WaveRef, WaveBankRef.
+        /// </summary>
+        public string Type { get; private set; }
 
         public bool IsReference { get; private set; }
 

@@ -14,14 +14,21 @@ namespace Rave.TypeDefinitions
         public TypeDefinition(XmlNode node)
         {
             Name = node.Attributes["name"].Value;
+            Fields = new List<FieldDefinition>();
             foreach (XmlNode fieldNode in node.SelectNodes("Field"))
             {
                 var field = new FieldDefinition(fieldNode);
                 m_Fields[field.Name] = field;
+                Fields.Add(field);
             }
         }
 
         public string Name { get; private set; }
+
+        /// <summary>
+        /// The fields in the order they are defined.
+        /// </summary>
+        public IList<FieldDefinition> Fields { get; private set; }
 
         public FieldDefinition FindField(string name)
         {

@@ -50,6 +50,11 @@ namespace Rave.TypeDefinitions
             m_TypeDefinitions = typeDefinitions;
         }
 
+        public IEnumerable<TypeDefinition> Definitions
+        {
+            get { return m_TypeDefinitions.Values; }
+        }
+
         public TypeDefinition FindTypeDefinition(string typeName)
         {
             TypeDefinition typeDefinition;

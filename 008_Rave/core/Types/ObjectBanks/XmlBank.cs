@@ -147,6 +147,29 @@ namespace Rave.Types.ObjectBanks
             }
         }
 
+        /// <summary>
+        /// Adds an object element, made by this bank's document, to the end of the document, to
+        /// the bank's objects and to the lookup table of its type and episode.
+        /// </summary>
+        public IObjectInstance AddObject(XmlElement node)
+        {
+            Document.DocumentElement.AppendChild(node);
+            var objectInstance = new ObjectInstance(node, this);
+            m_Objects.Add(objectInstance);
+            RaveInstance.ObjectLookupTables[new ObjectLookupId(Type, Episode)].Add(objectInstance.Name, objectInstance);
+            return objectInstance;
+        }
+
+        /// <summary>
+        /// Takes one of the bank's objects out of its document, its objects and its lookup table.
+        /// </summary>
+        public void RemoveObject(IObjectInstance objectInstance)
+        {
+            objectInstance.Node.ParentNode.RemoveChild(objectInstance.Node);
+            m_Objects.Remove((ObjectInstance)objectInstance);
+            RaveInstance.ObjectLookupTables[new ObjectLookupId(Type, Episode)].Remove(objectInstance.Name);
+        }
+
         private void Load()
         {
             Dictionary<string, IObjectInstance> lookupTable = null;

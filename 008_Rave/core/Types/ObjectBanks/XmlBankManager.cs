@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using Rave.Instance;
 using Rave.Metadata.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
+using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 
 namespace Rave.Types.ObjectBanks
 {
@@ -81,6 +83,22 @@ namespace Rave.Types.ObjectBanks
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The template of the given metadata type whose Template element has the given name
+        /// (ignoring case); null if none.
+        /// </summary>
+        public static ITemplate FindTemplate(string type, string name)
+        {
+            XmlBankManager templateManager;
+            if (!RaveInstance.AllBankManagers.TryGetValue(type.ToUpper() + "_TEMPLATE", out templateManager))
+            {
+                return null;
+            }
+            return templateManager.m_Banks.SelectMany(bank => bank.Templates)
+                                  .FirstOrDefault(template => null != template.Parent
+                                                              && string.Equals(((XmlElement)template.Parent.Node.ParentNode).GetAttribute("name"), name, StringComparison.OrdinalIgnoreCase));
         }
 
         public static void UpdateBanksStatus()

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Rave.TypeDefinitions.Infrastructure.Interfaces
 {
     /// <summary>
@@ -6,5 +8,7 @@ namespace Rave.TypeDefinitions.Infrastructure.Interfaces
     public interface ITypeDefinitions
     {
         TypeDefinition FindTypeDefinition(string typeName);
+
+        IEnumerable<TypeDefinition> Definitions { get; }
     }
 }
