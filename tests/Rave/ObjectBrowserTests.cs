@@ -65,7 +65,7 @@ namespace Tests.Rave
                 browser.OnSoundSelect += selected.Add;
                 TreeView tree = browser.GetTreeView();
 
-                Assert.Equal(new[] { "Collisions", "SCRIPT_TRIGGERED", "Synths" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
+                Assert.Equal(new[] { "Collisions", "Doors", "SCRIPT_TRIGGERED", "Synths" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
                 TreeNode scriptSounds = ctrlObjectBrowser.FindTreeNode(tree, "script_triggered").Nodes.Cast<TreeNode>().Single();
                 Assert.Equal(new[] { "SoundSet", "SimpleSound" }, scriptSounds.Nodes.Cast<SoundNode>().Select(node => node.ObjectInstance.TypeName));
 
@@ -94,7 +94,8 @@ namespace Tests.Rave
                 browser.FindObject(glass);
 
                 Click(tree, "Copy");
-                Assert.Same(glass, TypeUtils.ObjectClipboard);
+                Assert.Equal(glass.Node.OuterXml, TypeUtils.ObjectClipboard.Node.OuterXml);
+                Assert.NotSame(glass.Node.OwnerDocument, TypeUtils.ObjectClipboard.Node.OwnerDocument);
                 foreach (bool canAudition in new[] { false, true })
                 {
                     browser.CanAudition = canAudition;

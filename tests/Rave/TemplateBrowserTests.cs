@@ -40,7 +40,8 @@ namespace Tests.Rave
 
                 tree.ContextMenuStrip.Show(tree, Point.Empty);
                 var users = (ToolStripMenuItem)tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Find Objects Using It");
-                users.DropDownItems[0].PerformClick();
+                Assert.Equal(new[] { "DOOR_SLAM", "METAL_SCRAPE" }, users.DropDownItems.Cast<ToolStripItem>().Select(item => item.Text));
+                users.DropDownItems[1].PerformClick();
                 tree.ContextMenuStrip.Close();
                 Assert.Equal(new[] { "METAL_SCRAPE" }, found.Select(objectInstance => objectInstance.Name));
             }

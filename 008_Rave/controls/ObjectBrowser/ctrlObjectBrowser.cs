@@ -28,7 +28,7 @@ namespace Rave.ObjectBrowser
         {
             m_Audition = AddMenuItem("Audition", () => Raise(AuditionSound, SelectedObject));
             m_StopAudition = AddMenuItem("Stop Audition", () => Raise(StopSoundAudition, SelectedObject));
-            m_Copy = AddMenuItem("Copy", () => TypeUtils.ObjectClipboard = SelectedObject);
+            m_Copy = AddMenuItem("Copy", () => TypeUtils.ObjectClipboard = SelectedObject.Copy());
             m_Delete = AddMenuItem("Delete", () =>
                                                  {
                                                      IObjectInstance objectInstance = SelectedObject;

@@ -148,6 +148,19 @@ namespace Rave.Types.ObjectBanks
         }
 
         /// <summary>
+        /// Adds an object element, made by this bank's document, to the end of the document, to
+        /// the bank's objects and to the lookup table of its type and episode.
+        /// </summary>
+        public IObjectInstance AddObject(XmlElement node)
+        {
+            Document.DocumentElement.AppendChild(node);
+            var objectInstance = new ObjectInstance(node, this);
+            m_Objects.Add(objectInstance);
+            RaveInstance.ObjectLookupTables[new ObjectLookupId(Type, Episode)].Add(objectInstance.Name, objectInstance);
+            return objectInstance;
+        }
+
+        /// <summary>
         /// Takes an object out of the bank's document (the bank becomes dirty), its objects and its
         /// lookup table.
         /// </summary>

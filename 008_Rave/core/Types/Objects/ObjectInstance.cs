@@ -50,6 +50,13 @@ namespace Rave.Types.Objects
             get { return m_References; }
         }
 
+        public IObjectInstance Copy()
+        {
+            var document = new XmlDocument();
+            document.AppendChild(document.ImportNode(Node, true));
+            return new ObjectInstance(document.DocumentElement, m_Bank);
+        }
+
         /// <summary>
         /// Finds the fields that the object's type definition marks as references, and the objects
         /// they name among the loaded objects of the field's metadata type (the object's own type

@@ -27,5 +27,11 @@ namespace Rave.Types.Infrastructure.Interfaces.Objects
         IObjectBank Bank { get; }
 
         IEnumerable<ObjectRef> References { get; }
+
+        /// <summary>
+        /// A copy of the object whose node lies in a document of its own, so that changing the
+        /// copy leaves the bank as it is.
+        /// </summary>
+        IObjectInstance Copy();
     }
 }
