@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Rave.BuildManager;
+using Rave.BuildManager.Infrastructure.Enums;
+using Rave.BuildManager.Popups;
+using Rave.Utils;
+using Tests.ToolClasses;
+using Xunit;
+
+namespace Tests.Rave
+{
+    [Collection("Rave")]
+    public class BuildManagerTests : IDisposable
+    {
+        /// <summary>
+        /// Runs the thread's messages until done, for at most half a minute.
+        /// </summary>
+        internal static void PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// The sample's copy, loaded, with the metadata compiler stand-in and the build server on
+        /// the given port.
+        /// </summary>
+        private static RaveSample LoadSample(int serverPort)
+        {
+            var sample = new RaveSample();
+            XDocument settings = XDocument.Load(sample.SettingsPath);
+            settings.Root.Element("MetadataSettings").Element("MetadataCompilerPath").Value = Path.Combine(Stubs.Folder, "MetadataCompiler", "bin", "MetadataCompiler.exe");
+            settings.Root.Element("BuildServer").Element("ServerPort").Value = serverPort.ToString();
+            settings.Save(sample.SettingsPath);
+            sample.Load();
+            return sample;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The finished build window with the title given; its output and its result.
+        /// </summary>
+        private static string[] FinishedBuild(string title)
+        {
+            Func<frmBuildOutput> window = () => Application.OpenForms.OfType<frmBuildOutput>().SingleOrDefault(w => w.Text.StartsWith(title) && !w.Text.EndsWith("building"));
+            PumpUntil(() => null != window());
+            return new[] { window().Text, window().Controls.OfType<TextBox>().Single().Text.Replace("\r\n", "\n"), window().Controls.OfType<Label>().Single().Text };
+        }
+
+        /// <summary>
+        /// Builds the sample's build set and gives onFinished's result.
+        /// </summary>
+        private static bool BuildSet(string platform)
+        {
+            bool? succeeded = null;
+            new BuildManager(null).Build(Configuration.BuildSets.Single(), platform, result => succeeded = result);
+            PumpUntil(() => succeeded.HasValue);
+            return succeeded.Value;
+        }
+
+        public void Dispose()
+        {
+            frmBuildOutput.CloseAllBuildWindows();
+            Assert.Empty(Application.OpenForms.OfType<frmBuildOutput>());
+        }
+
+        [Fact]
+        public void MetadataBuildsSaveTheBanksThenCompileTheTypesDefinitionsOrBanks()
+        {
+            using (var sample = LoadSample(FreePort()))
+            {
+                int saved = 0;
+                var manager = new BuildManager(null);
+                manager.SaveAllBanks += () => saved++;
+                manager.Build(MetadataBuildType.Code, Configuration.MetadataTypes[0]);
+                manager.Build(MetadataBuildType.Data, Configuration.MetadataTypes[0]);
+
+                Assert.Equal(2, saved);
+                Assert.Equal("SOUNDS code build - succeeded", FinishedBuild("SOUNDS code")[0]);
+                Assert.Equal(new[] { "SimpleSound", "MultitrackSound", "ModularSynthSound", "SoundSet", "ModularSynth" },
+                             File.ReadAllLines(Path.Combine(sample.Folder, "Code", "SOUNDS.h")));
+                string[] data = FinishedBuild("SOUNDS data");
+                Assert.Equal("SOUNDS data build - succeeded", data[0]);
+                Assert.Contains("Compiling the data of SOUNDS for PC", data[1]);
+                Assert.Equal(new[] { "Collisions", "ScriptSounds", "Synths" },
+                             File.ReadAllLines(Path.Combine(sample.Folder, "BUILD", "PC", "SOUNDS.dat")).OrderBy(bank => bank));
+            }
+        }
+
+        [Fact]
+        public void ABuildSetsJobGoesToTheBuildServerAndItsAnswerShows()
+        {
+            int port = FreePort();
+            var server = Process.Start(new ProcessStartInfo(Path.Combine(Stubs.Folder, "BuildServer", "bin", "BuildServer.exe"), port.ToString())
+                                           { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                Assert.Equal("Listening for jobs on port " + port, server.StandardOutput.ReadLine());
+                using (LoadSample(port))
+                {
+                    Assert.True(BuildSet("All Platforms"));
+                    string[] build = FinishedBuild("Audio build for All Platforms");
+                    Assert.Equal("Audio build for All Platforms - succeeded", build[0]);
+                    Assert.Equal("Job Audio for All Platforms\nBuilding Metadata SOUNDS\nBuilt Metadata SOUNDS\n"
+                                 + "Building Metadata GAMEOBJECTS\nBuilt Metadata GAMEOBJECTS\n", build[1]);
+                }
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+
+        [Fact]
+        public void ABuildWhoseServerIsNotListeningIsReportedAsFailed()
+        {
+            using (LoadSample(FreePort()))
+            {
+                Assert.False(BuildSet("PC"));
+                string[] build = FinishedBuild("Audio build for PC");
+                Assert.Equal("Audio build for PC - failed", build[0]);
+                Assert.StartsWith("The build server 127.0.0.1:", build[2]);
+                Assert.Contains("cannot be reached", build[2]);
+            }
+        }
+    }
+}
