@@ -19,25 +19,17 @@ namespace Tests.Rave
     public class BuildManagerTests : IDisposable
     {
         /// <summary>
-        /// Runs the thread's messages until done, for at most half a minute.
+        /// Made in each test, since xunit sets its own context after the constructor.
         /// </summary>
-        internal static void PumpUntil(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-            Assert.True(done());
-        }
+        private UiThreadContext m_Ui;
 
         /// <summary>
-        /// The sample's copy, loaded, with the metadata compiler stand-in and the build server on
-        /// the given port.
+        /// On a UI thread, the sample's copy, loaded, with the metadata compiler stand-in and the
+        /// build server on the given port.
         /// </summary>
-        private static RaveSample LoadSample(int serverPort)
+        private RaveSample LoadSample(int serverPort)
         {
+            m_Ui = new UiThreadContext();
             var sample = new RaveSample();
             XDocument settings = XDocument.Load(sample.SettingsPath);
             settings.Root.Element("MetadataSettings").Element("MetadataCompilerPath").Value = Path.Combine(Stubs.Folder, "MetadataCompiler", "bin", "MetadataCompiler.exe");
@@ -59,27 +51,28 @@ namespace Tests.Rave
         /// <summary>
         /// The finished build window with the title given; its output and its result.
         /// </summary>
-        private static string[] FinishedBuild(string title)
+        private string[] FinishedBuild(string title)
         {
             Func<frmBuildOutput> window = () => Application.OpenForms.OfType<frmBuildOutput>().SingleOrDefault(w => w.Text.StartsWith(title) && !w.Text.EndsWith("building"));
-            PumpUntil(() => null != window());
+            m_Ui.RunUntil(() => null != window());
             return new[] { window().Text, window().Controls.OfType<TextBox>().Single().Text.Replace("\r\n", "\n"), window().Controls.OfType<Label>().Single().Text };
         }
 
         /// <summary>
         /// Builds the sample's build set and gives onFinished's result.
         /// </summary>
-        private static bool BuildSet(string platform)
+        private bool BuildSet(string platform)
         {
             bool? succeeded = null;
             new BuildManager(null).Build(Configuration.BuildSets.Single(), platform, result => succeeded = result);
-            PumpUntil(() => succeeded.HasValue);
+            m_Ui.RunUntil(() => succeeded.HasValue);
             return succeeded.Value;
         }
 
         public void Dispose()
         {
             frmBuildOutput.CloseAllBuildWindows();
+            m_Ui.Dispose();
             Assert.Empty(Application.OpenForms.OfType<frmBuildOutput>());
         }
 

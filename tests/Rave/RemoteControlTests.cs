@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
-using System.Windows.Forms;
 using rage.ToolLib;
 using Rave.RemoteControl;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -21,11 +20,10 @@ namespace Tests.Rave
         [Fact]
         public void TheGameGetsRavesCommandsAndItsViewRequestRaisesTheLoadedObjectOnRavesThread()
         {
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var remoteControl = new RemoteControl();
             try
             {
+                using (var ui = new UiThreadContext())
                 using (var sample = new RaveSample())
                 {
                     sample.Load();
@@ -43,7 +41,7 @@ namespace Tests.Rave
                         var reader = new StreamReader(game.GetStream());
                         var writer = new StreamWriter(game.GetStream()) { NewLine = "\n", AutoFlush = true };
                         writer.WriteLine("VIEW_OBJECT " + Key("SOUNDS") + " " + Key("DOOR_SOUNDS"));
-                        BuildManagerTests.PumpUntil(() => null != viewed);
+                        ui.RunUntil(() => null != viewed);
                         Assert.Equal("DOOR_SOUNDS", viewed.Name);
                         Assert.Equal("SoundSet", viewed.TypeName);
                         Assert.Equal(Thread.CurrentThread.ManagedThreadId, viewThread);
@@ -68,7 +66,6 @@ namespace Tests.Rave
             finally
             {
                 remoteControl.Shutdown();
-                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
     }

@@ -20,19 +20,23 @@ namespace Rave.BuildManager
     /// <summary>
     /// Runs the project's builds, each shown in a build window of its own: metadata builds through
     /// the metadata compiler, build sets on the build server. A build runs on a worker thread; its
-    /// output, its result and what follows it come back to the thread that asked for it. A build
+    /// output, its result and what follows it come back to the UI thread. A build
     /// that cannot run is reported in its window, not thrown.
     /// </summary>
     public class BuildManager : IBuildManager
     {
         private readonly IWaveBrowser m_WaveBrowser;
+        private readonly SynchronizationContext m_Context;
 
         /// <summary>
-        /// The wave browser's wave lists are reloaded after a build of waves.
+        /// Made on the UI thread, whose context the builds come back to (taken here, as Mono's
+        /// Windows Forms puts its own context in place when a window is made). The wave browser's
+        /// wave lists are reloaded after a build of waves.
         /// </summary>
         public BuildManager(IWaveBrowser waveBrowser)
         {
             m_WaveBrowser = waveBrowser;
+            m_Context = SynchronizationContext.Current;
         }
 
         public event Action SaveAllBanks;
@@ -46,30 +50,27 @@ namespace Rave.BuildManager
         {
             OnSaveAllBanks();
 
-            // The files are taken here, where the banks belong; the paths are resolved by the
-            // build, which reports a missing one.
+            // The files are taken here, where the banks belong; the build resolves the paths and
+            // reports a missing one.
             string type = metadataType.Type;
-            List<string> files;
-            Func<string> options;
-            if (buildType == MetadataBuildType.Code)
-            {
-                files = metadataType.ObjectDefinitions.Select(definition => Configuration.ObjectXmlPath + definition.DefinitionsFile).ToList();
-                options = () => "-code -type " + type + " -output " + Quote(ProjectPath(metadataType.CodePath, "CodePath of " + type));
-            }
-            else
-            {
-                XmlBankManager bankManager;
-                files = RaveInstance.AllBankManagers.TryGetValue(type, out bankManager)
-                            ? bankManager.Banks.Select(bank => bank.FilePath).ToList()
-                            : new List<string>();
-                audProjectSettings settings = Configuration.ProjectSettings;
-                options = () => "-data -type " + type + " -platform " + settings.GetPlatformTag() + " -output "
-                                + Quote(ProjectPath(settings.ResolvePath(settings.GetBuildOutputPath()), "BuildOutput of " + settings.GetPlatformTag()));
-            }
-
+            bool code = buildType == MetadataBuildType.Code;
+            XmlBankManager bankManager;
+            List<string> files = code
+                                     ? metadataType.ObjectDefinitions.Select(definition => Configuration.ObjectXmlPath + definition.DefinitionsFile).ToList()
+                                     : RaveInstance.AllBankManagers.TryGetValue(type, out bankManager)
+                                           ? bankManager.Banks.Select(bank => bank.FilePath).ToList()
+                                           : new List<string>();
+            audProjectSettings settings = Configuration.ProjectSettings;
             Run(type + " " + buildType.ToString().ToLower() + " build",
-                output => RunCompiler(ProjectPath(Configuration.MetadataCompilerPath, "MetadataCompilerPath"),
-                                      options() + string.Concat(files.Select(file => " " + Quote(file))), output),
+                output =>
+                    {
+                        string arguments = code
+                                               ? "-code -type " + type + " -output " + Quote(ProjectPath(metadataType.CodePath, "CodePath of " + type))
+                                               : "-data -type " + type + " -platform " + settings.GetPlatformTag() + " -output "
+                                                 + Quote(ProjectPath(settings.ResolvePath(settings.GetBuildOutputPath()), "BuildOutput"));
+                        return RunCompiler(ProjectPath(Configuration.MetadataCompilerPath, "MetadataCompilerPath"),
+                                           arguments + string.Concat(files.Select(file => " " + Quote(file))), output);
+                    },
                 null);
         }
 
@@ -121,12 +122,12 @@ namespace Rave.BuildManager
         /// add an output line and returns null when it succeeded, else why it failed; the window
         /// shows the result, then finished (when not null) is called with it.
         /// </summary>
-        private static void Run(string title, Func<Action<string>, string> build, Action<bool> finished)
+        private void Run(string title, Func<Action<string>, string> build, Action<bool> finished)
         {
             var window = new frmBuildOutput(title);
             window.Show(RaveInstance.ActiveWindow);
-            // Made after the window, so that a thread with no context has Windows Forms' one.
-            SynchronizationContext context = SynchronizationContext.Current;
+            // A thread that had no context has Windows Forms' one once the window is made.
+            SynchronizationContext context = m_Context ?? SynchronizationContext.Current;
             ErrorManager.WriteToLog("Info", "Starting the " + title);
 
             new Thread(() =>
