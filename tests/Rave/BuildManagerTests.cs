@@ -64,7 +64,7 @@ namespace Tests.Rave
         private bool BuildSet(string platform)
         {
             bool? succeeded = null;
-            new BuildManager(null).Build(Configuration.BuildSets.Single(), platform, result => succeeded = result);
+            new BuildManager(null).Build(Configuration.BuildSets.Single(buildSet => buildSet.Name == "Audio"), platform, result => succeeded = result);
             m_Ui.RunUntil(() => succeeded.HasValue);
             return succeeded.Value;
         }
@@ -89,12 +89,12 @@ namespace Tests.Rave
 
                 Assert.Equal(2, saved);
                 Assert.Equal("SOUNDS code build - succeeded", FinishedBuild("SOUNDS code")[0]);
-                Assert.Equal(new[] { "SimpleSound", "MultitrackSound", "ModularSynthSound", "SoundSet", "ModularSynth" },
+                Assert.Equal(new[] { "SimpleSound", "MultitrackSound", "ModularSynthSound", "SoundSet", "ModularSynth", "WaveSound", "BankLoadSound", "TemplateSound" },
                              File.ReadAllLines(Path.Combine(sample.Folder, "Code", "SOUNDS.h")));
                 string[] data = FinishedBuild("SOUNDS data");
                 Assert.Equal("SOUNDS data build - succeeded", data[0]);
                 Assert.Contains("Compiling the data of SOUNDS for PC", data[1]);
-                Assert.Equal(new[] { "Collisions", "ScriptSounds", "Synths" },
+                Assert.Equal(new[] { "Collisions", "Doors", "ScriptSounds", "Synths" },
                              File.ReadAllLines(Path.Combine(sample.Folder, "BUILD", "PC", "SOUNDS.dat")).OrderBy(bank => bank));
             }
         }
