@@ -71,7 +71,7 @@ namespace AvalonDock
             manager.Register(this);
             object inner = Content;
             Content = null;
-            var window = new Window { Title = Title, Content = inner, Width = 400, Height = 300, Owner = Window.GetWindow(manager) };
+            var window = new Window { Title = Title, Content = inner, Width = 400, Height = 300 };
             window.Closed += delegate
                                  {
                                      window.Content = null;
@@ -87,6 +87,22 @@ namespace AvalonDock
                                  };
             m_FloatingWindow = window;
             m_DockWhenClosed = dockWhenClosed;
+            // A window can only be owned by one that has been shown, so a content floated while
+            // the manager's window is being made shows once that window has loaded.
+            Window owner = Window.GetWindow(manager);
+            if (null != owner && !owner.IsLoaded)
+            {
+                owner.Loaded += delegate { ShowOwned(window, owner); };
+            }
+            else
+            {
+                ShowOwned(window, owner);
+            }
+        }
+
+        private static void ShowOwned(Window window, Window owner)
+        {
+            window.Owner = owner;
             window.Show();
         }
 
