@@ -27,7 +27,7 @@ namespace Tests.Rave
         /// </summary>
         private static string WriteList(RaveSample sample, params string[] projects)
         {
-            string path = Path.Combine(sample.Folder, "ProjectList.xml");
+            string path = Path.Combine(sample.Folder, "Projects.xml");
             var list = new audProjectList(path);
             for (int index = 0; index < projects.Length; index += 2)
             {
