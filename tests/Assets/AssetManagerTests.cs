@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Rave.Instance;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Rave.Types.ObjectBanks;
+using Rave.Utils;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Main;
@@ -76,6 +78,41 @@ namespace Tests.Assets
         }
 
         [Fact]
+        public void GetLatestTakesARelativeSettingsPathFromTheSettingsFilesFolder()
+        {
+            using (RaveSample sample = m_Depot.SubmittedSample())
+            {
+                sample.Load();
+                string packs = Path.Combine(sample.Folder, "Build/PC/BuildInfo/Packs.xml");
+                string depotFile = m_AssetManager.GetDepotPath(packs);
+                string other = Path.Combine(m_Depot.Folder, "Other") + depotFile.Substring("//depot".Length);
+                m_Depot.P4("client -i", "Client: Other\nOwner: rave\nRoot: " + Path.Combine(m_Depot.Folder, "Other") + "\nView:\n\t//depot/... //Other/...\n", "Other");
+                m_Depot.P4("sync " + depotFile, "", "Other");
+                m_Depot.P4("edit " + depotFile, "", "Other");
+                File.WriteAllText(other, "<PackList />");
+                string created = m_Depot.P4("change -i", "Change: new\nDescription:\n\tNew packs\nFiles:\n\t//depot/...\n", "Other");
+                m_Depot.P4("submit -c " + created.Split(' ')[1], "", "Other");
+
+                // As App gets the latest build info at start-up.
+                m_AssetManager.GetLatest(Configuration.PlatformSettings.Single().BuildInfo, false);
+
+                Assert.Equal("<PackList />", File.ReadAllText(packs));
+            }
+        }
+
+        [Fact]
+        public void ReconnectThrowsWhenTheServerCannotBeReached()
+        {
+            using (var sample = new RaveSample())
+            {
+                File.WriteAllText(sample.SettingsPath, File.ReadAllText(sample.SettingsPath).Replace("/tmp/RaveSample/Depot", "nohost:1666"));
+                sample.Load();
+
+                Assert.Throws<Exception>(() => m_AssetManager.Reconnect());
+            }
+        }
+
+        [Fact]
         public void GetLatestForceErrorsWritesOverALocalChangeThatGetLatestKeeps()
         {
             string wave = LocalPath("Audio/Waves/Speech/HELLO_01.wav");
@@ -129,9 +166,19 @@ namespace Tests.Assets
                 Assert.Empty(RaveInstance.CheckedOutBanks);
                 Assert.Equal(6, synths.Document.DocumentElement.ChildNodes.Count);
 
+                // File > Save / Check In Project: every checked-out bank is checked in, the
+                // changed ones saved first.
+                IXmlBank doors = RaveInstance.AllBankManagers["SOUNDS"].FindObjectBankByName("Doors");
                 synths.CheckOut(false);
+                doors.CheckOut(false);
                 synths.Document.DocumentElement.RemoveAll();
-                synths.CheckIn();
+                using (var answer = new MessageBoxAnswer("Yes"))
+                {
+                    Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers, false));
+                    Assert.Equal(new[] { "Check In Banks" }, answer.Captions);
+                }
+                Assert.False(synths.IsDirty);
+                Assert.True(new FileInfo(synths.FilePath).IsReadOnly);
                 Assert.Empty(RaveInstance.CheckedOutBanks);
                 Assert.Contains("headRev 2", m_Depot.P4("fstat " + synths.FilePath));
             }

@@ -95,7 +95,7 @@ namespace Tests.Rave
                 Assert.Equal("SOUNDS data build - succeeded", data[0]);
                 Assert.Contains("Compiling the data of SOUNDS for PC", data[1]);
                 Assert.Equal(new[] { "Collisions", "Doors", "ScriptSounds", "Synths" },
-                             File.ReadAllLines(Path.Combine(sample.Folder, "BUILD", "PC", "SOUNDS.dat")).OrderBy(bank => bank));
+                             File.ReadAllLines(Path.Combine(sample.Folder, "Build", "PC", "SOUNDS.dat")).OrderBy(bank => bank));
             }
         }
 

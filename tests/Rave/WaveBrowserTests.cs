@@ -117,6 +117,32 @@ namespace Tests.Rave
         }
 
         [Fact]
+        public void ABanksMenuOpensWithAddWavesAndAWavesMenuFindsTheObjectsNamingIt()
+        {
+            using (var sample = new RaveSample())
+            using (ctrlWaveBrowser browser = Start(sample))
+            {
+                TreeView tree = Tree(browser);
+                TreeNode doors = tree.Nodes["SFX_SCRIPT"].Nodes["DOORS"];
+                tree.SelectedNode = doors;
+                tree.ContextMenuStrip.Show(tree, Point.Empty);
+                Assert.True(tree.ContextMenuStrip.Visible);
+                Assert.True(tree.ContextMenuStrip.Items[0].Available);
+                tree.ContextMenuStrip.Close();
+
+                foreach (string wave in new[] { "DOOR_SLAM_01.WAV", "DOOR_CREAK_01.WAV" })
+                {
+                    tree.SelectedNode = doors.Nodes[wave];
+                    tree.ContextMenuStrip.Show(tree, Point.Empty);
+                    var users = (ToolStripMenuItem)tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Find Objects Using This Wave");
+                    Assert.Equal(wave == "DOOR_SLAM_01.WAV" ? "SOUNDS: DOOR_OPEN_HANDLE" : "SOUNDS: DOOR_CREAK",
+                                 users.DropDownItems.Cast<ToolStripItem>().Single().Text);
+                    tree.ContextMenuStrip.Close();
+                }
+            }
+        }
+
+        [Fact]
         public void SelectNodeSelectsABankOrAWaveAndTellsOfAMissingOne()
         {
             using (var sample = new RaveSample())

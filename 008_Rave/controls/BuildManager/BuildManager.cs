@@ -232,7 +232,7 @@ namespace Rave.BuildManager
             {
                 throw new InvalidOperationException("The project settings give no " + setting);
             }
-            return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Configuration.ProjectSettings.Path)), path);
+            return Configuration.ProjectPath(path);
         }
 
         private static string Quote(string argument)

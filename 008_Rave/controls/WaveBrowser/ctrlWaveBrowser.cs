@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using AvalonDock;
 using rage;
 using Rave.Controls.Forms;
 using Rave.Controls.Forms.WaveBrowser;
@@ -49,6 +50,23 @@ namespace Rave.WaveBrowser.WaveBrowser
         public event Action<string> GetLatest;
 
         /// <summary>
+        /// The browser's dockable content, titled "Wave Browser" and named "WaveBrowser".
+        /// </summary>
+        public new DockableContent Content
+        {
+            get
+            {
+                DockableContent content = base.Content;
+                if (string.IsNullOrEmpty(content.Title))
+                {
+                    content.Title = "Wave Browser";
+                    content.Name = "WaveBrowser";
+                }
+                return content;
+            }
+        }
+
+        /// <summary>
         /// The wave slot of each bank (pack\bank) that a slot holds, as BuildSlotRefs read them.
         /// </summary>
         internal static IDictionary<string, string> BankSlots
@@ -61,7 +79,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         /// </summary>
         internal string WaveInputFolder
         {
-            get { return Path.GetFullPath(ProjectPath(Configuration.ProjectSettings.GetWaveInputPath(), null)).TrimEnd('/', '\\') + Path.DirectorySeparatorChar; }
+            get { return Path.GetFullPath(Configuration.ProjectPath(Configuration.ProjectSettings.GetWaveInputPath())).TrimEnd('/', '\\') + Path.DirectorySeparatorChar; }
         }
 
         private PendingWaveList CurrentPendingList
@@ -82,7 +100,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             {
                 return;
             }
-            string path = ProjectPath(setting, Configuration.ProjectSettings.GetPlatformTag());
+            string path = Configuration.ProjectPath(Regex.Replace(setting, "{platform}", Configuration.ProjectSettings.GetPlatformTag(), RegexOptions.IgnoreCase));
             if (!File.Exists(path))
             {
                 ErrorManager.WriteToLog("Warning", "No wave slot settings at " + path);
@@ -300,22 +318,12 @@ namespace Rave.WaveBrowser.WaveBrowser
         /// </summary>
         private static string BuildInfoFolder(PlatformSetting platform)
         {
-            return ProjectPath(platform.BuildInfo, platform.PlatformTag).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+            return Configuration.ProjectPath(platform.BuildInfo).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
         }
 
         private static string PendingListPath(PlatformSetting platform)
         {
             return Path.Combine(BuildInfoFolder(platform), PendingListFileName);
-        }
-
-        /// <summary>
-        /// A path of the settings, taken from the settings file's folder when relative, with
-        /// {platform} (any case) replaced by the platform tag.
-        /// </summary>
-        private static string ProjectPath(string path, string platformTag)
-        {
-            return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Configuration.ProjectSettings.Path)),
-                                Regex.Replace(path, "{platform}", platformTag ?? string.Empty, RegexOptions.IgnoreCase));
         }
     }
 }

@@ -167,13 +167,14 @@ namespace Rave.WaveBrowser.WaveBrowser
         private void Menu_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
             WaveNode wave = m_Tree.SelectedNode as WaveNode;
-            m_AddWaves.Visible = m_Tree.SelectedNode is BankNode;
+            bool isBank = m_Tree.SelectedNode is BankNode;
+            m_AddWaves.Visible = isBank;
             m_RemoveWave.Visible = m_Audition.Visible = m_FindObjects.Visible = null != wave;
-            e.Cancel = !m_AddWaves.Visible && null == wave;
+            e.Cancel = !isBank && null == wave;
             if (null != wave)
             {
                 m_FindObjects.DropDownItems.Clear();
-                foreach (IObjectInstance user in UsersOf(wave.WaveName))
+                foreach (IObjectInstance user in UsersOf(wave))
                 {
                     IObjectInstance found = user;
                     m_FindObjects.DropDownItems.Add(user.Type + ": " + user.Name, null, (s, a) => FindObject?.Invoke(found));
@@ -184,13 +185,16 @@ namespace Rave.WaveBrowser.WaveBrowser
 
         /// <summary>
         /// The loaded objects that use the wave: those with a field holding its name without its
-        /// extension.
+        /// extension, or naming its bank and wave as a WaveRef does (pack/bank/wave, either
+        /// separator).
         /// </summary>
-        private static IEnumerable<IObjectInstance> UsersOf(string wave)
+        private static IEnumerable<IObjectInstance> UsersOf(WaveNode wave)
         {
-            string name = Path.GetFileNameWithoutExtension(wave);
+            string name = Path.GetFileNameWithoutExtension(wave.WaveName);
+            string waveRef = wave.Bank.Path.Replace('\\', '/') + "/" + wave.WaveName;
             return RaveInstance.ObjectLookupTables.Values.SelectMany(objects => objects.Values)
-                               .Where(user => user.Node.ChildNodes.OfType<XmlElement>().Any(field => string.Equals(field.InnerText, name, StringComparison.OrdinalIgnoreCase)));
+                               .Where(user => user.Node.ChildNodes.OfType<XmlElement>().Any(field => string.Equals(field.InnerText, name, StringComparison.OrdinalIgnoreCase)
+                                                                                                    || string.Equals(field.InnerText.Replace('\\', '/'), waveRef, StringComparison.OrdinalIgnoreCase)));
         }
 
         private void AddWaves(BankNode bank)

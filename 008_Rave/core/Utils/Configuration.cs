@@ -83,6 +83,14 @@ namespace Rave.Utils
             get { return ProjectSettings.GetRavePlugins(); }
         }
 
+        /// <summary>
+        /// A path of the settings, taken from the settings file's folder when relative.
+        /// </summary>
+        public static string ProjectPath(string path)
+        {
+            return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ProjectSettings.Path)), path);
+        }
+
         public static void InitProject(audProjectEntry project)
         {
             m_Project = project;
@@ -104,8 +112,7 @@ namespace Rave.Utils
                 return false;
             }
 
-            string objectXmlPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ProjectSettings.Path)),
-                                                ProjectSettings.GetSoundXmlPath());
+            string objectXmlPath = ProjectPath(ProjectSettings.GetSoundXmlPath());
             if (!objectXmlPath.EndsWith("/") && !objectXmlPath.EndsWith("\\"))
             {
                 objectXmlPath += Path.DirectorySeparatorChar;

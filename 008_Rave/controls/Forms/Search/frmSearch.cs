@@ -34,7 +34,7 @@ namespace Rave.Controls.Forms.Search
             var find = new Button { Name = "Find", Text = "Find", Dock = DockStyle.Right };
             find.Click += (sender, e) => Find();
             AcceptButton = find;
-            var searchPanel = new Panel { Dock = DockStyle.Top, Height = m_SearchText.PreferredHeight };
+            var searchPanel = new Panel { Dock = DockStyle.Top, Height = find.Height };
             searchPanel.Controls.Add(m_SearchText);
             searchPanel.Controls.Add(find);
 

@@ -54,6 +54,17 @@ namespace Rave.Types.ObjectBanks
 
         public bool IsDirty { get; private set; }
 
+        public bool IsCheckedOut
+        {
+            get
+            {
+                lock (RaveInstance.CheckedOutBanks)
+                {
+                    return RaveInstance.CheckedOutBanks.Contains(this);
+                }
+            }
+        }
+
         public IEnumerable<IObjectInstance> Objects
         {
             get { return m_Objects; }

@@ -143,21 +143,22 @@ namespace Rave.Types.ObjectBanks
         }
 
         /// <summary>
-        /// Asks whether to save the changed banks, and saves them on Yes. When exiting the user
-        /// may also cancel, and false is returned. True when nothing is changed.
+        /// Lists the checked-out banks, changed or not, and on Yes saves the changed ones and
+        /// checks them all in. When exiting the user may also cancel, and false is returned. True
+        /// when no bank is checked out.
         /// </summary>
         public static bool PromptOnExit(IDictionary<string, XmlBankManager> bankManagers, bool isExiting)
         {
-            List<XmlBank> dirtyBanks = AllBanks(bankManagers).Where(bank => bank.IsDirty).ToList();
-            if (!dirtyBanks.Any())
+            List<XmlBank> checkedOutBanks = AllBanks(bankManagers).Where(bank => bank.IsCheckedOut).ToList();
+            if (!checkedOutBanks.Any())
             {
                 return true;
             }
 
             DialogResult result = MessageBox.Show(RaveInstance.ActiveWindow,
-                                                  "Save changes to " + dirtyBanks.Count + " bank(s)?" + Environment.NewLine + Environment.NewLine
-                                                  + string.Join(Environment.NewLine, dirtyBanks.Select(bank => bank.Name)),
-                                                  "Save Banks",
+                                                  "Save and check in " + checkedOutBanks.Count + " checked-out bank(s)?" + Environment.NewLine + Environment.NewLine
+                                                  + string.Join(Environment.NewLine, checkedOutBanks.Select(bank => bank.Name + (bank.IsDirty ? " (changed)" : string.Empty))),
+                                                  "Check In Banks",
                                                   isExiting ? MessageBoxButtons.YesNoCancel : MessageBoxButtons.YesNo,
                                                   MessageBoxIcon.Question);
             if (result == DialogResult.Cancel)
@@ -166,7 +167,7 @@ namespace Rave.Types.ObjectBanks
             }
             if (result == DialogResult.Yes)
             {
-                SaveAllBanks(bankManagers);
+                checkedOutBanks.ForEach(bank => bank.CheckIn());
             }
             return true;
         }

@@ -158,6 +158,8 @@ namespace Solvitra.AssetManager.Perforce
                                                   Client = settings.GetBuildAssetClient(),
                                                   User = settings.GetBuildAssetUser()
                                               };
+            // One request, so that a server that cannot be reached throws here.
+            Where(Configuration.ObjectXmlPath, "path");
         }
 
         private P4RunCmdRequest Request(string command, params string[] args)
@@ -187,10 +189,12 @@ namespace Solvitra.AssetManager.Perforce
         }
 
         /// <summary>
-        /// A folder path, ending in a separator, becomes the Perforce path of all files below it.
+        /// A relative path is taken from the settings file's folder; a folder path, ending in a
+        /// separator, becomes the Perforce path of all files below it.
         /// </summary>
         private static string ToP4Path(string path)
         {
+            path = Configuration.ProjectPath(path);
             return path.EndsWith("/") || path.EndsWith("\\") ? path.TrimEnd('/', '\\') + "/..." : path;
         }
     }

@@ -13,6 +13,11 @@ namespace Rave.Types.Infrastructure.Interfaces.ObjectBanks
 
         bool IsDirty { get; }
 
+        /// <summary>
+        /// Whether the bank is among RaveInstance.CheckedOutBanks.
+        /// </summary>
+        bool IsCheckedOut { get; }
+
         bool Save();
 
         void Reload();
