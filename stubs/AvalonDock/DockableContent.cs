@@ -3,15 +3,11 @@
 namespace AvalonDock
 {
     /// <summary>
-    /// A side of the docking manager: Left and Top mean its first pane, Right and Bottom its last.
+    /// A side of the docking manager: Left means its first pane.
     /// </summary>
     public enum AnchorStyle
     {
-        None,
-        Left,
-        Top,
-        Right,
-        Bottom
+        Left
     }
 
     public class DockableContent : ManagedContent
@@ -25,11 +21,11 @@ namespace AvalonDock
         }
 
         /// <summary>
-        /// Shows the content in a floating window; a dockable window docks again when closed.
+        /// Shows the content in a floating window, which docks again when closed.
         /// </summary>
         public void ShowAsFloatingWindow(DockingManager manager, bool dockableWindow)
         {
-            Float(manager, dockableWindow);
+            Float(manager);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace AvalonDock
                 switch ((string)element.Attribute("State"))
                 {
                     case "Floating":
-                        content.Float(this, true);
+                        content.Float(this);
                         Window window = content.FloatingWindow;
                         window.Left = (double)element.Attribute("Left");
                         window.Top = (double)element.Attribute("Top");
@@ -100,12 +100,11 @@ namespace AvalonDock
         }
 
         /// <summary>
-        /// The pane at a side: the first pane for Left, Top and None, the last for Right and Bottom.
+        /// The pane at a side: the first pane for Left.
         /// </summary>
         internal DockablePane PaneAt(AnchorStyle anchor)
         {
-            List<DockablePane> panes = Panes();
-            return anchor == AnchorStyle.Right || anchor == AnchorStyle.Bottom ? panes.Last() : panes.First();
+            return Panes().First();
         }
 
         /// <summary>

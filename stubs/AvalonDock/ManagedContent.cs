@@ -9,7 +9,6 @@ namespace AvalonDock
     public class ManagedContent : TabItem
     {
         private Window m_FloatingWindow;
-        private bool m_DockWhenClosed;
 
         public string Title
         {
@@ -46,7 +45,7 @@ namespace AvalonDock
             }
             else
             {
-                DockInto(manager.PaneAt(AnchorStyle.None));
+                DockInto(manager.PaneAt(AnchorStyle.Left));
             }
         }
 
@@ -62,10 +61,9 @@ namespace AvalonDock
 
         /// <summary>
         /// Moves what the content holds into a window of its own, owned by the manager's window.
-        /// When the window is closed the content comes back: docked into the manager's first pane
-        /// when dockWhenClosed is set, else hidden.
+        /// When the window is closed the content comes back, docked into the manager's first pane.
         /// </summary>
-        internal void Float(DockingManager manager, bool dockWhenClosed)
+        internal void Float(DockingManager manager)
         {
             Hide();
             manager.Register(this);
@@ -73,20 +71,16 @@ namespace AvalonDock
             Content = null;
             var window = new Window { Title = Title, Content = inner, Width = 400, Height = 300 };
             window.Closed += delegate
-                                 {
-                                     window.Content = null;
-                                     Content = inner;
-                                     if (m_FloatingWindow == window)
-                                     {
-                                         m_FloatingWindow = null;
-                                         if (m_DockWhenClosed)
-                                         {
-                                             DockInto(manager.PaneAt(AnchorStyle.None));
-                                         }
-                                     }
-                                 };
+                {
+                    window.Content = null;
+                    Content = inner;
+                    if (m_FloatingWindow == window)
+                    {
+                        m_FloatingWindow = null;
+                        DockInto(manager.PaneAt(AnchorStyle.Left));
+                    }
+                };
             m_FloatingWindow = window;
-            m_DockWhenClosed = dockWhenClosed;
             // A window can only be owned by one that has been shown, so a content floated while
             // the manager's window is being made shows once that window has loaded.
             Window owner = Window.GetWindow(manager);

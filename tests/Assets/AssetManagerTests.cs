@@ -86,12 +86,12 @@ namespace Tests.Assets
                 string packs = Path.Combine(sample.Folder, "Build/PC/BuildInfo/Packs.xml");
                 string depotFile = m_AssetManager.GetDepotPath(packs);
                 string other = Path.Combine(m_Depot.Folder, "Other") + depotFile.Substring("//depot".Length);
-                m_Depot.P4("client -i", "Client: Other\nOwner: rave\nRoot: " + Path.Combine(m_Depot.Folder, "Other") + "\nView:\n\t//depot/... //Other/...\n", "Other");
-                m_Depot.P4("sync " + depotFile, "", "Other");
-                m_Depot.P4("edit " + depotFile, "", "Other");
+                m_Depot.P4("-c Other client -i", "Client:\tOther\nRoot:\t" + m_Depot.Folder + "/Other\nView:\n\t//depot/... //Other/...\n");
+                m_Depot.P4("-c Other sync " + depotFile);
+                m_Depot.P4("-c Other edit " + depotFile);
                 File.WriteAllText(other, "<PackList />");
-                string created = m_Depot.P4("change -i", "Change: new\nDescription:\n\tNew packs\nFiles:\n\t//depot/...\n", "Other");
-                m_Depot.P4("submit -c " + created.Split(' ')[1], "", "Other");
+                string created = m_Depot.P4("-c Other change -i", "Change: new\nDescription:\n\tNew packs\nFiles:\n\t//depot/...\n");
+                m_Depot.P4("-c Other submit -c " + created.Split(' ')[1]);
 
                 // As App gets the latest build info at start-up.
                 m_AssetManager.GetLatest(Configuration.PlatformSettings.Single().BuildInfo, false);

@@ -58,12 +58,12 @@ namespace Tests.Assets
         }
 
         /// <summary>
-        /// Runs p4 as the sample's user in the sample's workspace (or the one given), with the
-        /// input given on its standard input, and returns what it printed.
+        /// Runs p4 as the sample's user in the sample's workspace, with the input given on its
+        /// standard input, and returns what it printed.
         /// </summary>
-        public string P4(string arguments, string input = "", string workspace = "RaveSample")
+        public string P4(string arguments, string input = "")
         {
-            return Run("p4", "-p " + Path.Combine(Folder, "Depot") + " -c " + workspace + " -u rave " + arguments, input);
+            return Run("p4", "-p " + Path.Combine(Folder, "Depot") + " -c RaveSample -u rave " + arguments, input);
         }
 
         private static string Run(string program, string arguments, string input = "")

@@ -18,14 +18,14 @@ namespace Tests.Rave
         {
             var queue = new Queue<Action<Form>>(steps);
             m_Timer.Tick += (sender, e) =>
-            {
-                List<Form> forms = Application.OpenForms.Cast<Form>().Where(form => !form.InvokeRequired).ToList();
-                Form dialog = forms.LastOrDefault(form => form.Modal);
-                if (queue.Count > 0 && null != dialog && !forms.Any(form => form.GetType().FullName.Contains("MessageBox")))
                 {
-                    queue.Dequeue()(dialog);
-                }
-            };
+                    List<Form> forms = Application.OpenForms.Cast<Form>().Where(form => !form.InvokeRequired).ToList();
+                    Form dialog = forms.LastOrDefault(form => form.Modal);
+                    if (queue.Count > 0 && null != dialog && !forms.Any(form => form.GetType().FullName.Contains("MessageBox")))
+                    {
+                        queue.Dequeue()(dialog);
+                    }
+                };
             m_Timer.Start();
         }
 

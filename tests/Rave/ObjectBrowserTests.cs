@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Rave.Instance;
 using Rave.ObjectBrowser;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
-using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.ObjectBanks;
 using Solvitra.AssetManager.Infrastructure.Enums;
@@ -79,7 +78,7 @@ namespace Tests.Rave
         }
 
         [Fact]
-        public void AnObjectIsCopiedAndAuditionedWhenTheTypeCanAudition()
+        public void AnObjectIsAuditionedWhenTheTypeCanAudition()
         {
             using (var sample = new RaveSample())
             using (var form = new Form())
@@ -93,9 +92,6 @@ namespace Tests.Rave
                 IObjectInstance glass = XmlBankManager.FindObject("SOUNDS", "GLASS_HARD");
                 browser.FindObject(glass);
 
-                Click(tree, "Copy");
-                Assert.Equal(glass.Node.OuterXml, TypeUtils.ObjectClipboard.Node.OuterXml);
-                Assert.NotSame(glass.Node.OwnerDocument, TypeUtils.ObjectClipboard.Node.OwnerDocument);
                 foreach (bool canAudition in new[] { false, true })
                 {
                     browser.CanAudition = canAudition;

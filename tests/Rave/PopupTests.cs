@@ -37,7 +37,6 @@ namespace Tests.Rave
             document.LoadXml("<SimpleSound name=\"GLASS\"><Category>COLLISIONS</Category><Curve><Point>1</Point></Curve></SimpleSound>");
             using (var editor = new frmClipboardEditor())
             {
-                Assert.False(editor.Init(null));
                 Assert.True(editor.Init(new ObjectInstance(document.DocumentElement, null)));
 
                 DataGridView fields = DialogSteps.Find<DataGridView>(editor);

@@ -81,17 +81,17 @@ namespace Tests.Rave
         {
             Captions = new List<string>();
             m_Timer.Tick += (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToList())
                 {
-                    Button button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", string.Empty) == buttonText);
-                    if (null != button)
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToList())
                     {
-                        Captions.Add(form.Text);
-                        button.PerformClick();
+                        Button button = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", string.Empty) == buttonText);
+                        if (null != button)
+                        {
+                            Captions.Add(form.Text);
+                            button.PerformClick();
+                        }
                     }
-                }
-            };
+                };
             m_Timer.Start();
         }
 

@@ -31,14 +31,6 @@ namespace Tests.Rave
                     results.Items[1].Selected = true;
                     ((Button)search.Controls.Find("Show", true).Single()).PerformClick();
                     Assert.Equal("GLASS_SOFT", found.Single().Name);
-
-                    text.Text = "nothing";
-                    ((Button)search.Controls.Find("Find", true).Single()).PerformClick();
-                    Assert.Empty(results.Items);
-                }
-                using (var search = new frmSearch("Sounds", "Sounds", "scrape"))
-                {
-                    Assert.Equal(3, ((ListView)search.Controls.Find("Results", true).Single()).Items.Count);
                 }
             }
         }

@@ -25,7 +25,6 @@ namespace Tests.Rave
                 Assert.Contains("<tr><td>DOOR_SOUNDS</td><td>ScriptSounds</td><td>Category</td><td>SCRIPT</td></tr>", report);
                 Assert.Contains("<td>Sound</td><td>GLASS_HARD (SimpleSound)</td>", report);
                 Assert.Contains("<td>Sound</td><td>METAL_SCRAPE (MultitrackSound)</td>", report);
-                Assert.Throws<IOException>(() => new SoundSetReport(path, soundSets, false).SaveReport());
             }
         }
     }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Rave.Instance;
-using Rave.WaveBrowser.Infrastructure;
 using Rave.WaveBrowser.WaveBrowser;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Main;
@@ -56,7 +55,7 @@ namespace Tests.Rave
                 Assert.Equal(new[] { "SFX_COLLISIONS", "SFX_SCRIPT", "SPEECH_PEDS" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
                 TreeNode glass = tree.Nodes["SFX_COLLISIONS"].Nodes["GLASS"];
                 Assert.Equal(new[] { "GLASS_HARD_01.WAV", "GLASS_SOFT_01.WAV", "GLASS_CRACK_01.WAV" }, glass.Nodes.Cast<TreeNode>().Select(node => node.Text));
-                Assert.Equal("add", ((WaveNode)glass.LastNode).PendingAction);
+                Assert.Equal(Color.Green, glass.LastNode.ForeColor);
                 Assert.Equal("Wave slot COLLISIONS", glass.ToolTipText);
                 Assert.Equal(string.Empty, tree.Nodes["SPEECH_PEDS"].Nodes[0].ToolTipText);
             }
@@ -99,7 +98,7 @@ namespace Tests.Rave
                 Assert.Equal(3, modified);
                 Assert.NotEqual(-1, RaveInstance.AssetManager.GetChangelist(pendingList));
                 TreeNode doors = Tree(browser).Nodes["SFX_SCRIPT"].Nodes["DOORS"];
-                Assert.Equal(new[] { "remove", null, "add" }, doors.Nodes.Cast<WaveNode>().Select(node => node.PendingAction));
+                Assert.Equal(Color.Red, doors.FirstNode.ForeColor);
                 Assert.Equal(Color.Green, doors.LastNode.ForeColor);
                 Assert.Equal(2, Tree(browser).Nodes["SFX_COLLISIONS"].Nodes["GLASS"].Nodes.Count);
                 using (var answer = new MessageBoxAnswer("Cancel"))

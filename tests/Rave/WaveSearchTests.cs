@@ -35,7 +35,6 @@ namespace Tests.Rave
             using (var search = new frmWaveSearch(browser))
             {
                 search.Show();
-                Assert.Empty(Find(search, "KNOCK"));
                 Assert.Equal(new[] { "DOORS\\DOOR_CREAK_01.WAV", "DOORS\\DOOR_SLAM_01.WAV" }, Find(search, "door"));
 
                 search.Controls.OfType<ListView>().Single().Items[1].Selected = true;

@@ -28,7 +28,7 @@ namespace Rave.AssetBrowser
             menu.Items.Add("Revert", null, (sender, e) => EndChangelist(false));
             menu.Opening += (sender, e) => e.Cancel = null == m_Tree.SelectedNode;
             m_Tree.ContextMenuStrip = menu;
-            m_Tree.MouseDown += (sender, e) => m_Tree.SelectedNode = m_Tree.GetNodeAt(e.Location) ?? m_Tree.SelectedNode;
+            SelectNodeUnderMouse(m_Tree);
             m_Tree.AfterSelect += Tree_AfterSelect;
             var toolStrip = new ToolStrip();
             toolStrip.Items.Add("Refresh", null, (sender, e) => Refresh_Click());
@@ -120,14 +120,23 @@ namespace Rave.AssetBrowser
                 ErrorManager.HandleError(e);
             }
             RefreshView();
-            BankStatusChangedStringList?.Invoke(files);
-            ChangelistStatusChange?.Invoke(changelist.ToString());
+            if (null != BankStatusChangedStringList)
+            {
+                BankStatusChangedStringList(files);
+            }
+            if (null != ChangelistStatusChange)
+            {
+                ChangelistStatusChange(changelist.ToString());
+            }
         }
 
         private void Refresh_Click()
         {
             RefreshView();
-            BanksStatusChanged?.Invoke();
+            if (null != BanksStatusChanged)
+            {
+                BanksStatusChanged();
+            }
         }
 
         private void Tree_AfterSelect(object sender, TreeViewEventArgs e)
@@ -135,7 +144,10 @@ namespace Rave.AssetBrowser
             var file = e.Node.Tag as string;
             if (null != file && RaveInstance.AllBankManagers.Values.Any(manager => null != manager.FindObjectBank(file)))
             {
-                BankSelected?.Invoke(file.ToUpper());
+                if (null != BankSelected)
+                {
+                    BankSelected(file.ToUpper());
+                }
             }
         }
     }

@@ -126,8 +126,6 @@ namespace Rave.BuildManager
         {
             var window = new frmBuildOutput(title);
             window.Show(RaveInstance.ActiveWindow);
-            // A thread that had no context has Windows Forms' one once the window is made.
-            SynchronizationContext context = m_Context ?? SynchronizationContext.Current;
             ErrorManager.WriteToLog("Info", "Starting the " + title);
 
             new Thread(() =>
@@ -135,13 +133,13 @@ namespace Rave.BuildManager
                     string failure;
                     try
                     {
-                        failure = build(line => context.Post(state => window.AddLine(line), null));
+                        failure = build(line => m_Context.Post(state => window.AddLine(line), null));
                     }
                     catch (Exception e)
                     {
                         failure = e.Message;
                     }
-                    context.Post(state =>
+                    m_Context.Post(state =>
                         {
                             ErrorManager.WriteToLog(null == failure ? "Info" : "Error", "The " + title + (null == failure ? " succeeded" : " failed: " + failure));
                             window.ShowResult(null == failure, failure ?? "Build succeeded");

@@ -10,6 +10,7 @@ using rage.ToolLib;
 using Rave.Controls.Forms;
 using Rave.HierarchyBrowser.Infrastructure.Nodes;
 using Rave.Instance;
+using Rave.ObjectBrowser.Infrastructure;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.RemoteControl.Infrastructure.Interfaces;
 using Rave.TypeDefinitions;
@@ -45,7 +46,7 @@ namespace Rave.HierarchyBrowser
         {
             m_TreeView = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ContextMenuStrip = new ContextMenuStrip() };
             m_TreeView.AfterSelect += TreeView_AfterSelect;
-            m_TreeView.NodeMouseClick += TreeView_NodeMouseClick;
+            SelectNodeUnderMouse(m_TreeView);
             m_TreeView.ContextMenuStrip.Opening += ContextMenu_Opening;
             Controls.Add(m_TreeView);
         }
@@ -90,11 +91,6 @@ namespace Rave.HierarchyBrowser
         public bool CanRemoveReference { get; set; }
         public bool CanFindInBrowser { get; set; }
 
-        /// <summary>
-        /// Kept for the editor plug-ins; their interface offers nothing to call yet.
-        /// </summary>
-        private IList<IRAVEEditorPlugin> EditorPlugins { get; set; }
-
         public void Init(string title, IRemoteControl remoteControl)
         {
             Init(new List<IRAVEEditorPlugin>(), title, remoteControl);
@@ -106,7 +102,6 @@ namespace Rave.HierarchyBrowser
         /// </summary>
         public void Init(IList<IRAVEEditorPlugin> editorPlugins, string title, IRemoteControl remoteControl)
         {
-            EditorPlugins = editorPlugins;
             Text = title;
             m_RemoteControl = remoteControl;
         }
@@ -133,11 +128,11 @@ namespace Rave.HierarchyBrowser
         /// </summary>
         public void ShowNode(IObjectInstance objectInstance)
         {
-            HeirarchyNode node = FindNode(m_TreeView.Nodes, objectInstance);
+            HeirarchyNode node = FindNode(objectInstance);
             if (null == node)
             {
                 ShowHierarchy(objectInstance, true);
-                node = FindNode(m_TreeView.Nodes, objectInstance);
+                node = FindNode(objectInstance);
             }
             m_TreeView.SelectedNode = node;
             node.EnsureVisible();
@@ -282,7 +277,7 @@ namespace Rave.HierarchyBrowser
             Rebuild();
             if (null != selected && !(selected is ITemplateProxyObject))
             {
-                m_TreeView.SelectedNode = FindNode(m_TreeView.Nodes, XmlBankManager.FindObject(selected.Type, selected.Name));
+                m_TreeView.SelectedNode = FindNode(XmlBankManager.FindObject(selected.Type, selected.Name));
             }
         }
 
@@ -300,17 +295,9 @@ namespace Rave.HierarchyBrowser
             return objectInstance is ITemplateProxyObject ? objectInstance : XmlBankManager.FindObject(objectInstance.Type, objectInstance.Name);
         }
 
-        private static HeirarchyNode FindNode(TreeNodeCollection nodes, IObjectInstance objectInstance)
+        private HeirarchyNode FindNode(IObjectInstance objectInstance)
         {
-            foreach (HeirarchyNode node in nodes)
-            {
-                HeirarchyNode found = null != objectInstance && Target(node) == objectInstance ? node : FindNode(node.Nodes, objectInstance);
-                if (null != found)
-                {
-                    return found;
-                }
-            }
-            return null;
+            return (HeirarchyNode)FindNode(m_TreeView.Nodes, node => null != objectInstance && Target((HeirarchyNode)node) == objectInstance);
         }
 
         /// <summary>
@@ -323,30 +310,11 @@ namespace Rave.HierarchyBrowser
             return null != objectNode ? objectNode.ObjectInstance : null != templateNode ? templateNode.ProxyObject : null;
         }
 
-        private static bool IsCheckedOut(IObjectBank bank)
-        {
-            lock (RaveInstance.CheckedOutBanks)
-            {
-                return RaveInstance.CheckedOutBanks.Contains(bank as IXmlBank);
-            }
-        }
-
         private void TreeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
             if (null != NodeSelected)
             {
                 NodeSelected(e.Node as HeirarchyNode);
-            }
-        }
-
-        /// <summary>
-        /// A right click selects the node its menu is for.
-        /// </summary>
-        private void TreeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
-        {
-            if (e.Button == MouseButtons.Right)
-            {
-                m_TreeView.SelectedNode = e.Node;
             }
         }
 
@@ -362,20 +330,17 @@ namespace Rave.HierarchyBrowser
             IObjectInstance target = Target(node);
             if (null != target)
             {
-                var bank = (IXmlBank)target.Bank;
-                bool checkedOut = IsCheckedOut(bank);
-                if (CanCheckInOut && checkedOut)
+                var bank = (XmlBank)target.Bank;
+                bool checkedOut = bank.IsCheckedOut;
+                if (CanCheckInOut)
                 {
-                    AddItem(items, "Check In", true, () => ChangeBankStatus(bank.CheckIn));
-                    AddItem(items, "Revert", true, () => ChangeBankStatus(bank.Revert));
-                }
-                if (CanCheckInOut && !checkedOut)
-                {
-                    AddItem(items, "Check Out", true, () => ChangeBankStatus(() => bank.CheckOut(AllowMultiCheckout(bank))));
+                    ToolStripMenuItem[] bankItems = BankBrowser.BankItems(() => bank, AllowMultiCheckout, BankChanged);
+                    BankBrowser.ShowBankItems(bankItems, bank);
+                    items.AddRange(bankItems.Where(item => item.Available).ToArray());
                 }
                 if (CanLocalCheckOut && !checkedOut)
                 {
-                    AddItem(items, "Local Check Out", true, () => ChangeBankStatus(() => LocalCheckOut(bank)));
+                    items.Add(BankBrowser.BankItem("Local Check Out", () => LocalCheckOut(bank), BankChanged));
                 }
                 if (CanAudition && !(target is ITemplateProxyObject))
                 {
@@ -407,7 +372,7 @@ namespace Rave.HierarchyBrowser
         {
             IObjectInstance target = node.ObjectInstance;
             IObjectInstance owner = node.Owner;
-            bool ownerCheckedOut = IsCheckedOut(owner.Bank);
+            bool ownerCheckedOut = ((IXmlBank)owner.Bank).IsCheckedOut;
             // Objects are added only to object banks of the referenced object's own type.
             bool ownerInObjectBank = !(owner is ITemplateProxyObject) && null != target && string.Equals(owner.Type, target.Type, StringComparison.OrdinalIgnoreCase);
             if (CanNavigate && null != target)
@@ -416,7 +381,7 @@ namespace Rave.HierarchyBrowser
             }
             if (CanMakeLocal && ownerInObjectBank && owner.Bank != target.Bank)
             {
-                AddItem(items, "Make Local", ownerCheckedOut && IsCheckedOut(target.Bank), () => MakeLocal(node));
+                AddItem(items, "Make Local", ownerCheckedOut && ((IXmlBank)target.Bank).IsCheckedOut, () => MakeLocal(node));
             }
             if (CanInsertWrapper && ownerInObjectBank)
             {
@@ -461,16 +426,11 @@ namespace Rave.HierarchyBrowser
             ((XmlBank)bank).UpdateStatus();
         }
 
-        private void ChangeBankStatus(Action change)
+        /// <summary>
+        /// After a bank was checked out, checked in or reverted.
+        /// </summary>
+        private void BankChanged()
         {
-            try
-            {
-                change();
-            }
-            catch (Exception e)
-            {
-                ErrorManager.HandleError(e);
-            }
             UpdateTree();
             if (null != ChangeListModified)
             {
@@ -557,7 +517,7 @@ namespace Rave.HierarchyBrowser
             IObjectInstance added = bank.AddObject(wrapper);
             node.Reference.Node.InnerText = name;
             UpdateTree();
-            m_TreeView.SelectedNode = FindNode(m_TreeView.Nodes, added);
+            m_TreeView.SelectedNode = FindNode(added);
         }
 
         private void RemoveReference(ObjectRefNode node)

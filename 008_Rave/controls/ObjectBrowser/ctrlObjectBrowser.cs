@@ -4,7 +4,6 @@ using Rave.ObjectBrowser.Infrastructure;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
-using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.ObjectBanks;
@@ -14,29 +13,27 @@ namespace Rave.ObjectBrowser
 {
     /// <summary>
     /// The browser of one metadata type's objects: its banks, in their folders below the type's
-    /// data path, and their objects. Selecting an object shows it; the context menu auditions,
-    /// copies and deletes objects, and checks banks out and in.
+    /// data path, and their objects. Selecting an object shows it; the context menu auditions and
+    /// deletes objects, and checks banks out and in.
     /// </summary>
     public class ctrlObjectBrowser : BankBrowser, IObjectBrowser
     {
         private readonly ToolStripMenuItem m_Audition;
         private readonly ToolStripMenuItem m_StopAudition;
-        private readonly ToolStripMenuItem m_Copy;
         private readonly ToolStripMenuItem m_Delete;
 
         public ctrlObjectBrowser()
         {
             m_Audition = AddMenuItem("Audition", () => Raise(AuditionSound, SelectedObject));
             m_StopAudition = AddMenuItem("Stop Audition", () => Raise(StopSoundAudition, SelectedObject));
-            m_Copy = AddMenuItem("Copy", () => TypeUtils.ObjectClipboard = SelectedObject.Copy());
             m_Delete = AddMenuItem("Delete", () =>
-                                                 {
-                                                     IObjectInstance objectInstance = SelectedObject;
-                                                     if (DeleteFromBank(bank => bank.DeleteObject(objectInstance)))
-                                                     {
-                                                         Raise(DeleteObject, objectInstance);
-                                                     }
-                                                 });
+                {
+                    IObjectInstance objectInstance = SelectedObject;
+                    if (DeleteFromBank(bank => bank.DeleteObject(objectInstance)))
+                    {
+                        Raise(DeleteObject, objectInstance);
+                    }
+                });
         }
 
         public event Action ChangelistModified;
@@ -116,7 +113,7 @@ namespace Rave.ObjectBrowser
         {
             bool isObject = node is SoundNode;
             m_Audition.Available = m_StopAudition.Available = isObject && CanAudition;
-            m_Copy.Available = m_Delete.Available = isObject;
+            m_Delete.Available = isObject;
         }
 
         protected override void OnChangelistModified()

@@ -136,11 +136,7 @@ namespace Rave.PropertiesEditor
                 return;
             }
 
-            bool editable;
-            lock (RaveInstance.CheckedOutBanks)
-            {
-                editable = RaveInstance.CheckedOutBanks.Contains(bank);
-            }
+            bool editable = null != bank && bank.IsCheckedOut;
             foreach (FieldEditor row in m_Fields.Controls.OfType<FieldEditor>())
             {
                 row.Editable = editable;
@@ -181,13 +177,13 @@ namespace Rave.PropertiesEditor
         {
             var button = new Button { Text = text, AutoSize = true };
             button.Click += (sender, e) =>
-                            {
-                                Action<IObjectInstance> clicked = handler();
-                                if (null != clicked)
-                                {
-                                    clicked(m_Object);
-                                }
-                            };
+                {
+                    Action<IObjectInstance> clicked = handler();
+                    if (null != clicked)
+                    {
+                        clicked(m_Object);
+                    }
+                };
             panel.Controls.Add(button);
             return button;
         }
@@ -199,11 +195,11 @@ namespace Rave.PropertiesEditor
         private void Row_LinkClicked(FieldEditor row)
         {
             object target = row.Target;
-            if (row.IsType("ObjectRef") && null != target && null != OnObjectRefClick)
+            if (row.Field.IsReference && null != target && null != OnObjectRefClick)
             {
                 OnObjectRefClick((IObjectInstance)target);
             }
-            else if (row.IsType("TemplateRef") && null != target && null != OnTemplateRefClick)
+            else if (row.Field.IsTemplateReference && null != target && null != OnTemplateRefClick)
             {
                 OnTemplateRefClick((ITemplate)target);
             }

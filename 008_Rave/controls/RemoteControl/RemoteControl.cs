@@ -113,8 +113,9 @@ namespace Rave.RemoteControl
                     {
                         game.GetStream().Write(bytes, 0, bytes.Length);
                     }
-                    catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+                    catch (Exception)
                     {
+                        // The game has gone.
                         m_Games.Remove(game);
                         game.Close();
                     }
@@ -131,7 +132,7 @@ namespace Rave.RemoteControl
                 {
                     game = listener.AcceptTcpClient();
                 }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
+                catch (Exception)
                 {
                     // Stopping the listener ends the wait.
                     return;
@@ -162,14 +163,7 @@ namespace Rave.RemoteControl
                         && uint.TryParse(fields[1], out typeHash) && uint.TryParse(fields[2], out nameHash))
                     {
                         // The lookup tables and the handlers belong to the thread that started.
-                        if (null == m_Context)
-                        {
-                            ViewRequested(typeHash, nameHash);
-                        }
-                        else
-                        {
-                            m_Context.Post(state => ViewRequested(typeHash, nameHash), null);
-                        }
+                        m_Context.Post(state => ViewRequested(typeHash, nameHash), null);
                     }
                     else
                     {
@@ -177,7 +171,7 @@ namespace Rave.RemoteControl
                     }
                 }
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            catch (Exception)
             {
                 // The game dropped the connection, or Shutdown closed it.
             }

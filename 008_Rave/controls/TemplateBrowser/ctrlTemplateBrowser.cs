@@ -37,13 +37,13 @@ namespace Rave.TemplateBrowser
             m_ObjectsUsingIt = new ToolStripMenuItem("Find Objects Using It");
             Tree.ContextMenuStrip.Items.Add(m_ObjectsUsingIt);
             m_Delete = AddMenuItem("Delete", () =>
-                                                 {
-                                                     Template template = ((TemplateTreeNode)Tree.SelectedNode).Template;
-                                                     if (DeleteFromBank(bank => bank.DeleteTemplate(template)) && null != TemplateDeleted)
-                                                     {
-                                                         TemplateDeleted(template);
-                                                     }
-                                                 });
+                {
+                    Template template = ((TemplateTreeNode)Tree.SelectedNode).Template;
+                    if (DeleteFromBank(bank => bank.DeleteTemplate(template)) && null != TemplateDeleted)
+                    {
+                        TemplateDeleted(template);
+                    }
+                });
         }
 
         public event Action<ITemplate> TemplateSelected;
@@ -96,12 +96,12 @@ namespace Rave.TemplateBrowser
             {
                 IObjectInstance user = objectInstance;
                 m_ObjectsUsingIt.DropDownItems.Add(objectInstance.Name, null, (sender, e) =>
-                                                                                  {
-                                                                                      if (null != FindObject)
-                                                                                      {
-                                                                                          FindObject(user);
-                                                                                      }
-                                                                                  });
+                    {
+                        if (null != FindObject)
+                        {
+                            FindObject(user);
+                        }
+                    });
             }
             if (0 == m_ObjectsUsingIt.DropDownItems.Count)
             {

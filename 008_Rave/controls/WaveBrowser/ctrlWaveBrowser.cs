@@ -27,8 +27,8 @@ namespace Rave.WaveBrowser.WaveBrowser
     /// </summary>
     public class ctrlWaveBrowser : DockableWFControl, IWaveBrowser
     {
-        public const string PackListFileName = "Packs.xml";
-        public const string PendingListFileName = "PendingWaves.xml";
+        private const string PackListFileName = "Packs.xml";
+        private const string PendingListFileName = "PendingWaves.xml";
 
         private static readonly Dictionary<string, string> m_BankSlots = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -249,7 +249,10 @@ namespace Rave.WaveBrowser.WaveBrowser
                 change(list);
             }
             m_TreeView.Fill(m_Packs, CurrentPendingList, true);
-            ChangelistModified?.Invoke();
+            if (null != ChangelistModified)
+            {
+                ChangelistModified();
+            }
         }
 
         private void Save()
@@ -269,7 +272,10 @@ namespace Rave.WaveBrowser.WaveBrowser
 
         private void RequestLatest(string platform)
         {
-            GetLatest?.Invoke(platform);
+            if (null != GetLatest)
+            {
+                GetLatest(platform);
+            }
         }
 
         /// <summary>

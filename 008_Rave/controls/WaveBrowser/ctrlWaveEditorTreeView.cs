@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
+using Rave.Controls.Forms;
 using Rave.Controls.Forms.WaveBrowser;
 using Rave.Instance;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -39,7 +40,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             menu.Items.AddRange(new ToolStripItem[] { m_AddWaves, m_RemoveWave, m_Audition, m_FindObjects });
             menu.Opening += Menu_Opening;
             m_Tree.ContextMenuStrip = menu;
-            m_Tree.MouseDown += (sender, e) => m_Tree.SelectedNode = m_Tree.GetNodeAt(e.Location) ?? m_Tree.SelectedNode;
+            DockableWFControl.SelectNodeUnderMouse(m_Tree);
             Controls.Add(m_Tree);
         }
 
@@ -177,7 +178,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 foreach (IObjectInstance user in UsersOf(wave))
                 {
                     IObjectInstance found = user;
-                    m_FindObjects.DropDownItems.Add(user.Type + ": " + user.Name, null, (s, a) => FindObject?.Invoke(found));
+                    m_FindObjects.DropDownItems.Add(user.Type + ": " + user.Name, null, (s, a) => OnFindObject(found));
                 }
                 m_FindObjects.Enabled = m_FindObjects.HasDropDownItems;
             }
@@ -195,6 +196,14 @@ namespace Rave.WaveBrowser.WaveBrowser
             return RaveInstance.ObjectLookupTables.Values.SelectMany(objects => objects.Values)
                                .Where(user => user.Node.ChildNodes.OfType<XmlElement>().Any(field => string.Equals(field.InnerText, name, StringComparison.OrdinalIgnoreCase)
                                                                                                     || string.Equals(field.InnerText.Replace('\\', '/'), waveRef, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        private void OnFindObject(IObjectInstance objectInstance)
+        {
+            if (null != FindObject)
+            {
+                FindObject(objectInstance);
+            }
         }
 
         private void AddWaves(BankNode bank)

@@ -11,7 +11,7 @@ namespace Rave.BuildManager.Popups
     /// </summary>
     public class frmBuildOutput : Form
     {
-        private static readonly List<frmBuildOutput> sm_Windows = new List<frmBuildOutput>();
+        private static readonly List<frmBuildOutput> m_Windows = new List<frmBuildOutput>();
 
         private readonly string m_Title;
         private readonly TextBox m_Output;
@@ -34,8 +34,8 @@ namespace Rave.BuildManager.Popups
             m_Result = new Label { Dock = DockStyle.Bottom, Height = 24, Text = "Building...", TextAlign = ContentAlignment.MiddleLeft };
             Controls.Add(m_Output);
             Controls.Add(m_Result);
-            sm_Windows.Add(this);
-            FormClosed += (sender, e) => sm_Windows.Remove(this);
+            m_Windows.Add(this);
+            FormClosed += (sender, e) => m_Windows.Remove(this);
         }
 
         public void AddLine(string line)
@@ -65,7 +65,7 @@ namespace Rave.BuildManager.Popups
         /// </summary>
         public static void CloseAllBuildWindows()
         {
-            foreach (frmBuildOutput window in sm_Windows.ToArray())
+            foreach (frmBuildOutput window in m_Windows.ToArray())
             {
                 window.Close();
             }

@@ -18,11 +18,9 @@ namespace Rave.Controls.Forms.Search
         private readonly string m_Type;
         private readonly TextBox m_SearchText;
         private readonly ListView m_Results;
-        private readonly Label m_Status;
 
         /// <summary>
-        /// A search of the objects of the metadata type; searchText, when given, is searched for at
-        /// once.
+        /// A search of the objects of the metadata type.
         /// </summary>
         public frmSearch(string title, string type, string searchText)
         {
@@ -30,7 +28,7 @@ namespace Rave.Controls.Forms.Search
             Text = "Find " + title;
             Size = new Size(500, 400);
 
-            m_SearchText = new TextBox { Name = "SearchText", Dock = DockStyle.Fill, Text = searchText ?? string.Empty };
+            m_SearchText = new TextBox { Name = "SearchText", Dock = DockStyle.Fill };
             var find = new Button { Name = "Find", Text = "Find", Dock = DockStyle.Right };
             find.Click += (sender, e) => Find();
             AcceptButton = find;
@@ -46,19 +44,12 @@ namespace Rave.Controls.Forms.Search
 
             var show = new Button { Name = "Show", Text = "Show in Browser", Dock = DockStyle.Right, Width = 120 };
             show.Click += (sender, e) => ShowSelected();
-            m_Status = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
             var bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = show.Height };
-            bottomPanel.Controls.Add(m_Status);
             bottomPanel.Controls.Add(show);
 
             Controls.Add(m_Results);
             Controls.Add(searchPanel);
             Controls.Add(bottomPanel);
-
-            if (!string.IsNullOrEmpty(searchText))
-            {
-                Find();
-            }
         }
 
         public event Action<IObjectInstance> FindObject;
@@ -81,7 +72,6 @@ namespace Rave.Controls.Forms.Search
                                         });
             }
             m_Results.EndUpdate();
-            m_Status.Text = found.Length + " found";
         }
 
         private void ShowSelected()

@@ -19,28 +19,18 @@ namespace Rave.ObjectBrowser.Infrastructure
     /// </summary>
     public abstract class BankBrowser : DockableWFControl
     {
-        private readonly ToolStripMenuItem m_CheckOut;
-        private readonly ToolStripMenuItem m_CheckIn;
-        private readonly ToolStripMenuItem m_Revert;
+        private readonly ToolStripMenuItem[] m_BankItems;
 
         protected BankBrowser()
         {
             Tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, ShowNodeToolTips = true, ContextMenuStrip = new ContextMenuStrip() };
             Tree.AfterSelect += (sender, e) => OnNodeSelected(e.Node);
-            // A right click selects the node the menu is for.
-            Tree.NodeMouseClick += (sender, e) =>
-                                       {
-                                           if (e.Button == MouseButtons.Right)
-                                           {
-                                               Tree.SelectedNode = e.Node;
-                                           }
-                                       };
+            SelectNodeUnderMouse(Tree);
             Tree.ContextMenuStrip.Opening += Menu_Opening;
             Controls.Add(Tree);
 
-            m_CheckOut = AddMenuItem("Check Out", () => RunBankAction(bank => bank.CheckOut(AllowMultiCheckout)));
-            m_CheckIn = AddMenuItem("Check In", () => RunBankAction(bank => bank.CheckIn()));
-            m_Revert = AddMenuItem("Revert", () => RunBankAction(bank => bank.Revert()));
+            m_BankItems = BankItems(() => ((BankNode)Tree.SelectedNode).Bank, bank => AllowMultiCheckout, BankChanged);
+            Tree.ContextMenuStrip.Items.AddRange(m_BankItems);
         }
 
         protected TreeView Tree { get; private set; }
@@ -101,6 +91,53 @@ namespace Rave.ObjectBrowser.Infrastructure
         }
 
         /// <summary>
+        /// The bank menus' Check Out (a bank another workspace has open only when
+        /// allowMultiCheckout gives true for it), Check In and Revert, on the bank that bank gives:
+        /// each calls done once it succeeded, or tells the user why it failed. ShowBankItems shows
+        /// those that apply.
+        /// </summary>
+        internal static ToolStripMenuItem[] BankItems(Func<XmlBank> bank, Func<XmlBank, bool> allowMultiCheckout, Action done)
+        {
+            return new[]
+                       {
+                           BankItem("Check Out", () => bank().CheckOut(allowMultiCheckout(bank())), done),
+                           BankItem("Check In", () => bank().CheckIn(), done),
+                           BankItem("Revert", () => bank().Revert(), done)
+                       };
+        }
+
+        /// <summary>
+        /// Check Out for a bank not checked out, Check In and Revert for one that is; none without a bank.
+        /// </summary>
+        internal static void ShowBankItems(ToolStripMenuItem[] bankItems, IXmlBank bank)
+        {
+            bankItems[0].Available = null != bank && !bank.IsCheckedOut;
+            bankItems[1].Available = bankItems[2].Available = null != bank && bank.IsCheckedOut;
+        }
+
+        /// <summary>
+        /// An item that changes a bank: once action succeeded it calls done, else it tells the
+        /// user why it failed.
+        /// </summary>
+        internal static ToolStripMenuItem BankItem(string text, Action action, Action done)
+        {
+            var item = new ToolStripMenuItem(text);
+            item.Click += (sender, e) =>
+                {
+                    try
+                    {
+                        action();
+                        done();
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorManager.HandleError(ex);
+                    }
+                };
+            return item;
+        }
+
+        /// <summary>
         /// Takes the selected node's item out of its bank with delete, when the bank is checked
         /// out; otherwise tells the user and returns false.
         /// </summary>
@@ -108,7 +145,7 @@ namespace Rave.ObjectBrowser.Infrastructure
         {
             TreeNode node = Tree.SelectedNode;
             var bankNode = (BankNode)node.Parent;
-            if (!bankNode.CheckedOut)
+            if (!bankNode.Bank.IsCheckedOut)
             {
                 ErrorManager.HandleInfo(bankNode.Bank.Name + " is not checked out: check it out to delete from it.");
                 return false;
@@ -132,33 +169,12 @@ namespace Rave.ObjectBrowser.Infrastructure
         }
 
         /// <summary>
-        /// The first node, depth first, that matches.
+        /// After the selected bank was checked out, checked in or reverted.
         /// </summary>
-        protected static TreeNode FindNode(TreeNodeCollection nodes, Func<TreeNode, bool> match)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                TreeNode found = match(node) ? node : FindNode(node.Nodes, match);
-                if (null != found)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        private void RunBankAction(Action<XmlBank> action)
+        private void BankChanged()
         {
             var node = (BankNode)Tree.SelectedNode;
-            try
-            {
-                action(node.Bank);
-                OnChangelistModified();
-            }
-            catch (Exception e)
-            {
-                ErrorManager.HandleError(e);
-            }
+            OnChangelistModified();
             // A revert reads the bank again.
             node.Nodes.Clear();
             FillBank(node);
@@ -169,8 +185,7 @@ namespace Rave.ObjectBrowser.Infrastructure
         {
             TreeNode node = Tree.SelectedNode;
             var bankNode = node as BankNode;
-            m_CheckOut.Available = null != bankNode && !bankNode.CheckedOut;
-            m_CheckIn.Available = m_Revert.Available = null != bankNode && bankNode.CheckedOut;
+            ShowBankItems(m_BankItems, null == bankNode ? null : bankNode.Bank);
             UpdateMenu(node);
             e.Cancel = !Tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Any(item => item.Available);
         }

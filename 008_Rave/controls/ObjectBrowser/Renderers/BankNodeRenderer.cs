@@ -11,8 +11,8 @@ namespace Rave.ObjectBrowser.Renderers
     {
         public static void Render(BankNode node)
         {
-            node.ForeColor = node.CheckedOut ? Color.Blue : Color.Empty;
-            node.ToolTipText = node.CheckedOut ? "Checked out" : string.Empty;
+            node.ForeColor = node.Bank.IsCheckedOut ? Color.Blue : Color.Empty;
+            node.ToolTipText = node.Bank.IsCheckedOut ? "Checked out" : string.Empty;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Rave.PropertiesEditor.Editors
             m_Value = new TextBox { Width = 200, Text = Value };
             m_Value.TextChanged += Value_TextChanged;
             Controls.Add(m_Value);
-            if (IsType("ObjectRef") || IsType("TemplateRef") || IsType("WaveRef") || IsType("WaveBankRef"))
+            if (Field.IsReference || Field.IsTemplateReference || IsType("WaveRef") || IsType("WaveBankRef"))
             {
                 m_Link = AddLink(string.Empty, false);
             }
@@ -73,11 +73,11 @@ namespace Rave.PropertiesEditor.Editors
             get
             {
                 string type = Field.MetadataType ?? m_Object.Type;
-                if (IsType("ObjectRef"))
+                if (Field.IsReference)
                 {
                     return XmlBankManager.FindObject(type, Value);
                 }
-                return IsType("TemplateRef") ? XmlBankManager.FindTemplate(type, Value) : null;
+                return Field.IsTemplateReference ? XmlBankManager.FindTemplate(type, Value) : null;
             }
         }
 
@@ -106,13 +106,13 @@ namespace Rave.PropertiesEditor.Editors
             link.Font = new Font(link.Font, FontStyle.Underline);
             link.FlatAppearance.BorderSize = 0;
             link.Click += (sender, e) =>
-                          {
-                              Action<FieldEditor> clicked = audition ? AuditionClicked : LinkClicked;
-                              if (null != clicked && !string.IsNullOrEmpty(Value))
-                              {
-                                  clicked(this);
-                              }
-                          };
+                {
+                    Action<FieldEditor> clicked = audition ? AuditionClicked : LinkClicked;
+                    if (null != clicked && !string.IsNullOrEmpty(Value))
+                    {
+                        clicked(this);
+                    }
+                };
             Controls.Add(link);
             return link;
         }
@@ -125,7 +125,7 @@ namespace Rave.PropertiesEditor.Editors
             if (null != m_Link)
             {
                 m_Link.Text = string.IsNullOrEmpty(Value) ? "(none)" : Value;
-                m_Link.ForeColor = (IsType("ObjectRef") || IsType("TemplateRef")) && null == Target ? Color.Red : Color.Blue;
+                m_Link.ForeColor = (Field.IsReference || Field.IsTemplateReference) && null == Target ? Color.Red : Color.Blue;
             }
         }
 

@@ -37,14 +37,10 @@ namespace Rave.Utils.Popups
         }
 
         /// <summary>
-        /// Shows the object's fields; false when there is no object, or it has no field to edit.
+        /// Shows the object's fields; false when it has no field to edit.
         /// </summary>
         public bool Init(IObjectInstance objectInstance)
         {
-            if (null == objectInstance)
-            {
-                return false;
-            }
             Text = "Clipboard - " + objectInstance.Name;
             foreach (XmlElement field in objectInstance.Node.ChildNodes.OfType<XmlElement>().Where(field => !field.ChildNodes.OfType<XmlElement>().Any()))
             {

@@ -41,11 +41,11 @@ namespace Rave.Controls.WPF.UXTimer
         private void OnLineWritten(string line)
         {
             Dispatcher.BeginInvoke(new Action(() =>
-                                                  {
-                                                      var item = new ListBoxItem { Content = line };
-                                                      m_Lines.Items.Add(item);
-                                                      m_Lines.ScrollIntoView(item);
-                                                  }));
+                {
+                    var item = new ListBoxItem { Content = line };
+                    m_Lines.Items.Add(item);
+                    m_Lines.ScrollIntoView(item);
+                }));
         }
     }
 }

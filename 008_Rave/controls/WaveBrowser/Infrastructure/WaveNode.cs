@@ -24,11 +24,6 @@ namespace Rave.WaveBrowser.Infrastructure
         /// </summary>
         public bool IsBuilt { get; private set; }
 
-        /// <summary>
-        /// PendingWaveList.Add, PendingWaveList.Remove, or null when no change is pending.
-        /// </summary>
-        public string PendingAction { get; private set; }
-
         public BankNode Bank
         {
             get { return (BankNode)Parent; }
@@ -36,7 +31,6 @@ namespace Rave.WaveBrowser.Infrastructure
 
         public void SetPending(string action)
         {
-            PendingAction = action;
             ForeColor = action == PendingWaveList.Add ? Color.Green : Color.Red;
             ToolTipText = "Pending " + action;
         }

@@ -22,15 +22,12 @@ namespace Rave.Types.ObjectBanks
     {
         private readonly List<XmlBank> m_Banks = new List<XmlBank>();
 
+        /// <summary>
+        /// Made with the metadata managers, by type, of the compiler the banks are compiled with.
+        /// </summary>
         public XmlBankManager(IDictionary<string, IMetadataManager> metadataManagers)
         {
-            MetadataManagers = metadataManagers;
         }
-
-        /// <summary>
-        /// The metadata managers, by type, of the compiler the banks are compiled with.
-        /// </summary>
-        public IDictionary<string, IMetadataManager> MetadataManagers { get; private set; }
 
         public IEnumerable<IXmlBank> Banks
         {

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Rave.Instance;
 using Rave.Types.ObjectBanks;
 
 namespace Rave.ObjectBrowser.Infrastructure.Nodes
@@ -15,16 +14,5 @@ namespace Rave.ObjectBrowser.Infrastructure.Nodes
         }
 
         public XmlBank Bank { get; private set; }
-
-        public bool CheckedOut
-        {
-            get
-            {
-                lock (RaveInstance.CheckedOutBanks)
-                {
-                    return RaveInstance.CheckedOutBanks.Contains(Bank);
-                }
-            }
-        }
     }
 }
