@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.Rave
 {
+    [Collection("Rave")]
     public class PopupTests
     {
         [Fact]
