@@ -8,6 +8,10 @@ using RaveReportHost;
 using Tests.ToolClasses;
 using Xunit;
 
+// Mono's Windows Forms (windows of several test threads at once) and the process-wide PATH and
+// TEMP that the tool tests set do not bear tests running side by side: all run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Rave
 {
     /// <summary>
