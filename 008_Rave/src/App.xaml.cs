@@ -691,14 +691,17 @@ namespace Rave
 
         private void app_Shutdown()
         {
-            // RemoteControl is created only inside LoadProject, so it is null when startup stopped
-            // earlier.
+            // RemoteControl is created only inside LoadProject, and the asset manager once the
+            // project loader passes, so either is null when startup stopped earlier.
             if (null != RaveInstance.RemoteControl)
             {
                 RaveInstance.RemoteControl.Shutdown();
             }
 
-            RaveInstance.AssetManager.Disconnect();
+            if (null != RaveInstance.AssetManager)
+            {
+                RaveInstance.AssetManager.Disconnect();
+            }
         }
     }
 }

@@ -139,8 +139,8 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
                         // Keyed by lower-cased file name only, with the depot folder dropped, so
                         // an anim matches a wave of the same name in any subfolder. The time is
                         // kept as the raw Perforce string and parsed only when an anim is
-                        // compared.
-                        waveTimestamps.Add(depotFilename, record.Fields["time"]);
+                        // compared. Of waves with the same name, the last one listed counts.
+                        waveTimestamps[depotFilename] = record.Fields["time"];
                     }
                 }
             }
@@ -188,6 +188,7 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
                             if (!UInt32.TryParse(animFileTimestamp, out animTime))
                             {
                                 errors["General Errors"].Add("Failed to parse timestamp for custom anim file: " + depotFileName);
+                                continue;
                             }
 
                             uint waveTime;

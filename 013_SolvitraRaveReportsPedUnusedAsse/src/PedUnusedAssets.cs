@@ -116,6 +116,9 @@ namespace Solvitra.Rave.Reports.PedUnusedAssets
             if (String.IsNullOrEmpty(builtWavesDepotPath))
                 throw new Exception("Built waves depot path required");
 
+            if (String.IsNullOrEmpty(builtWavesPackListFileName))
+                throw new Exception("Built waves pack list file name required");
+
             // A failure to get the Perforce asset manager is reported as an exception, even though
             // the method otherwise returns true.
             assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);

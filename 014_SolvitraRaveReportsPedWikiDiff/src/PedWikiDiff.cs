@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
@@ -128,9 +129,8 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
             // iterate through the list of p nodes and insert the name into the hash set
             foreach (HtmlNode node in nameNodes)
             {
-                string name = node.InnerText;
-                // Names are added as the text comes, so any leading or trailing whitespace makes a
-                // wiki name differ from the matching game name.
+                // InnerText is still HTML (entities as written), so it is decoded to the name.
+                string name = HtmlEntity.DeEntitize(node.InnerText).Trim();
                 if (!string.IsNullOrEmpty(name))
                     pedsInWiki.Add(name.ToLower());
             }
@@ -216,9 +216,7 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
                 writer.WriteLine("<ul>");
                 foreach (string item in inGameButNotInWiki)
                 {
-                    // Names go into the HTML without encoding, so a name containing '<' or '&'
-                    // changes the markup.
-                    writer.WriteLine("<li>" + item + "</li>");
+                    writer.WriteLine("<li>" + WebUtility.HtmlEncode(item) + "</li>");
                 }
                 writer.WriteLine("</ul>");
             }
@@ -234,7 +232,7 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
                 writer.WriteLine("<ul>");
                 foreach (string item in inWikiButNotInGame)
                 {
-                    writer.WriteLine("<li>" + item + "</li>");
+                    writer.WriteLine("<li>" + WebUtility.HtmlEncode(item) + "</li>");
                 }
                 writer.WriteLine("</ul>");
             }

@@ -215,7 +215,7 @@ namespace WaveSlotDataLib
 
             // Each remaining 4-byte word is one slot name hash, read until the data runs out. One
             // unknown hash fails the whole document.
-            while (waveSlotsReader.BinReader.PeekChar() != -1)
+            while (waveSlotsMemoryStream.Position < waveSlotsMemoryStream.Length)
             {
                 UInt32 hash = waveSlotsReader.ReadUInt();
 

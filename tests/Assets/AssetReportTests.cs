@@ -71,6 +71,12 @@ namespace Tests.Assets
             Assert.Equal(new[] { "//depot/Anims/Custom/HELLO_01.anim" }, Items(report, "<h2>Out of Date Custom Anim Files</h2>"));
             Assert.Empty(Items(report, "<h2>General Errors</h2>"));
 
+            // A newer wave of the same name in another folder leaves the report as it was.
+            string wave = System.IO.Path.Combine(m_Depot.Workspace, "Audio", "Waves", "Archive", "HELLO_01.wav");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(wave));
+            System.IO.File.WriteAllText(wave, "HELLO_01 archived");
+            m_Depot.P4("add " + wave);
+            m_Depot.P4("submit -c " + m_Depot.P4("change -i", "Change: new\nDescription:\n\tArchive\nFiles:\n\t//depot/...\n").Split(' ')[1]);
             Assert.Equal(report, RunAgain("LipsyncOldAnims"));
         }
 
@@ -105,6 +111,16 @@ namespace Tests.Assets
             report = RunAgain("PedWikiDiff");
             Assert.Empty(Items(report, "<h2>Peds in Game but not in Wiki</h2>"));
             Assert.Empty(Items(report, "<h2>Peds in Wiki but not in Game</h2>"));
+
+            // Names with markup characters are listed as text, from the game data and the wiki alike.
+            string peds = System.IO.Path.Combine(m_Depot.Workspace, "Game", "Data", "peds.meta");
+            m_Depot.P4("edit " + peds);
+            System.IO.File.WriteAllText(peds, System.IO.File.ReadAllText(peds).Replace("S_M_Y_Cop_01", "S_M_Y_&lt;i&gt;Cop_01"));
+            System.IO.File.WriteAllText(wiki, System.IO.File.ReadAllText(wiki).Replace("S_M_Y_Cop_01", "S_M_Y_&lt;i&gt;Cop_02"));
+            report = RunAgain("PedWikiDiff");
+            m_Depot.P4("revert " + peds);
+            Assert.Equal(new[] { "s_m_y_&lt;i&gt;cop_01" }, Items(report, "<h2>Peds in Game but not in Wiki</h2>"));
+            Assert.Equal(new[] { "s_m_y_&lt;i&gt;cop_02" }, Items(report, "<h2>Peds in Wiki but not in Game</h2>"));
         }
 
         [Fact]
