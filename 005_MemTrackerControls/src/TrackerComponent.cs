@@ -982,59 +982,65 @@ namespace MemTrackerControls
             // including the report's own ReportAction at Index. An empty log with no report gives
             // -1, so only the header is written.
             int maxActionCount = (report == null ? (m_trackerActions.Count - 1) : report.Index);
-            // This StreamWriter constructor creates or overwrites the file and writes UTF-8.
-            using (System.IO.StreamWriter sw = new System.IO.StreamWriter(filename))
+            try
             {
-                // Save the configuration options, all on one line
-                sw.Write("0;Pl;");
-                sw.Write(m_platform);
-                sw.Write(";");
-                // Writes the initial figures, the state the saved actions start from.
-                foreach (uint memory in m_initialAvailableMemory)
+                // This StreamWriter constructor creates or overwrites the file and writes UTF-8.
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(filename))
                 {
+                    // Save the configuration options, all on one line
+                    sw.Write("0;Pl;");
+                    sw.Write(m_platform);
                     sw.Write(";");
-                    sw.Write(memory);
-                }
-                sw.Write(";");
-                sw.Write(m_initialRememberDeallocations.ToString());
-                sw.Write("\r\n");
-                
-                // Save each tracker action thereafter
-                for(int i = 0; i <= maxActionCount; i++)
-                {
-                    TrackerAction currentAction = m_trackerActions[i];
-                    StringBuilder saveString = new StringBuilder();
-                    saveString.Append(currentAction.ToString());
-                    saveString.Append("\r\n");
-                    // Each tally is followed by its own info line, if it has one, then one line
-                    // per array element that has info.
-                    if (currentAction.TheAction == TrackerAction.Action.TallyAllocation)
+                    // Writes the initial figures, the state the saved actions start from.
+                    foreach (uint memory in m_initialAvailableMemory)
                     {
-                        TallyAllocationAction tallyAction = currentAction as TallyAllocationAction;
-                        string info = tallyAction.InfoString;
-                        if(info != string.Empty)
+                        sw.Write(";");
+                        sw.Write(memory);
+                    }
+                    sw.Write(";");
+                    sw.Write(m_initialRememberDeallocations.ToString());
+                    sw.Write("\r\n");
+                
+                    // Save each tracker action thereafter
+                    for(int i = 0; i <= maxActionCount; i++)
+                    {
+                        TrackerAction currentAction = m_trackerActions[i];
+                        StringBuilder saveString = new StringBuilder();
+                        saveString.Append(currentAction.ToString());
+                        saveString.Append("\r\n");
+                        // Each tally is followed by its own info line, if it has one, then one line
+                        // per array element that has info.
+                        if (currentAction.TheAction == TrackerAction.Action.TallyAllocation)
                         {
-                            saveString.Append(info);
-                            saveString.Append("\r\n");
-                        }
-                        if (tallyAction.TheAllocation.IsArray)
-                        {
-                            foreach (Allocation alloc in tallyAction.TheAllocation.Items)
+                            TallyAllocationAction tallyAction = currentAction as TallyAllocationAction;
+                            string info = tallyAction.InfoString;
+                            if(info != string.Empty)
                             {
-                                info = tallyAction.GetInfoString(alloc);
-                                if (info != string.Empty)
+                                saveString.Append(info);
+                                saveString.Append("\r\n");
+                            }
+                            if (tallyAction.TheAllocation.IsArray)
+                            {
+                                foreach (Allocation alloc in tallyAction.TheAllocation.Items)
                                 {
-                                    saveString.Append(info);
-                                    saveString.Append("\r\n");
+                                    info = tallyAction.GetInfoString(alloc);
+                                    if (info != string.Empty)
+                                    {
+                                        saveString.Append(info);
+                                        saveString.Append("\r\n");
+                                    }
                                 }
                             }
                         }
+                        sw.Write(saveString.ToString());
                     }
-                    sw.Write(saveString.ToString());
                 }
             }
-            m_reportsMutex.ReleaseMutex();
-            m_actionMutex.ReleaseMutex();
+            finally
+            {
+                m_reportsMutex.ReleaseMutex();
+                m_actionMutex.ReleaseMutex();
+            }
         }
 
         #endregion

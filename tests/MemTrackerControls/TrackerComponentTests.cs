@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using MemTrackerControls;
 using Xunit;
 
@@ -185,6 +186,12 @@ namespace Tests.MemTrackerControls
                 };
                 Assert.Equal(expected, File.ReadAllLines(one));
                 Assert.Equal(expected.Concat(new[] { "2;Ua;4096;1;100" }), File.ReadAllLines(all));
+
+                // A save that fails leaves the tracker free for the recording threads.
+                Assert.ThrowsAny<IOException>(() => tracker.SaveReport(Path.Combine(dir, "none", "x.txt"), null));
+                Thread recorder = new Thread(() => tracker.TallyAllocationAction(2, 0x2000, (int)GameVirtual, 10)) { IsBackground = true };
+                recorder.Start();
+                Assert.True(recorder.Join(5000));
             }
             finally
             {
