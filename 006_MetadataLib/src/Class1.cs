@@ -79,9 +79,11 @@ namespace MetadataLib
 			}
 			catch (Exception ex)
 			{
-				// A read failure is reported but not rethrown, so the object can be left with
-				// Objects or StringTable still null.
+				// A read failure is reported but not rethrown; the object is then left with no
+				// objects, and StringTable may still be null.
 				MessageBox.Show("Failed to open file: " + ex.Message);
+				Objects = new List<MetadataObject>();
+				ObjectLookup = new Dictionary<string, MetadataObject>();
 			}
 		}
 
