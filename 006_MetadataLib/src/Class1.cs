@@ -45,7 +45,7 @@ namespace MetadataLib
 		private readonly long streamLength;
 
 		public MetadataFile(string filePath, bool isBigEndian, string schemaPath, uint mode)
-			: this(new FileStream(filePath, FileMode.Open, FileAccess.Read), isBigEndian, schemaPath, mode)
+			: this(new MemoryStream(File.ReadAllBytes(filePath)), isBigEndian, schemaPath, mode)
 		{
 			FilePath = filePath;
 		}
