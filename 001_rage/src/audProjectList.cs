@@ -31,7 +31,7 @@ namespace rage {
             this.m_DocumentPath = filename;
             // The containing directory is created so that a later Save can write the file. Without
             // it, saving would fail on first use.
-            var root = System.IO.Path.GetDirectoryName(filename);
+            var root = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(filename));
             if (!Directory.Exists(root))
             {
                 Directory.CreateDirectory(root);

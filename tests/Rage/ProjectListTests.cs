@@ -31,6 +31,8 @@ namespace Tests.Rage
             Assert.True(reopened.Projects[0].GrabLatestPC);
             Assert.False(reopened.Projects[0].GrabLatestPS3);
             Assert.Null(reopened.Projects[1].Password);
+            // A plain file name is taken from the current folder.
+            Assert.Empty(new audProjectList(Guid.NewGuid() + ".xml").Projects);
         }
 
         [Fact]
