@@ -8,16 +8,19 @@ namespace rage {
             // This reads the 64-bit or 32-bit view depending on the bitness of the process. A
             // missing key is reported through RegistryRead instead of an exception.
             var key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\\\Solvitra Games\\\\RAGE Audio\\\\Build Manager");
-            if (key != null)
+            // A missing AssetManagerType value, or one that is not a DWORD, counts as not read.
+            if (key != null && key.GetValue("AssetManagerType") is int)
             {
-                // The cast throws if the AssetManagerType value is missing (null) or is not a
-                // DWORD.
                 this.AssetManagerType = (int)key.GetValue("AssetManagerType");
                 this.RegistryRead = true;
             }
             else
             {
                 this.RegistryRead = false;
+            }
+            if (key != null)
+            {
+                key.Close();
             }
         }
 
