@@ -119,12 +119,13 @@ namespace Rave.AutoSave
                         continue;
                     }
 
-                    // Back up the current live file first, forced even if unchanged, so the
-                    // overwrite below can itself be undone from the backup folder.
-                    SaveBank(bank, true);
-
                     try
                     {
+                        // Back up the current live file first, forced even if unchanged, so the
+                        // overwrite below can itself be undone from the backup folder; if that
+                        // backup fails, the live file is left as it is.
+                        SaveBank(bank, true);
+
                         // The live file may be read-only; File.Copy with overwrite fails on a
                         // read-only target.
                         fileInfo.IsReadOnly = false;
@@ -217,7 +218,12 @@ namespace Rave.AutoSave
                     }
                     catch (Exception)
                     {
-                        // Ignoring as this is used for auto-save only.
+                        // Ignoring as this is used for auto-save only; the forced backup taken
+                        // before a restore must not fail unseen.
+                        if (forceSave)
+                        {
+                            throw;
+                        }
                     }
                 }
             }
@@ -242,18 +248,20 @@ namespace Rave.AutoSave
             try
             {
                 var backedUpDoc = new XmlDocument();
-                var fs = backedUpFile.OpenRead();
-                backedUpDoc.Load(fs);
-
-                // Only text content is compared, so changes to attributes alone are not seen as
-                // changes and produce no new backup.
-                if (backedUpDoc.InnerText == bank.Document.InnerText)
+                using (var fs = backedUpFile.OpenRead())
                 {
-                    fs.Close();
-                    return false;
-                }
+                    backedUpDoc.Load(fs);
 
-                fs.Close();
+                    // Only text content is compared, so changes to attributes alone are not seen
+                    // as changes and produce no new backup.
+                    if (backedUpDoc.InnerText == bank.Document.InnerText)
+                    {
+                        fs.Close();
+                        return false;
+                    }
+
+                    fs.Close();
+                }
             }
             catch (Exception)
             {
