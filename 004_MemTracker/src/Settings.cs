@@ -481,7 +481,7 @@ namespace MemTracker
 				{
 					value = 0;
 				}
-				else if ( value < m_minSize )
+				if ( value < m_minSize )
 				{
 					value = m_minSize;
 				}
