@@ -118,7 +118,7 @@ namespace rageUsefulCSharpToolClasses
                 return;
             }
             
-            string strArguments = " -batch -command \"file -force -open \\\"" + strMayaFile + "\\\"; file -save -type \\\"mayaAscii\\\";\"";
+            string strArguments = " -batch -command \"file -force -open \\\"" + strMayaFile + "\\\"; file -rename \\\"" + Path.ChangeExtension(strMayaFile, ".ma") + "\\\"; file -save -type \\\"mayaAscii\\\";\"";
 
             m_obExecuteCommand = new rageExecuteCommand();
             m_obExecuteCommand.Command = m_strMayaPathAndFilename;

@@ -79,7 +79,7 @@ namespace Tests.ToolClasses
         public void RunsMelAndReportsItsErrors()
         {
             rageStatus status;
-            m_maya.BatchExecuteMel("file -f -open \\\"" + m_scene + "\\\"; file -save -type \\\"mayaAscii\\\";", out status);
+            m_maya.BatchExecuteMel("file -f -open \\\"" + m_scene + "\\\"; file -rename \\\"" + Path.ChangeExtension(m_scene, ".ma") + "\\\"; file -save -type \\\"mayaAscii\\\";", out status);
             Assert.True(status.Success(), status.ErrorString);
             Assert.True(File.Exists(m_temp.Path + "/scenes/cube.ma"));
             Assert.Contains("Environment for rage and Maya set up.", m_maya.GetLogAsArray());

@@ -2,7 +2,8 @@
 // runs the MEL statements rageMayaBatch sends, one after another, on a scene held as Maya ASCII
 // statements whatever its extension:
 //   file [-f|-force] -open "scene"      opens the scene
-//   file -save [-type "mayaAscii"]      saves it in place, or as the .ma beside it
+//   file -rename "name"                 names the open scene, for the next save
+//   file -save [-type "mayaAscii"]      saves it under its name, as Maya ASCII with the type
 //   rageBatchExport "scene" "folder"    exports the scene's nodes to folder/<scene>/entity.type
 //                                       (an empty folder is the scene's own)
 //   ragePackageUpMayaFile("folder")     copies the open scene into the folder
@@ -19,6 +20,7 @@ namespace MayaStandIn
     public class Program
     {
         private string m_strScene;
+        private string m_strName;
 
         public static int Main(string[] args)
         {
@@ -52,18 +54,22 @@ namespace MayaStandIn
                     {
                         Open(astrWords[astrWords.IndexOf("-open") + 1]);
                     }
+                    else if (astrWords.Contains("-rename"))
+                    {
+                        Scene();
+                        m_strName = astrWords[astrWords.IndexOf("-rename") + 1];
+                        Console.WriteLine("Renamed " + m_strScene + " to " + m_strName);
+                    }
                     else if (astrWords.Contains("-save"))
                     {
-                        string strTarget = Scene();
+                        string strTarget = m_strName ?? Scene();
+                        string strText = File.ReadAllText(Scene());
                         int iType = astrWords.IndexOf("-type");
                         if (iType >= 0 && astrWords[iType + 1] == "mayaAscii")
                         {
-                            strTarget = Path.ChangeExtension(strTarget, ".ma");
+                            strText = "//Maya ASCII scene\n//Name: " + Path.GetFileName(strTarget) + "\n" + strText;
                         }
-                        if (strTarget != m_strScene)
-                        {
-                            File.WriteAllText(strTarget, "//Maya ASCII scene\n//Name: " + Path.GetFileName(strTarget) + "\n" + File.ReadAllText(m_strScene));
-                        }
+                        File.WriteAllText(strTarget, strText);
                         Console.WriteLine("Saved " + strTarget);
                     }
                     break;
@@ -97,6 +103,7 @@ namespace MayaStandIn
                 throw new Exception("File not found: \"" + strScene + "\".");
             }
             m_strScene = strScene;
+            m_strName = null;
             Console.WriteLine("Opened " + strScene);
         }
 
