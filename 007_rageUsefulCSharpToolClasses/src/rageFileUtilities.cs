@@ -839,7 +839,7 @@ namespace rageUsefulCSharpToolClasses
 					if (!dst_file.Exists)
 					{
 						Console.WriteLine("Delete : "+src_directory.FullName);
-						src_directory.Delete();
+						src_directory.Delete(true);
 					}
 				}
 			}

@@ -55,6 +55,7 @@ namespace Tests.ToolClasses
                 temp.Write("src/sub/b.txt", "b");
                 temp.Write("dst/a.txt", "old");
                 temp.Write("dst/extra.txt", "x");
+                temp.Write("dst/gone/c.txt", "c");
                 File.SetLastWriteTime(temp.Path + "/dst/a.txt", DateTime.Now.AddHours(-1));
 
                 rageFileUtilities.SyncFolder(temp.Path + "/src", temp.Path + "/dst", true);
@@ -62,6 +63,7 @@ namespace Tests.ToolClasses
                 Assert.Equal("new", File.ReadAllText(temp.Path + "/dst/a.txt"));
                 Assert.Equal("b", File.ReadAllText(temp.Path + "/dst/sub/b.txt"));
                 Assert.False(File.Exists(temp.Path + "/dst/extra.txt"));
+                Assert.False(Directory.Exists(temp.Path + "/dst/gone"));
             }
         }
 
