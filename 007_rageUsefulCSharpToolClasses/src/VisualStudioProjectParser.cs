@@ -510,6 +510,8 @@ namespace rageUsefulCSharpToolClasses
                             {
                                 foundProjectConfigurationStart = false;
                                 foundMatchingProjectConfiguration = false;
+                                foundToolStart = false;
+                                foundToolLinkerTool = false;
                                 if ((null != outputFilename) && (null != projectName) && (null != outputDirectory))
                                 {
                                     // we have found our match so lets return

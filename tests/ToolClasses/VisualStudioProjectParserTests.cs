@@ -18,6 +18,15 @@ namespace Tests.ToolClasses
             "\t>\n" +
             "\t<Configurations>\n" +
             "\t\t<Configuration\n" +
+            "\t\t\tName=\"Release|Win32\"\n" +
+            "\t\t\tOutputDirectory=\"out\"\n" +
+            "\t\t\tConfigurationType=\"1\"\n" +
+            "\t\t\t>\n" +
+            "\t\t\t<Tool\n" +
+            "\t\t\t\tName=\"VCCLCompilerTool\"\n" +
+            "\t\t\t/>\n" +
+            "\t\t</Configuration>\n" +
+            "\t\t<Configuration\n" +
             "\t\t\tName=\"Debug|Win32\"\n" +
             "\t\t\tOutputDirectory=\"$(SolutionDir)bin\\$(PlatformName)\"\n" +
             "\t\t\tConfigurationType=\"2\"\n" +
@@ -26,12 +35,6 @@ namespace Tests.ToolClasses
             "\t\t\t\tName=\"VCLinkerTool\"\n" +
             "\t\t\t\tOutputFile=\"$(OutDir)/$(ProjectName)_d.dll\"\n" +
             "\t\t\t/>\n" +
-            "\t\t</Configuration>\n" +
-            "\t\t<Configuration\n" +
-            "\t\t\tName=\"Release|Win32\"\n" +
-            "\t\t\tOutputDirectory=\"out\"\n" +
-            "\t\t\tConfigurationType=\"1\"\n" +
-            "\t\t\t>\n" +
             "\t\t</Configuration>\n" +
             "\t</Configurations>\n" +
             "</VisualStudioProject>\n";
