@@ -292,6 +292,8 @@ namespace rageUsefulCSharpToolClasses
                         if (textLine.Contains("</PropertyGroup>"))
                         {
                             foundConfigurationGroup = false;
+                            foundMatchingPlatform = false;
+                            foundMatchingConfiguration = false;
                         }
                         else if (textLine.Contains("Configuration"))
                         {
@@ -300,10 +302,9 @@ namespace rageUsefulCSharpToolClasses
                             if (2 <= lineParts.Length)
                             {
                                 // Both the Configuration and the Platform element values are
-                                // tested against the whole configuration string after
-                                // upper-casing, so they match only when that string is contained
-                                // in the value.
-                                if (lineParts[1].ToUpper().Contains(configuration))
+                                // looked for in the whole configuration string, with the swap
+                                // above, ignoring case, as in Debug within Debug|AnyCPU.
+                                if (commonConfiguration.ToUpper().Contains(lineParts[1].ToUpper()))
                                 {
                                     foundMatchingConfiguration = true;
                                 }
@@ -315,7 +316,7 @@ namespace rageUsefulCSharpToolClasses
                             lineParts = textLine.Trim().Split(new char[2] { '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
                             if (2 <= lineParts.Length)
                             {
-                                if (lineParts[1].ToUpper().Contains(configuration))
+                                if (commonConfiguration.ToUpper().Contains(lineParts[1].ToUpper()))
                                 {
                                     foundMatchingPlatform = true;
                                 }

@@ -41,6 +41,10 @@ namespace Tests.ToolClasses
 
         private const string CsProject =
             "<Project>\n" +
+            "  <PropertyGroup>\n" +
+            "    <Configuration>Release</Configuration>\n" +
+            "    <Platform>x86</Platform>\n" +
+            "  </PropertyGroup>\n" +
             "  <PropertyGroup Condition=\" '$(Configuration)|$(Platform)' == 'Debug|AnyCPU' \">\n" +
             "    <OutputPath>bin\\Debug\\</OutputPath>\n" +
             "  </PropertyGroup>\n" +
@@ -62,6 +66,7 @@ namespace Tests.ToolClasses
                 Assert.Equal(".CSPROJ", projectType);
                 Assert.Equal(temp.Path + "/tool/tool.csproj", projectFilename.Replace('\\', '/'));
                 Assert.True(VisualStudioProjectParser.HasConfiguration(projectFilename, projectType, "Debug|Mixed Platforms", out status));
+                Assert.True(VisualStudioProjectParser.HasConfiguration(projectFilename, projectType, "Release|x86", out status));
                 Assert.False(VisualStudioProjectParser.HasConfiguration(projectFilename, projectType, "Final|x86", out status));
                 Assert.False(status.Success());
 
