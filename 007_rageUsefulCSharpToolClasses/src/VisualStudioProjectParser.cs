@@ -217,6 +217,7 @@ namespace rageUsefulCSharpToolClasses
                                 if ((false == foundMatchingProjectConfiguration) &&
                                     textLine.Contains(string.Format("Name=\"{0}\"", configuration)))
                                 {
+                                    textReader.Close();
                                     obStatus = new rageStatus();
                                     return true;
                                 }
@@ -279,6 +280,7 @@ namespace rageUsefulCSharpToolClasses
                                 // e.g. <PropertyGroup Condition=" '$(Configuration)|$(Platform)' == 'Debug|x86' ">
                                 if (textLine.Contains(commonConfiguration) || textLine.Contains (configuration.Replace(" ", string.Empty)))
                                 {
+                                    textReader.Close();
                                     return true;
                                 }
                             }
@@ -327,6 +329,7 @@ namespace rageUsefulCSharpToolClasses
                         // Platform lines have matched.
                         if (foundMatchingConfiguration && foundMatchingPlatform)
                         {
+                            textReader.Close();
                             return true;
                         }
                     }
@@ -396,6 +399,7 @@ namespace rageUsefulCSharpToolClasses
                         else if (inConfigProperty && !inCorrectConfiguration && currentProperty == configuration)
                         {
                             // we have found our match so lets return
+                            textReader.Close();
                             return true;
                         }
                         currentProperty = null;
