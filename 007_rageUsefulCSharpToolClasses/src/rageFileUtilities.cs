@@ -1070,8 +1070,8 @@ namespace rageUsefulCSharpToolClasses
 		}
 
 		/// <summary>
-		/// Orders by the final path segment only, using plain string comparison. That means "10.0"
-		/// sorts before "9.0".
+		/// Orders by the final path segment only, as a version number where both segments are
+		/// one, so "10.0" sorts after "9.0", and by plain string comparison otherwise.
 		/// </summary>
 		private static int CompareApplicationUserConfigDirectories(string a, string b)
 		{
@@ -1079,6 +1079,11 @@ namespace rageUsefulCSharpToolClasses
 			int LastSlashB = b.LastIndexOf('\\');
 			string versionStringA = a.Substring(LastSlashA + 1);
 			string versionStringB = b.Substring(LastSlashB + 1);
+			Version versionA, versionB;
+			if (Version.TryParse(versionStringA, out versionA) && Version.TryParse(versionStringB, out versionB))
+			{
+				return versionA.CompareTo(versionB);
+			}
 			return versionStringA.CompareTo(versionStringB);
 		}
 	}
