@@ -110,10 +110,10 @@ namespace rageUsefulCSharpToolClasses
                 // Replaces whatever the search left selected, so this relies on Find selecting the
                 // match.
                 m_richTextBox.SelectedText = options.ReplaceText;
-                int beginOffset = searchResult.EndOffset;
-                int endOffset = searchResult.EndOffset;
-                // Looks for the following match from the end of the old match; the returned result
-                // keeps the replaced offset as Offset and the next match's end as EndOffset.
+                int beginOffset = searchResult.Offset;
+                int endOffset = searchResult.Offset + options.ReplaceText.Length;
+                // Looks for the following match from the end of the replacement; the returned
+                // result keeps the replaced offset as Offset and the next match's end as EndOffset.
                 searchResult = FindNextInternal(options, options.Reverse ? endOffset - options.ReplaceText.Length : endOffset);
                 return new rageSearchReplaceResultData(beginOffset, true, searchResult.PastStartOfSearch, searchResult.PastEndOfFile, searchResult.EndOffset);
             }

@@ -69,6 +69,11 @@ namespace Tests.ToolClasses
             Assert.Equal(2, all.Count);
             Assert.True(all[1].PastEndOfFile);
 
+            options.ReplaceText = "hotdog";
+            search = Box("dog and dog");
+            search.ReplaceNext(options);
+            Assert.Equal(11, search.RichTextBox.SelectionStart);
+
             options.FindText = "cat";
             Assert.False(Box("dog").FindNext(options).Found);
         }
