@@ -62,10 +62,18 @@ namespace rageUsefulCSharpToolClasses
 
         public List<string> GetLogAsArray()
         {
+            if (m_obExecuteCommand == null)
+            {
+                return new List<string>();
+            }
             return m_obExecuteCommand.GetLogAsArray();
         }
         public string GetLogFilename()
         {
+            if (m_obExecuteCommand == null)
+            {
+                return m_strLogFile;
+            }
             return m_obExecuteCommand.GetLogFilename();
         }
 
@@ -386,6 +394,10 @@ namespace rageUsefulCSharpToolClasses
         {
             get
             {
+                if (this.m_obExecuteCommand == null)
+                {
+                    return this.m_strLogFile;
+                }
                 return this.m_obExecuteCommand.GetLogFilename();
             }
             set

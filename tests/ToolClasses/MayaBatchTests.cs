@@ -33,6 +33,7 @@ namespace Tests.ToolClasses
         public void CleansAndConvertsAnMbFile()
         {
             rageStatus status;
+            Assert.Equal("", m_maya.LogFile);
             m_maya.ConvertMbToMa(m_scene, out status);
             Assert.True(status.Success(), status.ErrorString);
             string ma = File.ReadAllText(m_temp.Path + "/scenes/cube.ma");
