@@ -94,6 +94,7 @@ namespace rageUsefulCSharpToolClasses
                 m_obExecuteCommand.Command = Path.GetDirectoryName(m_strBatFileToSetupEnvironment) + "/rageCleanMayaFileOfUnknowns.exe";
                 m_obExecuteCommand.Arguments = '\"' + strMayaFile + '\"';
                 m_obExecuteCommand.TimeOutWithoutOutputInSeconds = fTimeOutWithoutOutputInSeconds;
+                m_obExecuteCommand.EchoToConsole = EchoToConsole;
 
                 m_obExecuteCommand.LogFilename = m_strLogFile;
 
@@ -133,6 +134,7 @@ namespace rageUsefulCSharpToolClasses
             m_obExecuteCommand.Arguments = strArguments;
             
            m_obExecuteCommand.TimeOutWithoutOutputInSeconds = fTimeOutWithoutOutputInSeconds;
+            m_obExecuteCommand.EchoToConsole = EchoToConsole;
    
             m_obExecuteCommand.LogFilename = m_strLogFile;
 
@@ -171,7 +173,7 @@ namespace rageUsefulCSharpToolClasses
         public void ExportMayaFileToFolder(string strMayaFile, string strOutputFolder, float fTimeOutWithoutOutputInSeconds, out rageStatus obStatus)
         {
             obStatus = new rageStatus();
-            CleanMayaOfUnknownNodes(strMayaFile, out obStatus);
+            CleanMayaOfUnknownNodes(strMayaFile, fTimeOutWithoutOutputInSeconds, out obStatus);
             if (!obStatus.Success())
             {
                 return;
@@ -202,6 +204,7 @@ namespace rageUsefulCSharpToolClasses
             m_obExecuteCommand.Command = strCommand;
             m_obExecuteCommand.Arguments = "";
             m_obExecuteCommand.TimeOutWithoutOutputInSeconds = fTimeOutWithoutOutputInSeconds;
+            m_obExecuteCommand.EchoToConsole = EchoToConsole;
 
             m_obExecuteCommand.LogFilename = m_strLogFile;
 
@@ -262,6 +265,7 @@ namespace rageUsefulCSharpToolClasses
             m_obExecuteCommand.Command = strCommand;
             m_obExecuteCommand.Arguments = "";
             m_obExecuteCommand.TimeOutWithoutOutputInSeconds = fTimeOutWithoutOutputInSeconds;
+            m_obExecuteCommand.EchoToConsole = EchoToConsole;
 
             m_obExecuteCommand.LogFilename = m_strLogFile;
             
