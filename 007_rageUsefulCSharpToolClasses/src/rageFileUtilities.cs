@@ -572,8 +572,7 @@ namespace rageUsefulCSharpToolClasses
 		/// <summary>
 		/// Expects "HIVE/sub/key/ValueName", with either slash style. The first segment selects the
 		/// hive, the middle becomes the subkey, and the last segment is the value name. Any hive
-		/// name not listed falls back to HKEY_USERS. The key is opened writable, so a key that
-		/// needs write access the caller lacks may also fail.
+		/// name not listed falls back to HKEY_USERS. The key is opened read-only.
 		/// </summary>
 		public static string GetFromRegistry(string strFullPath, out rageStatus obStatus)
 		{
@@ -590,23 +589,23 @@ namespace rageUsefulCSharpToolClasses
 			RegistryKey rk;
 			if (part_one=="HKEY_CLASSES_ROOT")
 			{
-				rk = Registry.ClassesRoot.OpenSubKey(part_two, true);
+				rk = Registry.ClassesRoot.OpenSubKey(part_two);
 			}
 			else if (part_one=="HKEY_CURRENT_CONFIG")
 			{
-				rk = Registry.CurrentConfig.OpenSubKey(part_two, true);
+				rk = Registry.CurrentConfig.OpenSubKey(part_two);
 			}
 			else if (part_one=="HKEY_CURRENT_USER")
 			{
-				rk = Registry.CurrentUser.OpenSubKey(part_two, true);
+				rk = Registry.CurrentUser.OpenSubKey(part_two);
 			}
 			else if (part_one=="HKEY_LOCAL_MACHINE")
 			{
-				rk = Registry.LocalMachine.OpenSubKey(part_two, true);
+				rk = Registry.LocalMachine.OpenSubKey(part_two);
 			}
 			else
 			{
-				rk = Registry.Users.OpenSubKey(part_two, true);
+				rk = Registry.Users.OpenSubKey(part_two);
 			}
 
 			string strValue = "";
@@ -616,6 +615,7 @@ namespace rageUsefulCSharpToolClasses
 				// The cast assumes the value is a string. A missing value gives null here rather
 				// than an empty string.
 				strValue = (string)rk.GetValue( part_three );
+				rk.Close();
 			}
 			else
 			{
