@@ -565,6 +565,7 @@ namespace rageUsefulCSharpToolClasses
 					DateTime.Now.Minute + "." +
 					(DateTime.Now.Second<10 ? "0" : "")+
 					DateTime.Now.Second + "." +
+					(DateTime.Now.Millisecond<100 ? "0" : "")+
 					(DateTime.Now.Millisecond<10 ? "0" : "")+
 					DateTime.Now.Millisecond;
 		}
