@@ -25,6 +25,10 @@ namespace rageUsefulCSharpToolClasses
         private static string m_strWorkspaceName = "";
         private static string m_strUserName = "";
         private static string m_strPort = "";
+        /// <summary>
+        /// Set while CreateCompleteWorkSpace makes its one retry.
+        /// </summary>
+        private static bool m_bRetryingCompleteWorkSpace = false;
 		
 
         /// <summary>
@@ -167,11 +171,13 @@ namespace rageUsefulCSharpToolClasses
                 return;
             }
 
-            // This retry runs again whenever the listing produced no code lines, and it repeats
-            // until some are found.
-            if (astrCodeLines.Length == 0) //Sometimes this doesn't complete correctly.  Try one more time to create the workspace if no code lines are found
+            // This retry runs once when the listing produced no code lines; the retry keeps the
+            // workspace it makes even if it finds none either.
+            if (astrCodeLines.Length == 0 && !m_bRetryingCompleteWorkSpace) //Sometimes this doesn't complete correctly.  Try one more time to create the workspace if no code lines are found
             {
+                m_bRetryingCompleteWorkSpace = true;
                 ragePerforce.CreateCompleteWorkSpace(strDepotRoot, strWorkspaceName, strOwnerName, strHostName, strLocalDestinationFolder);
+                m_bRetryingCompleteWorkSpace = false;
                 return;
             }
 
@@ -198,10 +204,12 @@ namespace rageUsefulCSharpToolClasses
 
             ragePerforce.CreateWorkSpace(clientspec);
 
-            // As in the other overload, an empty code line list triggers another full attempt.
-            if (astrCodeLines.Length == 0) //Sometimes this doesn't complete correctly.  Try one more time to create the workspace if no code lines are found
+            // As in the other overload, an empty code line list triggers one more full attempt.
+            if (astrCodeLines.Length == 0 && !m_bRetryingCompleteWorkSpace) //Sometimes this doesn't complete correctly.  Try one more time to create the workspace if no code lines are found
             {
+                m_bRetryingCompleteWorkSpace = true;
                 ragePerforce.CreateCompleteWorkSpace(strDepotRoot, clientspec);
+                m_bRetryingCompleteWorkSpace = false;
                 return;
             }
 
@@ -383,6 +391,12 @@ namespace rageUsefulCSharpToolClasses
             }
 
             List<string> obLogLines = obExecuteCommand.GetLogAsArray();
+            // A root with no folders gives only the "no such file(s)." message, which is no code
+            // line.
+            if (obLogLines.Count == 1 && obLogLines[0].Contains("no such file(s)."))
+            {
+                obLogLines.Clear();
+            }
             string[] astrCodeLines = new string[obLogLines.Count];
             int i = 0;
             foreach (string strLogLine in obLogLines)

@@ -64,6 +64,14 @@ namespace Tests.ToolClasses
                 ragePerforce.CreateCompleteWorkSpace("//depot/", "pc1_all", "bob", "pc1", depot.Temp.Path + "/all");
                 Assert.Equal("pc1_all", ragePerforce.WorkspaceName);
                 Assert.Contains("\t//depot/proj/... //pc1_all/proj/...", depot.P4("workspace -o pc1_all"));
+
+                // A root with no folders lists no code lines; the workspace is made all the same.
+                rageStatus status;
+                Assert.Empty(ragePerforce.GetCodeLines("//depot/proj/sub/", out status));
+                ragePerforce.CreateCompleteWorkSpace("//depot/proj/sub/", "pc1_none", "bob", "pc1", depot.Temp.Path + "/none");
+                Assert.Equal("pc1_none", ragePerforce.WorkspaceName);
+                ragePerforce.CreateCompleteWorkSpace("//depot/proj/sub/", spec);
+                Assert.Equal("pc1_spec", ragePerforce.WorkspaceName);
             }
         }
 
