@@ -784,8 +784,13 @@ namespace rageUsefulCSharpToolClasses
                     // skipped.
                     if (strLogLine != "" && !strLogLine.Contains("no such file(s)."))
                     {
-                        // A failing recursive call returns null, and AddRange throws on null.
-                        obResults.AddRange(GetFileList(strLogLine+"/"));
+                        // A failing recursive call returns null, which fails the whole listing.
+                        List<ragePerforceFile> obSubFolderResults = GetFileList(strLogLine+"/");
+                        if (obSubFolderResults == null)
+                        {
+                            return null;
+                        }
+                        obResults.AddRange(obSubFolderResults);
                     }
                 }
             }
@@ -989,6 +994,12 @@ namespace rageUsefulCSharpToolClasses
             obAStrFilesExistInBothButNewerInPerforceFolder = new List<string>();
             obAStrFilesSameInBoth = new List<string>();
 
+            // A failed depot listing leaves all the lists empty.
+            if (obStrPerforceFilesAndFolders == null)
+            {
+                return;
+            }
+
             //Fix backslashes
             for (int i = 0; i < astrLocalFilesAndFolders.Count; i++ )
             {
@@ -1033,19 +1044,17 @@ namespace rageUsefulCSharpToolClasses
 
                     TimeSpan obTimeDifference = localFileTimeUTC - perforceFileTime;
 
-                    // TimeSpan.Seconds is only the seconds component of the difference, in the
-                    // range -59..59, not the total. A difference of exactly two minutes gives
-                    // Seconds 0 and lands in "same". A difference of 1 minute 5 seconds gives 5
-                    // and lands in "newer locally".
-                    if (obTimeDifference.Seconds < 1 && obTimeDifference.Seconds > -1)
+                    // The whole difference counts: under a second either way is "same", so a
+                    // difference of exactly two minutes lands in "newer locally".
+                    if (obTimeDifference.TotalSeconds < 1 && obTimeDifference.TotalSeconds > -1)
                     {
                         obAStrFilesSameInBoth.Add(localPath);
                     }
-                    else if (obTimeDifference.Seconds > 0)
+                    else if (obTimeDifference.TotalSeconds > 0)
                     {
                         obAStrFilesExistInBothButNewerInLocalFolder.Add(localPath);
                     }
-                    else if (obTimeDifference.Seconds < 0)
+                    else if (obTimeDifference.TotalSeconds < 0)
                     {
                         obAStrFilesExistInBothButNewerInPerforceFolder.Add(localPath);
                     }

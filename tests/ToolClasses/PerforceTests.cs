@@ -136,6 +136,7 @@ namespace Tests.ToolClasses
         {
             using (PerforceDepot depot = new PerforceDepot())
             {
+                System.DateTime submitted = File.GetLastWriteTimeUtc(depot.Local("proj/a.txt"));
                 depot.Temp.Write("ws/proj/new.txt", "n");
                 File.SetAttributes(depot.Local("proj/sub/b.txt"), FileAttributes.Normal);
                 File.Delete(depot.Local("proj/sub/b.txt"));
@@ -148,6 +149,19 @@ namespace Tests.ToolClasses
                 Assert.Equal(new[] { "sub/b.txt" }, onlyPerforce);
                 Assert.Empty(newerLocal);
                 Assert.Equal(new[] { "a.txt" }, same);
+
+                // Changed and written two hours after its revision: newer, not the same.
+                File.SetAttributes(depot.Local("proj/a.txt"), FileAttributes.Normal);
+                File.WriteAllText(depot.Local("proj/a.txt"), "a2");
+                File.SetLastWriteTimeUtc(depot.Local("proj/a.txt"), submitted.AddHours(2));
+                ragePerforce.CompareFolders("//depot/proj", out onlyLocal, out onlyPerforce, out newerLocal, out newerPerforce, out same);
+                Assert.Equal(new[] { "a.txt" }, newerLocal);
+
+                // A server that cannot be reached lists nothing.
+                ragePerforce.Port = "localhost:1666";
+                System.Environment.SetEnvironmentVariable("P4ROOT", null);
+                ragePerforce.CompareFolders_TimeBasedOnly(depot.Local("proj"), "//depot/proj", out onlyLocal, out onlyPerforce, out newerLocal, out newerPerforce, out same);
+                Assert.Empty(onlyLocal);
             }
         }
 
