@@ -2246,11 +2246,11 @@ namespace rageUsefulCSharpToolClasses
                     }
                     else if (View)
                     {
-                        // Splitting on '.' with empty entries removed turns "//depot/a/...
+                        // Splitting on "..." with empty entries removed turns "//depot/a/...
                         // //ws/a/..." into exactly two parts, because the "..." wildcards
-                        // disappear. A view line whose paths contain any other dot yields more
-                        // than two parts and is skipped.
-                        string[] pair = val.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                        // disappear, and a dot in a path stays. A view line that gives any other
+                        // number of parts is skipped.
+                        string[] pair = val.Split(new[] { "..." }, StringSplitOptions.RemoveEmptyEntries);
                         if (pair.Length == 2)
                         {
                             ragePerforceView viewItem = new ragePerforceView();

@@ -51,6 +51,7 @@ namespace Tests.ToolClasses
                 spec.Root = depot.Temp.Path + "/spec";
                 spec.ModTimeOption = true;
                 spec.Views.Add(new ragePerforce.ragePerforceView("//depot/proj", "p"));
+                spec.Views.Add(new ragePerforce.ragePerforceView("//depot/v1.0", "v1.0"));
                 ragePerforce.CreateWorkSpace(spec);
 
                 ragePerforce.ragePerforceClientspec read = ragePerforce.GetClientspec("pc1_spec", depot.DepotFolder);
@@ -60,6 +61,7 @@ namespace Tests.ToolClasses
                 Assert.Equal(ragePerforce.ragePerforceClientspec.LineEndType.Local, read.LineEnd);
                 Assert.Equal("//depot/proj/", read.Views[0].PerforcePath);
                 Assert.Equal((depot.Temp.Path + "/spec/p/").ToLower().Replace('/', '\\'), read.Views[0].LocalPath);
+                Assert.Equal("//depot/v1.0/", read.Views[1].PerforcePath);
 
                 ragePerforce.CreateCompleteWorkSpace("//depot/", "pc1_all", "bob", "pc1", depot.Temp.Path + "/all");
                 Assert.Equal("pc1_all", ragePerforce.WorkspaceName);
