@@ -162,7 +162,12 @@ namespace rageUsefulCSharpToolClasses
         public string Serialize(out rageStatus status)
         {
             string tempFile = Path.GetTempFileName();
+            // SaveFile points the object at the temp file; its own file is put back after.
+            string originalFileLocation = this.OriginalFileLocation;
+            string currentFilename = this.CurrentFilename;
             this.SaveFile(tempFile, out status);
+            this.OriginalFileLocation = originalFileLocation;
+            this.CurrentFilename = currentFilename;
             if (!status.Success())
             {
                 File.Delete(tempFile);
@@ -211,7 +216,9 @@ namespace rageUsefulCSharpToolClasses
                 File.Delete(tempFile);
                 return;
             }
+            string currentFilename = this.CurrentFilename;
             this.LoadFile(tempFile, out status);
+            this.CurrentFilename = currentFilename;
             File.Delete(tempFile);
         }
         public static string GetRelativePath(string path1, string path2)

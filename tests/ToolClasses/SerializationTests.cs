@@ -51,6 +51,12 @@ namespace Tests.ToolClasses
                 Assert.Equal(new[] { 42 }, loaded.Sizes);
                 Assert.Equal(temp.Path, loaded.OriginalFileLocation);
 
+                // Serializing to text and back keeps the object's own file.
+                string text = loaded.Serialize(out status);
+                Assert.Equal(temp.Path, loaded.OriginalFileLocation);
+                loaded.Deserialize(text, out status);
+                Assert.Equal(temp.Path + "/settings.xml", loaded.CurrentFilename);
+
                 ToolSettings clone = (ToolSettings)loaded.Clone();
                 loaded.Paths.Add("later");
                 Assert.Equal(new[] { "a/b", "c" }, clone.Paths);
