@@ -52,6 +52,7 @@ namespace rageUsefulCSharpToolClasses
 		    // replaced.
 		    obKey.SetValue("NxNPassword","");
 		    obKey.SetValue("HostingServer",strHostingServer);
+            obKey.Close();
 
             // Success is always returned. A registry error is thrown as an exception instead of
             // being reported through obStatus.

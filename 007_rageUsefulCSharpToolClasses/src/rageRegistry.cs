@@ -43,6 +43,10 @@ namespace rageUsefulCSharpToolClasses
                 {
                     obRegistryKey = obCurrentRegistryKey.CreateSubKey(aobRegistryKeyPath[i], RegistryKeyPermissionCheck.ReadWriteSubTree);
                 }
+                if (i > 1)
+                {
+                    obCurrentRegistryKey.Close();
+                }
                 obCurrentRegistryKey = obRegistryKey;
             }
 

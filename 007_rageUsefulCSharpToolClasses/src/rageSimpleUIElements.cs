@@ -46,6 +46,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // Make sure the path contains only valid slashes.
                 string strPathToReturn = obFolderDialog.SelectedPath.Replace("/", "\\");
+                obFolderDialog.Dispose();
 
                 // The returned path is backslash-separated but ends in a forward slash, for
                 // example "C:\Data" becomes "C:\Data/"; callers that join paths rely on this
@@ -56,6 +57,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // Cancel or any other result gives "", so callers test for the empty string rather
                 // than null.
+                obFolderDialog.Dispose();
                 return ("");
             }
         }
@@ -111,6 +113,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // Make sure the path contains only valid slashes.
                 string strPathToReturn = obOpenDialog.FileName.Replace("/", "\\");
+                obOpenDialog.Dispose();
 
                 // Unlike FolderBrowser, no trailing separator is added because this is a file
                 // name.
@@ -119,6 +122,7 @@ namespace rageUsefulCSharpToolClasses
             else
             {
                 // Empty string signals cancel.
+                obOpenDialog.Dispose();
                 return ("");
             }
         }
@@ -170,6 +174,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // Make sure the path contains only valid slashes.
                 string strPathToReturn = obSaveDialog.FileName.Replace("/", "\\");
+                obSaveDialog.Dispose();
 
                 // The dialog may already have asked to confirm overwriting an existing file; this
                 // only returns the chosen name.
@@ -178,6 +183,7 @@ namespace rageUsefulCSharpToolClasses
             else
             {
                 // Empty string signals cancel.
+                obSaveDialog.Dispose();
                 return ("");
             }
         }
