@@ -256,11 +256,8 @@ namespace Rave.AutoSave
                     // as changes and produce no new backup.
                     if (backedUpDoc.InnerText == bank.Document.InnerText)
                     {
-                        fs.Close();
                         return false;
                     }
-
-                    fs.Close();
                 }
             }
             catch (Exception)

@@ -398,11 +398,7 @@ namespace rageUsefulCSharpToolClasses
         {
             get
             {
-                if (this.m_obExecuteCommand == null)
-                {
-                    return this.m_strLogFile;
-                }
-                return this.m_obExecuteCommand.GetLogFilename();
+                return this.GetLogFilename();
             }
             set
             {
