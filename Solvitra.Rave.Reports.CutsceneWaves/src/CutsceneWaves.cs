@@ -98,8 +98,8 @@ namespace Solvitra.Rave.Reports.CutsceneWaves
                     // Drops the 4-character ".WAV" extension so the suffix test looks at what
                     // precedes it, e.g. "INTRO_LEFT.WAV" becomes "INTRO_LEFT", which matches
                     // "_LEFT".
-                    string path2 = path.Substring(0, path.Length - 4);
-                    if (!ValidSuffixes.Any(path2.EndsWith))
+                    string pathWithoutExtension = path.Substring(0, path.Length - 4);
+                    if (!ValidSuffixes.Any(pathWithoutExtension.EndsWith))
                     {
                         invalidWaveElems.Add(waveElem);
                     }
