@@ -336,8 +336,8 @@ namespace Solvitra.Rave.Reports.PedUnusedAssets
             // The file name comes from the report name, so running the same report again
             // overwrites the earlier file because of FileMode.Create.
             String reportFileName = Path.Combine(Path.GetTempPath(), name + "_report.html");
-            FileStream wavelistStream = new FileStream(reportFileName, FileMode.Create);
-            StreamWriter writer = new StreamWriter(wavelistStream);
+            FileStream reportFileStream = new FileStream(reportFileName, FileMode.Create);
+            StreamWriter writer = new StreamWriter(reportFileStream);
             writer.WriteLine("<html><head><title>Ped Unused Assets</title></head><body>");
 
             // Totals
@@ -499,7 +499,7 @@ namespace Solvitra.Rave.Reports.PedUnusedAssets
             // The writer is closed before the popup loads the file, so all the HTML is flushed to
             // disk first.
             writer.Close();
-            wavelistStream.Close();
+            reportFileStream.Close();
 
             frmReport popup = new frmReport(name + " Report");
             popup.SetURL(reportFileName);
