@@ -150,14 +150,14 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
             XDocument gameDataDoc = XDocument.Load(localPath);
             
             // This is the path to the xml nodes that contain a list of peds
-            XElement pointLight = gameDataDoc.Element("CPedModelInfo__InitDataList");
+            XElement initDataListElem = gameDataDoc.Element("CPedModelInfo__InitDataList");
             // Each Element call returns null if the node is absent, so a file without this root or
             // InitDatas throws a NullReferenceException.
-            XElement lights = pointLight.Element("InitDatas");
-            IEnumerable<XElement> colors = lights.Elements("Item");
+            XElement initDatasElem = initDataListElem.Element("InitDatas");
+            IEnumerable<XElement> itemElems = initDatasElem.Elements("Item");
 
             // Iterate through the list of ped nodes in the xml file and add non-ignored peds to hash set
-            foreach (XElement item in colors)
+            foreach (XElement item in itemElems)
             {
                 XElement elPedType = item.Element("Pedtype");
 
