@@ -210,20 +210,20 @@ namespace Solvitra.Rave.Reports.SpeechWavesNoVoiceTag
 			sw.WriteLine("<html><head><title>Speech Waves With No Voice Tag</title></head><body>");
 			foreach (KeyValuePair<string, HashSet<string>> keyValuePair in wavesWithoutVoiceTags)
 			{
-				string key = keyValuePair.Key;
-				HashSet<string> value = keyValuePair.Value;
+				string packFileName = keyValuePair.Key;
+				HashSet<string> wavePaths = keyValuePair.Value;
 				
 				// Pack names and wave paths are written into the HTML as they are, without
 				// escaping.
-				sw.WriteLine("<h3>" + key + "</h3>");
-				if (!value.Any())
+				sw.WriteLine("<h3>" + packFileName + "</h3>");
+				if (!wavePaths.Any())
 				{
 					sw.WriteLine("<p>None</p>");
 					continue;
 				}
 
 				sw.WriteLine("<ul>");
-				foreach (string wavePath in value)
+				foreach (string wavePath in wavePaths)
 				{
 					sw.WriteLine("<li>" + wavePath + "</li>");
 				}
