@@ -414,8 +414,7 @@ namespace Rave
                     }
                     catch (Exception e2)
                     {
-                        string errorString2 = platform.PlatformTag + Environment.NewLine + e2.Message + Environment.NewLine;
-                        throw new ApplicationException(errorString2);
+                        throw new ApplicationException(platform.PlatformTag + Environment.NewLine + e2.Message + Environment.NewLine);
                     }
                 }
             }

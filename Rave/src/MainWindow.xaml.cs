@@ -780,13 +780,12 @@ namespace Rave
 		private bool FailureFromFocusedChild( Exception e )
 		{
 			string stackTrace = e.StackTrace;
-			bool b2 =
+			return
 					(e is ArgumentException) &&
 					e.Source == "System.Windows.Forms" &&
 					(
 						(stackTrace.IndexOf( "System.Windows.Forms.Integration.WindowsFormsHost.RestoreFocusedChild", StringComparison.Ordinal ) >= 0)
 					);
-			return b2;
 		}
 
 		private void FindSpeechWaves_Click( object sender, RoutedEventArgs e )
