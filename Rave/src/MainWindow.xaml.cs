@@ -1046,7 +1046,7 @@ namespace Rave
 			}
 			else if( m_hierarchies.ContainsKey( objectInstance.Type ) )
 			{
-				( (DockableWFControl)m_hierarchies[objectInstance.Type] ).Activate();
+				m_hierarchies[objectInstance.Type].Activate();
 				m_hierarchies[objectInstance.Type].ShowNode( objectInstance );
 			}
 		}
