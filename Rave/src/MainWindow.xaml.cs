@@ -285,10 +285,10 @@ namespace Rave
 
 			// The worker starts before the busy form is shown; completion closes the form on the
 			// UI thread, which can't happen before this method returns.
-			BackgroundWorker w = new BackgroundWorker();
-			w.DoWork += new DoWorkEventHandler( w_DoWork );
-			w.RunWorkerCompleted += new RunWorkerCompletedEventHandler( w_RunWorkerCompleted );
-			w.RunWorkerAsync( platform );
+			BackgroundWorker worker = new BackgroundWorker();
+			worker.DoWork += new DoWorkEventHandler( worker_DoWork );
+			worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler( worker_RunWorkerCompleted );
+			worker.RunWorkerAsync( platform );
 
 			m_GetLatestBusyForm = new frmBusy(false);
 			m_GetLatestBusyForm.SetStatusText( "Getting Latest" );
@@ -473,7 +473,7 @@ namespace Rave
 			}
 		}
 
-		private void AssetManager_OnChangelistStatusChange( string obj )
+		private void AssetManager_OnChangelistStatusChange( string changelist )
 		{
 			m_waveBrowser.LoadWaveLists( true );
 		}
@@ -520,18 +520,18 @@ namespace Rave
 				// so "All Platforms" itself is the value sent.
 				MenuItem item = new MenuItem { Header = "All Platforms", Tag = bat };
 				item.Click += mnuBatchBuild_Click;
-				MenuItem silvermenu = new MenuItem { Header = bat.Name };
-				silvermenu.Items.Add( item );
+				MenuItem buildSetMenu = new MenuItem { Header = bat.Name };
+				buildSetMenu.Items.Add( item );
 				foreach( PlatformSetting platform in Configuration.PlatformSettings )
 				{
 					if( platform.BuildEnabled )
 					{
 						item = new MenuItem { Header = platform.PlatformTag, Tag = bat };
 						item.Click += mnuBatchBuild_Click;
-						silvermenu.Items.Add( item );
+						buildSetMenu.Items.Add( item );
 					}
 				}
-				buildMenu.Items.Add( silvermenu );
+				buildMenu.Items.Add( buildSetMenu );
 			}
 		}
 
@@ -651,11 +651,11 @@ namespace Rave
                 MenuItem currentMenu = reportsMenu;
                 for ( int index=0; index < NameSection.Length; ++index )
                 {
-                    string temp = NameSection[index].ToLower();
+                    string lowerSection = NameSection[index].ToLower();
                     bool bPresent = false;
                     foreach ( MenuItem menuItem in currentMenu.Items )
                     {
-                        if ( ( (string)menuItem.Header ).ToLower().Equals( temp ) )
+                        if ( ( (string)menuItem.Header ).ToLower().Equals( lowerSection ) )
                         {
                             // A match that is a leaf with no children at the last segment means
                             // the same full name was registered twice; creation of the menu stops
@@ -1080,9 +1080,9 @@ namespace Rave
 			}
 		}
 
-		private void m_propertiesEditor_OnCreateFloatingEditorClick( IObjectInstance obj )
+		private void m_propertiesEditor_OnCreateFloatingEditorClick( IObjectInstance objectInstance )
 		{
-			CreateFloatingEditor( obj );
+			CreateFloatingEditor( objectInstance );
 		}
 
 		/// <summary>
@@ -1381,7 +1381,7 @@ namespace Rave
 		/// Runs on a worker thread; the result is reported from here through ErrorManager rather
 		/// than passed back in e.Result.
 		/// </summary>
-		private void w_DoWork( object sender, DoWorkEventArgs e )
+		private void worker_DoWork( object sender, DoWorkEventArgs e )
 		{
 			String platformToSync = e.Argument as String;
 			String output;
@@ -1398,7 +1398,7 @@ namespace Rave
 			}
 		}
 
-		private void w_RunWorkerCompleted( object sender, RunWorkerCompletedEventArgs e )
+		private void worker_RunWorkerCompleted( object sender, RunWorkerCompletedEventArgs e )
 		{
 			// Runs on the UI thread. Clearing the field re-enables OnGetLatest.
 			m_GetLatestBusyForm.Close();
