@@ -66,8 +66,7 @@ namespace MemTrackerControls
                 ReportChangedEventArgs args = new ReportChangedEventArgs(report);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(ReportAdded, o);
+                    m_parentControl.Invoke(ReportAdded, new object[] { this, args });
                 }
                 else
                 {
@@ -82,8 +81,7 @@ namespace MemTrackerControls
                 ReportChangedEventArgs args = new ReportChangedEventArgs(report);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(ReportRemoved, o);
+                    m_parentControl.Invoke(ReportRemoved, new object[] { this, args });
                 }
                 else
                 {
@@ -98,8 +96,7 @@ namespace MemTrackerControls
                 StackChangedEventArgs args = new StackChangedEventArgs(name, hashKey);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(StackAdded, o);
+                    m_parentControl.Invoke(StackAdded, new object[] { this, args });
                 }
                 else
                 {
@@ -114,8 +111,7 @@ namespace MemTrackerControls
                 DatatypeAddedEventArgs args = new DatatypeAddedEventArgs(name, hashKey);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(DatatypeAdded, o);
+                    m_parentControl.Invoke(DatatypeAdded, new object[] { this, args });
                 }
                 else
                 {
@@ -130,8 +126,7 @@ namespace MemTrackerControls
                 FilenameAddedEventArgs args = new FilenameAddedEventArgs(name, hashKey);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(FilenameAdded, o);
+                    m_parentControl.Invoke(FilenameAdded, new object[] { this, args });
                 }
                 else
                 {
@@ -146,8 +141,7 @@ namespace MemTrackerControls
                 DuplicateAllocationEventArgs args = new DuplicateAllocationEventArgs(theAllocation);
                 if (m_parentControl != null)
                 {
-                    object[] o = { this, args };
-                    m_parentControl.Invoke(DuplicateAllocation, o);
+                    m_parentControl.Invoke(DuplicateAllocation, new object[] { this, args });
                 }
                 else
                 {
