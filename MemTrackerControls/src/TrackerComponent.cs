@@ -183,9 +183,9 @@ namespace MemTrackerControls
                     }
                     else
                     {
-                        m_availableMemory[3] -= theAllocation.Size;
-                        m_availableMemory[4] -= theAllocation.Size;
-                        m_availableMemory[2] -= theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.GamePhysical] -= theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.ResourcePhysical] -= theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.ResourceVirtual] -= theAllocation.Size;
                     }
                     break;
                 }
@@ -216,9 +216,9 @@ namespace MemTrackerControls
                     }
                     else
                     {
-                        m_availableMemory[3] += theAllocation.Size;
-                        m_availableMemory[4] += theAllocation.Size;
-                        m_availableMemory[2] += theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.GamePhysical] += theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.ResourcePhysical] += theAllocation.Size;
+                        m_availableMemory[(int)Allocation.MemoryTypeIndex.ResourceVirtual] += theAllocation.Size;
                     }
                     break;
                 }
@@ -790,23 +790,23 @@ namespace MemTrackerControls
                 {
                     case "PS3":
                     {
-                        indicesToCheck.Add(1);
-                        indicesToCheck.Add(2);
-                        indicesToCheck.Add(3);
-                        indicesToCheck.Add(4);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GameVirtual);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.ResourceVirtual);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GamePhysical);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.ResourcePhysical);
                         break;
                     }
                     case "Xenon":
                     {
-                        indicesToCheck.Add(1);
-                        indicesToCheck.Add(3);
-                        indicesToCheck.Add(5);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GameVirtual);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GamePhysical);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.ConsoleSpecific);
                         break;
                     }
                     default:
                     {
-                        indicesToCheck.Add(1);
-                        indicesToCheck.Add(3);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GameVirtual);
+                        indicesToCheck.Add((int)Allocation.MemoryTypeIndex.GamePhysical);
                         break;
                     }
                 }
