@@ -814,8 +814,7 @@ namespace MemTrackerControls
                 {
                     if (availableMemory[i] != m_availableMemory[i])
                     {
-                        MemoryErrorAction action = new MemoryErrorAction(threadID, (Allocation.MemoryTypeIndex)i, m_availableMemory[i], availableMemory[i]);
-                        m_trackerActions.Add(action);
+                        m_trackerActions.Add(new MemoryErrorAction(threadID, (Allocation.MemoryTypeIndex)i, m_availableMemory[i], availableMemory[i]));
                     }
                 }
             }
@@ -860,8 +859,7 @@ namespace MemTrackerControls
                         PushStackAction stackAction = lastAction as PushStackAction;
                         // Peek throws on an empty stack. When the top name differs, the entry is
                         // left in place and only a message goes to the console.
-                        string poppedOff = m_stackNameStack.Peek();
-                        if (poppedOff == stackAction.Name)
+                        if (m_stackNameStack.Peek() == stackAction.Name)
                         {
                             m_stackNameStack.Pop();
                         }
