@@ -588,8 +588,8 @@ namespace MemTrackerControls
             Allocation theAllocation;
             if (m_allocationDictionary.TryGetValue(decimalAddress, out theAllocation))
             {
-                int thisActionsIndex = -1;
-                bool minimizeRecord = true;
+                int tallyIndex = -1;
+                bool logFree = true;
                 m_reportsMutex.WaitOne();
                 // With deallocation tracking off, a free whose tally can still be removed cancels
                 // it and leaves no record. In every other case an UntallyAllocationAction is
@@ -608,8 +608,8 @@ namespace MemTrackerControls
                             if (m_trackerActions[i].TheAction == TrackerAction.Action.TallyAllocation &&
                                 ((TallyAllocationAction)m_trackerActions[i]).TheAllocation == theAllocation)
                             {
-                                thisActionsIndex = i;
-                                minimizeRecord = false;
+                                tallyIndex = i;
+                                logFree = false;
                                 break;
                             }
                         }
@@ -623,14 +623,14 @@ namespace MemTrackerControls
                             if (m_trackerActions[i].TheAction == TrackerAction.Action.TallyAllocation &&
                                 ((TallyAllocationAction)m_trackerActions[i]).TheAllocation == theAllocation)
                             {
-                                thisActionsIndex = i;
-                                minimizeRecord = false;
+                                tallyIndex = i;
+                                logFree = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (minimizeRecord)
+                if (logFree)
                 {
                     m_trackerActions.Add(new UntallyAllocationAction(threadId, theAllocation));
                 }
@@ -638,12 +638,12 @@ namespace MemTrackerControls
                 {
                     foreach (ReportItem reportItem in m_reports)
                     {
-                        if (reportItem.Index > thisActionsIndex)
+                        if (reportItem.Index > tallyIndex)
                         {
                             --reportItem.Index;
                         }
                     }
-                    m_trackerActions.RemoveAt(thisActionsIndex);
+                    m_trackerActions.RemoveAt(tallyIndex);
                 }
                 // Counterpart of the RemoveFromAvailableMemory done at tally time. It runs whether
                 // the free was logged or cancelled.
@@ -973,7 +973,7 @@ namespace MemTrackerControls
             // With no report, everything is saved. Otherwise the log is written up to and
             // including the report's own ReportAction at Index. An empty log with no report gives
             // -1, so only the header is written.
-            int maxActionCount = (report == null ? (m_trackerActions.Count - 1) : report.Index);
+            int lastActionIndex = (report == null ? (m_trackerActions.Count - 1) : report.Index);
             try
             {
                 // This StreamWriter constructor creates or overwrites the file and writes UTF-8.
@@ -994,7 +994,7 @@ namespace MemTrackerControls
                     sw.Write("\r\n");
                 
                     // Save each tracker action thereafter
-                    for(int i = 0; i <= maxActionCount; i++)
+                    for(int i = 0; i <= lastActionIndex; i++)
                     {
                         TrackerAction currentAction = m_trackerActions[i];
                         StringBuilder saveString = new StringBuilder();
