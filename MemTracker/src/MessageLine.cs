@@ -31,11 +31,11 @@ namespace MemTracker
 			switch (flag)
 			{
 				case FileFlag.Start:
-					m_fileFlag = 0xF;
+					m_fileFlag = StartFileMask;
 					break;
 
 				case FileFlag.End:
-					m_fileFlag = 0xF0;
+					m_fileFlag = EndFileMask;
 					break;
 
 				default:
