@@ -689,8 +689,6 @@ namespace MemTracker
 
 			clone.ShowAllocations = this.ShowAllocations;
 			clone.MultiSelect = this.MultiSelect;
-
-			clone.ShowAllocations = ShowAllocations;
 			return clone;
 		}
 
