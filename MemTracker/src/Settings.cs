@@ -741,7 +741,7 @@ namespace MemTracker
 			if ( !base.Deserialize( text ) )
 				return false;
 
-			// Sixteen fields come first here: guid, index, then fourteen fields up to the
+			// Fifteen fields come first here: guid, index, then thirteen fields up to the
 			// memory-type mode. After them comes one flag per slot of m_memoryTypeVisibility, so
 			// with six slots the line needs at least 21 parts.
 			string[] parts = text.Split( new[] { ';' }, StringSplitOptions.RemoveEmptyEntries );
