@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using current_log_output;
 using System.Reflection;
 
 namespace rageUsefulCSharpToolClasses

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace current_log_output
+namespace rageUsefulCSharpToolClasses
 {
     /// <summary>
     /// The log file of the command rageExecuteCommand is running. In real time the lines go to
