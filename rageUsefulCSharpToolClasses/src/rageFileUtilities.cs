@@ -820,26 +820,26 @@ namespace rageUsefulCSharpToolClasses
 			if (bDeleteDestFilesNotInSourceFolder)
 			{
 				//remove destination files that don't exist in source
-				FileInfo[] src_files = obDestFolder.GetFiles();
-				foreach( FileInfo src_file in src_files)
+				FileInfo[] dst_files = obDestFolder.GetFiles();
+				foreach( FileInfo dst_file in dst_files)
 				{
-					FileInfo dst_file = new FileInfo(obSourceFolder.FullName+"/"+src_file.Name);
-					if (!dst_file.Exists)
+					FileInfo src_file = new FileInfo(obSourceFolder.FullName+"/"+dst_file.Name);
+					if (!src_file.Exists)
 					{
-						Console.WriteLine("Delete : "+src_file.FullName);
-						src_file.Delete();
+						Console.WriteLine("Delete : "+dst_file.FullName);
+						dst_file.Delete();
 					}
 				}
 
 				//remove destination folders that don't exist in source
-				DirectoryInfo[] src_directories = obDestFolder.GetDirectories();
-				foreach( DirectoryInfo src_directory in src_directories)
+				DirectoryInfo[] dst_directories = obDestFolder.GetDirectories();
+				foreach( DirectoryInfo dst_directory in dst_directories)
 				{
-					DirectoryInfo dst_file = new DirectoryInfo(obSourceFolder.FullName+"/"+src_directory.Name);
-					if (!dst_file.Exists)
+					DirectoryInfo src_directory = new DirectoryInfo(obSourceFolder.FullName+"/"+dst_directory.Name);
+					if (!src_directory.Exists)
 					{
-						Console.WriteLine("Delete : "+src_directory.FullName);
-						src_directory.Delete(true);
+						Console.WriteLine("Delete : "+dst_directory.FullName);
+						dst_directory.Delete(true);
 					}
 				}
 			}
@@ -848,8 +848,8 @@ namespace rageUsefulCSharpToolClasses
 			DirectoryInfo[] source_folders = obSourceFolder.GetDirectories();
 			foreach(DirectoryInfo source_folder in source_folders)
 			{
-				string full_source_folder_name = obDestFolder.FullName+"/"+source_folder.Name;
-				SyncFoldersRecursively(source_folder, new DirectoryInfo(full_source_folder_name), bDeleteDestFilesNotInSourceFolder);
+				string full_destination_folder_name = obDestFolder.FullName+"/"+source_folder.Name;
+				SyncFoldersRecursively(source_folder, new DirectoryInfo(full_destination_folder_name), bDeleteDestFilesNotInSourceFolder);
 			}
 
 			FileInfo[] source_files = obSourceFolder.GetFiles();
