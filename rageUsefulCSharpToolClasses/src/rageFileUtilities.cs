@@ -581,31 +581,31 @@ namespace rageUsefulCSharpToolClasses
 			int indexSlash = strFullPath.IndexOf("/");
 			int indexLastSlash = strFullPath.LastIndexOf("/");
 
-			string part_one = strFullPath.Substring(0, indexSlash);
-			string part_two = strFullPath.Substring(indexSlash+1, indexLastSlash-indexSlash-1);
-			string part_three = strFullPath.Substring(indexLastSlash+1, strFullPath.Length-indexLastSlash-1);
-			part_two = part_two.Replace("/","\\");
+			string hive_name = strFullPath.Substring(0, indexSlash);
+			string sub_key = strFullPath.Substring(indexSlash+1, indexLastSlash-indexSlash-1);
+			string value_name = strFullPath.Substring(indexLastSlash+1, strFullPath.Length-indexLastSlash-1);
+			sub_key = sub_key.Replace("/","\\");
 
 			RegistryKey rk;
-			if (part_one=="HKEY_CLASSES_ROOT")
+			if (hive_name=="HKEY_CLASSES_ROOT")
 			{
-				rk = Registry.ClassesRoot.OpenSubKey(part_two);
+				rk = Registry.ClassesRoot.OpenSubKey(sub_key);
 			}
-			else if (part_one=="HKEY_CURRENT_CONFIG")
+			else if (hive_name=="HKEY_CURRENT_CONFIG")
 			{
-				rk = Registry.CurrentConfig.OpenSubKey(part_two);
+				rk = Registry.CurrentConfig.OpenSubKey(sub_key);
 			}
-			else if (part_one=="HKEY_CURRENT_USER")
+			else if (hive_name=="HKEY_CURRENT_USER")
 			{
-				rk = Registry.CurrentUser.OpenSubKey(part_two);
+				rk = Registry.CurrentUser.OpenSubKey(sub_key);
 			}
-			else if (part_one=="HKEY_LOCAL_MACHINE")
+			else if (hive_name=="HKEY_LOCAL_MACHINE")
 			{
-				rk = Registry.LocalMachine.OpenSubKey(part_two);
+				rk = Registry.LocalMachine.OpenSubKey(sub_key);
 			}
 			else
 			{
-				rk = Registry.Users.OpenSubKey(part_two);
+				rk = Registry.Users.OpenSubKey(sub_key);
 			}
 
 			string strValue = "";
@@ -614,7 +614,7 @@ namespace rageUsefulCSharpToolClasses
 				obStatus = new rageStatus();
 				// The cast assumes the value is a string. A missing value gives null here rather
 				// than an empty string.
-				strValue = (string)rk.GetValue( part_three );
+				strValue = (string)rk.GetValue( value_name );
 				rk.Close();
 			}
 			else
