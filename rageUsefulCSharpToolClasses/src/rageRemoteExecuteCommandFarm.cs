@@ -182,14 +182,14 @@ namespace rageUsefulCSharpToolClasses
                             obExecCmd.Execute(out obStatus);
                             if (!obExecCmd.Status.Success())
                             {
-                                string strErrorMessage2  = "";
-                                strErrorMessage2         += "<h2>Exit Status</h2><p>";
-                                strErrorMessage2         += "<table border=0>";
-                                strErrorMessage2         += "<tr width=100% bgcolor=#FFEEEE><td><pre>";
-                                strErrorMessage2         += obExecCmd.Status.ErrorString;
-                                strErrorMessage2         += "</pre></td></tr>";
-                                strErrorMessage2         += "</table><p>";
-                                obExecCmd.HtmlLog.Prologue = strErrorMessage2;
+                                string strErrorMessage  = "";
+                                strErrorMessage         += "<h2>Exit Status</h2><p>";
+                                strErrorMessage         += "<table border=0>";
+                                strErrorMessage         += "<tr width=100% bgcolor=#FFEEEE><td><pre>";
+                                strErrorMessage         += obExecCmd.Status.ErrorString;
+                                strErrorMessage         += "</pre></td></tr>";
+                                strErrorMessage         += "</table><p>";
+                                obExecCmd.HtmlLog.Prologue = strErrorMessage;
                             }
                             obExecCmd.HtmlLog.Epilogue = GetEnvronmentalReport();
                         }
@@ -253,16 +253,16 @@ namespace rageUsefulCSharpToolClasses
         // Print out some useful messages
         private string GetEnvronmentalReport()
         {
-            string strHtml2 = "";
+            string strHtml = "";
 
-            strHtml2 += "<h2>Environment Report</h2><p>";
-            strHtml2 += "<table border=0>";
+            strHtml += "<h2>Environment Report</h2><p>";
+            strHtml += "<table border=0>";
             System.Collections.IDictionary IDict = System.Environment.GetEnvironmentVariables();
             foreach( System.Collections.DictionaryEntry obEnvVar in IDict)
             {
-                strHtml2 += "<tr width=100% bgcolor=#EEFFEE><td><b>" + obEnvVar.Key + "</b></td><td>" + obEnvVar.Value + "</td></tr>";
+                strHtml += "<tr width=100% bgcolor=#EEFFEE><td><b>" + obEnvVar.Key + "</b></td><td>" + obEnvVar.Value + "</td></tr>";
             }
-            strHtml2 += "</table><p>";
+            strHtml += "</table><p>";
 
             if (AddModuleSettings)
             {
@@ -274,20 +274,20 @@ namespace rageUsefulCSharpToolClasses
                     {
                         if (File.Exists(strModPath + "/moduleSettings.xml"))
                         {
-                            strHtml2 = strHtml2 + "<h3>" + strModPath + "/moduleSettings.xml</h3><p>";
-                            strHtml2 += "<table border=0>";
-                            strHtml2 += "<tr width=100% bgcolor=#EEFFEE><td><pre>";
+                            strHtml = strHtml + "<h3>" + strModPath + "/moduleSettings.xml</h3><p>";
+                            strHtml += "<table border=0>";
+                            strHtml += "<tr width=100% bgcolor=#EEFFEE><td><pre>";
 
                             System.IO.StreamReader obModSettings = System.IO.File.OpenText(strModPath + "/moduleSettings.xml");
                             string strText;
                             while ((strText = obModSettings.ReadLine()) != null)
                             {
-                                strHtml2 += strText.Replace("<","&lt;").Replace(">","&gt;");
-                                strHtml2 += "\n";
+                                strHtml += strText.Replace("<","&lt;").Replace(">","&gt;");
+                                strHtml += "\n";
                             }
 
-                            strHtml2 += "</pre></td></tr>";
-                            strHtml2 += "</table>";
+                            strHtml += "</pre></td></tr>";
+                            strHtml += "</table>";
                             obModSettings.Close();
                         }
                     }
@@ -307,23 +307,23 @@ namespace rageUsefulCSharpToolClasses
             obCall.EchoToConsole                  = false;
             obCall.Execute(out obStatus);
 
-            strHtml2 += "<h3>subst</h3><p>";
-            strHtml2 += "<table border=0>";
-            strHtml2 += "<tr width=100% bgcolor=#EEFFEE><td><pre>";
+            strHtml += "<h3>subst</h3><p>";
+            strHtml += "<table border=0>";
+            strHtml += "<tr width=100% bgcolor=#EEFFEE><td><pre>";
             if (obStatus.Success())
             {
                 foreach (string strLogLine in obCall.StdOutLog)
                 {
-                    strHtml2 += strLogLine + "\n";
+                    strHtml += strLogLine + "\n";
                 }
             }
             else
             {
-                strHtml2 += obStatus.ErrorString;
+                strHtml += obStatus.ErrorString;
             }
-            strHtml2 += "</pre></td></tr>";
-            strHtml2 += "</table>";
-            return strHtml2;
+            strHtml += "</pre></td></tr>";
+            strHtml += "</table>";
+            return strHtml;
         }
 
         private static Random       m_sobRandomNumberGenerator   = new Random();
