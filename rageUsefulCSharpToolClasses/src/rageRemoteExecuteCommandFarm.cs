@@ -257,8 +257,7 @@ namespace rageUsefulCSharpToolClasses
 
             strHtml += "<h2>Environment Report</h2><p>";
             strHtml += "<table border=0>";
-            System.Collections.IDictionary IDict = System.Environment.GetEnvironmentVariables();
-            foreach( System.Collections.DictionaryEntry obEnvVar in IDict)
+            foreach( System.Collections.DictionaryEntry obEnvVar in System.Environment.GetEnvironmentVariables())
             {
                 strHtml += "<tr width=100% bgcolor=#EEFFEE><td><b>" + obEnvVar.Key + "</b></td><td>" + obEnvVar.Value + "</td></tr>";
             }
