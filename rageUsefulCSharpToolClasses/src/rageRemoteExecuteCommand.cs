@@ -114,9 +114,9 @@ namespace rageUsefulCSharpToolClasses
         {
             m_aobEnvironmentVariables.Add(obEnvVar);
         }
-        public void AddSyncFolder(SyncFolder obEnvVar)
+        public void AddSyncFolder(SyncFolder obSyncFolder)
         {
-            m_aobSyncFolders.Add(obEnvVar);
+            m_aobSyncFolders.Add(obSyncFolder);
         }
 
         public string UniqueIdentifier
