@@ -208,13 +208,12 @@ namespace rageUsefulCSharpToolClasses
         }
 
         /// <summary>
-        /// Modal box with a fixed "rageInfo" title; the parameter name notwithstanding, any message
-        /// goes here.
+        /// Modal box with a fixed "rageInfo" title.
         /// </summary>
-        public static void Info(string strErrorMessage)
+        public static void Info(string strMessage)
         {
             // Blocks until the user closes the box.
-            MessageBox.Show(strErrorMessage, "rageInfo", MessageBoxButtons.OK);
+            MessageBox.Show(strMessage, "rageInfo", MessageBoxButtons.OK);
         }
     }
 }
