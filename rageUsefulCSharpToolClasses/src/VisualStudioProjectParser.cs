@@ -735,11 +735,11 @@ namespace rageUsefulCSharpToolClasses
                 string newConfig = outputFilename.Replace("$(ConfigurationName)", configuration.Replace('|', '_'));
                 if (false == File.Exists(newConfig))
                 {
-                    int underscoreLocation = configuration.IndexOf('|');
-                    newConfig = outputFilename.Replace("$(ConfigurationName)", configuration.Substring(0, underscoreLocation));
+                    int pipeLocation = configuration.IndexOf('|');
+                    newConfig = outputFilename.Replace("$(ConfigurationName)", configuration.Substring(0, pipeLocation));
                     if (false == File.Exists(newConfig))
                     {
-                        newConfig = outputFilename.Replace("$(ConfigurationName)", configuration.Substring(underscoreLocation + 1));
+                        newConfig = outputFilename.Replace("$(ConfigurationName)", configuration.Substring(pipeLocation + 1));
                     }
                 }
                 outputFilename = newConfig;
