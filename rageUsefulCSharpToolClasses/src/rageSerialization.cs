@@ -373,14 +373,14 @@ namespace rageUsefulCSharpToolClasses
         {
             // Built through the parameterless constructor so the copy starts empty before CopyFrom
             // fills it.
-            rageSerializableList<T> obj = new rageSerializableList<T>();
+            rageSerializableList<T> clone = new rageSerializableList<T>();
 
             // Elements are copied into the new list one by one; the element objects themselves are
             // shared, not duplicated.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
 
             // Returned as object to satisfy ICloneable; callers must cast back to the list type.
-            return (obj);
+            return (clone);
         }
 
         /// <summary>
@@ -608,14 +608,14 @@ namespace rageUsefulCSharpToolClasses
         {
             // Creates the derived type so a clone of a boolean collection is still a boolean
             // collection and not the generic base.
-            rageSerializableBooleanCollection obj = new rageSerializableBooleanCollection();
+            rageSerializableBooleanCollection clone = new rageSerializableBooleanCollection();
             
             // Binds to the typed CopyFrom because the argument is statically a
             // rageSerializableList<bool>.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
             
             // Returned as object to match the base signature.
-            return (obj);
+            return (clone);
         }
 
         #endregion
@@ -638,14 +638,14 @@ namespace rageUsefulCSharpToolClasses
         public override object Clone()
         {
             // Creates the derived type so the clone keeps its decimal collection type.
-            rageSerializableDecimalCollection obj = new rageSerializableDecimalCollection();
+            rageSerializableDecimalCollection clone = new rageSerializableDecimalCollection();
             
             // Copies the elements; decimals are value types, so the clone shares no state with
             // this list.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
             
             // Returned as object to match the base signature.
-            return (obj);
+            return (clone);
         }
 
         #endregion
@@ -668,14 +668,14 @@ namespace rageUsefulCSharpToolClasses
         public override object Clone()
         {
             // Creates the derived type so the clone keeps its float collection type.
-            rageSerializableFloatCollection obj = new rageSerializableFloatCollection();
+            rageSerializableFloatCollection clone = new rageSerializableFloatCollection();
             
             // Copies the elements; floats are value types, so the clone shares no state with this
             // list.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
             
             // Returned as object to match the base signature.
-            return (obj);
+            return (clone);
         }
 
         #endregion
@@ -698,14 +698,14 @@ namespace rageUsefulCSharpToolClasses
         public override object Clone()
         {
             // Creates the derived type so the clone keeps its integer collection type.
-            rageSerializableIntegerCollection obj = new rageSerializableIntegerCollection();
+            rageSerializableIntegerCollection clone = new rageSerializableIntegerCollection();
             
             // Copies the elements; ints are value types, so the clone shares no state with this
             // list.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
             
             // Returned as object to match the base signature.
-            return (obj);
+            return (clone);
         }
 
         #endregion
@@ -728,14 +728,14 @@ namespace rageUsefulCSharpToolClasses
         public override object Clone()
         {
             // Creates the derived type so the clone keeps its string collection type.
-            rageSerializableStringCollection obj = new rageSerializableStringCollection();
+            rageSerializableStringCollection clone = new rageSerializableStringCollection();
             
             // The clone holds the same string references; strings are immutable, so sharing them
             // does no harm.
-            obj.CopyFrom(this);
+            clone.CopyFrom(this);
             
             // Returned as object to match the base signature.
-            return (obj);
+            return (clone);
         }
         #endregion
     }
