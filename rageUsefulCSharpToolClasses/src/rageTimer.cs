@@ -16,7 +16,7 @@ namespace rageUsefulCSharpToolClasses
         /// <summary>
         /// The list of timers.
         /// </summary>
-        private static ArrayList m_obAStrTimers = new ArrayList();
+        private static ArrayList m_obATimers = new ArrayList();
 
         /// <summary>
         /// Initialize the array.
@@ -30,7 +30,7 @@ namespace rageUsefulCSharpToolClasses
         public static void Init()
         {
             // The two lists must be cleared together because Print pairs timer i with label i.
-            m_obAStrTimers.Clear();
+            m_obATimers.Clear();
             // Call this before the first AddTimer of a run; the state is static and is shared by
             // all callers.
             m_obAStrTimerLabels.Clear();
@@ -43,7 +43,7 @@ namespace rageUsefulCSharpToolClasses
         {
             // Each entry records when a stage starts; a stage ends at the next entry, or at
             // Print's closing time for the last one.
-            m_obAStrTimers.Add(DateTime.Now);
+            m_obATimers.Add(DateTime.Now);
             // Added in the same order as the time so the indexes of both lists stay matched.
             m_obAStrTimerLabels.Add(obLabel);
         }
@@ -54,7 +54,7 @@ namespace rageUsefulCSharpToolClasses
         public static void Print()
         {
             // Add the total time.
-            m_obAStrTimers.Add(DateTime.Now);
+            m_obATimers.Add(DateTime.Now);
 
             // Width of the longest label, used to line up the time column.
             int iMaxLabelLength = 0;
@@ -97,7 +97,7 @@ namespace rageUsefulCSharpToolClasses
                 }
 
                 // Print the time taken.
-                TimeSpan obSpan = (DateTime)m_obAStrTimers[i + 1] - (DateTime)m_obAStrTimers[i];
+                TimeSpan obSpan = (DateTime)m_obATimers[i + 1] - (DateTime)m_obATimers[i];
                 // Seconds are printed with full precision and no rounding.
                 Console.Write(obSpan.TotalSeconds);
                 // No space comes before "seconds", so the text reads like "1.5seconds".
@@ -127,12 +127,12 @@ namespace rageUsefulCSharpToolClasses
             }
             // Total is from the first start to the closing time at index Count; throws when no
             // timer was added.
-            Console.Write((((DateTime)m_obAStrTimers[m_obAStrTimerLabels.Count] - (DateTime)m_obAStrTimers[0]).TotalSeconds));
+            Console.Write((((DateTime)m_obATimers[m_obAStrTimerLabels.Count] - (DateTime)m_obATimers[0]).TotalSeconds));
             // Same format as the stage lines.
             Console.Write("seconds\n");
 
             // Get rid of the extra timer.
-            m_obAStrTimers.RemoveAt(m_obAStrTimers.Count - 1);
+            m_obATimers.RemoveAt(m_obATimers.Count - 1);
         }
 
     }
