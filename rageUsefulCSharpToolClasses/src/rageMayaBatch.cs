@@ -141,8 +141,6 @@ namespace rageUsefulCSharpToolClasses
             m_obExecuteCommand.RemoveLog = RemoveLog;
 
             m_obExecuteCommand.UpdateLogFileInRealTime = UpdateLogFileInRealTime;
-   
-            m_obExecuteCommand.UpdateLogFileInRealTime = UpdateLogFileInRealTime;
             m_obExecuteCommand.Execute(out obStatus);
         }
 
