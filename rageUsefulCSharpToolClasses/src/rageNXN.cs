@@ -99,8 +99,8 @@ namespace rageUsefulCSharpToolClasses
 			// The XML reply replaces the request XML. WasSuccessful and the output parameters are
 			// then read from that reply.
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\", strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("An error occurred logging in to "+strProject);
 				// RestoreDialogs is called on both the failure path and the success path.
@@ -134,9 +134,9 @@ namespace rageUsefulCSharpToolClasses
             
             obNxNXMLParameter.VerboseLevel = 4;
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(@"\Workspace\", strP4CommandName,
-                obNxNXMLParameter.XML, (int)0);
+                obNxNXMLParameter.XML, 0);
 
-            if (obNxNXMLParameter.WasSuccessful == (int)0)
+            if (obNxNXMLParameter.WasSuccessful == 0)
             {
                 obStatus = new rageStatus("An error occurred logging off "+strProject);
                 obNxNXMLParameter.RestoreDialogs();
@@ -187,8 +187,8 @@ namespace rageUsefulCSharpToolClasses
 
 			obNxNXMLParameter.VerboseLevel = 4;
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)1 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 1 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				// The reply XML is appended to the error so that the server's reason is visible to
 				// the caller.
@@ -237,8 +237,8 @@ namespace rageUsefulCSharpToolClasses
                 strAlienBrainPath = @"/Workspace/" + strAlienBrainPath;
             }
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred getting latest "+strAlienBrainPath);
                 // The raw reply is written to the console, because the status message carries only
@@ -290,8 +290,8 @@ namespace rageUsefulCSharpToolClasses
 
             obNxNXMLParameter.VerboseLevel = 4;
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
-                obNxNXMLParameter.XML, (int)1);
-            if (obNxNXMLParameter.WasSuccessful == (int)0)
+                obNxNXMLParameter.XML, 1);
+            if (obNxNXMLParameter.WasSuccessful == 0)
             {
                 obStatus = new rageStatus("Error unable to set working folder of " + strAlienBrainPath + " to " + strLocalLocation + "\n" + obNxNXMLParameter.XML);
                 return;
@@ -327,8 +327,8 @@ namespace rageUsefulCSharpToolClasses
                 strAlienBrainPath = @"/Workspace/"+strAlienBrainPath;
             }
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred getting latest "+strAlienBrainPath);
                 System.Console.WriteLine(obNxNXMLParameter.XML);
@@ -347,8 +347,8 @@ namespace rageUsefulCSharpToolClasses
 
             obNxNXMLParameter.VerboseLevel = 4;
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
-                obNxNXMLParameter.XML, (int)1);
-            if (obNxNXMLParameter.WasSuccessful == (int)0)
+                obNxNXMLParameter.XML, 1);
+            if (obNxNXMLParameter.WasSuccessful == 0)
             {
                 obStatus = new rageStatus("Error unable to set working folder of " + strAlienBrainPath + " to " + strPrevWorkingPath + "");
                 return;
@@ -392,8 +392,8 @@ namespace rageUsefulCSharpToolClasses
 			// This and the later single-file commands prefix "\Workspace\" without normalising, so
 			// they expect a project-relative path such as "rage/art/a.mb".
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred checking out "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -430,8 +430,8 @@ namespace rageUsefulCSharpToolClasses
 			obNxNXMLParameter.VerboseLevel = 4;
 			
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred trying to undo check out "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -472,8 +472,8 @@ namespace rageUsefulCSharpToolClasses
 
 			obNxNXMLParameter.VerboseLevel = 4;
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred checking in "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -508,8 +508,8 @@ namespace rageUsefulCSharpToolClasses
 
 			obNxNXMLParameter.VerboseLevel = 4;
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred renaming "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -547,8 +547,8 @@ namespace rageUsefulCSharpToolClasses
 
 			obNxNXMLParameter.VerboseLevel = 4;
 			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
-				obNxNXMLParameter.XML, (int)0 );
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+				obNxNXMLParameter.XML, 0 );
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred importing "+strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -587,8 +587,8 @@ namespace rageUsefulCSharpToolClasses
 			obNxNXMLParameter.VerboseLevel = 4;
             // The branches command is run on the backslash form of the folder path.
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strNamespaceBranchesFolder.Replace("/","\\"), strP4CommandName,
-                obNxNXMLParameter.XML, (int)0);
-			if ( obNxNXMLParameter.WasSuccessful == (int)0 )
+                obNxNXMLParameter.XML, 0);
+			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
 				obStatus = new rageStatus("A problem occurred getting branches for " + strAlienBrainPath);
 				obNxNXMLParameter.RestoreDialogs();
@@ -660,8 +660,8 @@ namespace rageUsefulCSharpToolClasses
 
             obNxNXMLParameter.VerboseLevel = 4;
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strWorkspace, strP4CommandName,
-                obNxNXMLParameter.XML, (int)0);
-            if (obNxNXMLParameter.WasSuccessful == (int)0)
+                obNxNXMLParameter.XML, 0);
+            if (obNxNXMLParameter.WasSuccessful == 0)
             {
                 obStatus = new rageStatus("A problem occurred importing " + strAlienBrainPath);
                 obNxNXMLParameter.RestoreDialogs();
@@ -1143,8 +1143,8 @@ namespace rageUsefulCSharpToolClasses
 
             obNxNXMLParameter.VerboseLevel = 4;
             obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strPath, strP4CommandName,
-                obNxNXMLParameter.XML, (int)1);
-            if (obNxNXMLParameter.WasSuccessful == (int)0)
+                obNxNXMLParameter.XML, 1);
+            if (obNxNXMLParameter.WasSuccessful == 0)
             {
                 // Only the label, the source and the destination are reported. The reply XML is
                 // not included.
