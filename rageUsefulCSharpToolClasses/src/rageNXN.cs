@@ -84,8 +84,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "ProjectLoadEx";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "ProjectLoadEx";
+			obNxNXMLParameter.Command = strCommandName;
 
 			obNxNXMLParameter.set_ParamIn( "Name", strProject );
 			obNxNXMLParameter.set_ParamIn( "Username", userName );
@@ -98,7 +98,7 @@ namespace rageUsefulCSharpToolClasses
 			obNxNXMLParameter.VerboseLevel = 4;
 			// The XML reply replaces the request XML. WasSuccessful and the output parameters are
 			// then read from that reply.
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\", strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\", strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -127,13 +127,13 @@ namespace rageUsefulCSharpToolClasses
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
             obNxNXMLParameter.Reset();
 
-            string strP4CommandName = "ProjectUnloadEx";
-            obNxNXMLParameter.Command = strP4CommandName;
+            string strCommandName = "ProjectUnloadEx";
+            obNxNXMLParameter.Command = strCommandName;
 
             obNxNXMLParameter.set_ParamIn("Name", strProject);
             
             obNxNXMLParameter.VerboseLevel = 4;
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(@"\Workspace\", strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(@"\Workspace\", strCommandName,
                 obNxNXMLParameter.XML, 0);
 
             if (obNxNXMLParameter.WasSuccessful == 0)
@@ -178,15 +178,15 @@ namespace rageUsefulCSharpToolClasses
         /// <param name="obStatus">rageStatus object indicating success or failure</param>		
 		public static void SetWorkingPath(string strAlienBrainPath,string strLocalLocation, out rageStatus obStatus)
 		{
-            string			strP4CommandName = "SetWorkingPath";
+            string			strCommandName = "SetWorkingPath";
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
             obNxNXMLParameter.Reset();
 
-            obNxNXMLParameter.Command = strP4CommandName;
+            obNxNXMLParameter.Command = strCommandName;
             obNxNXMLParameter.set_ParamIn("Path", strLocalLocation);
 
 			obNxNXMLParameter.VerboseLevel = 4;
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 1 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -210,8 +210,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "GetLatest";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "GetLatest";
+			obNxNXMLParameter.Command = strCommandName;
 
             // This fixed set of GetLatest options is the same as in the overload below, except
             // that this one also sends MergeIfNecessary and always hides the dialogs.
@@ -236,7 +236,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 strAlienBrainPath = @"/Workspace/" + strAlienBrainPath;
             }
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strCommandName,
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -281,15 +281,15 @@ namespace rageUsefulCSharpToolClasses
             // after the get below.
             string strPrevWorkingPath = GetWorkingPath(strAlienBrainPath);
 
-            string strP4CommandName = "SetWorkingPath";
+            string strCommandName = "SetWorkingPath";
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
             obNxNXMLParameter.Reset();
 
-            obNxNXMLParameter.Command = strP4CommandName;
+            obNxNXMLParameter.Command = strCommandName;
             obNxNXMLParameter.set_ParamIn("Path", strLocalLocation);
 
             obNxNXMLParameter.VerboseLevel = 4;
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strCommandName,
                 obNxNXMLParameter.XML, 1);
             if (obNxNXMLParameter.WasSuccessful == 0)
             {
@@ -301,8 +301,8 @@ namespace rageUsefulCSharpToolClasses
 			// sent with the next command.
 			obNxNXMLParameter.Reset( );
 
-			strP4CommandName = "GetLatest";
-			obNxNXMLParameter.Command = strP4CommandName;
+			strCommandName = "GetLatest";
+			obNxNXMLParameter.Command = strCommandName;
 
             obNxNXMLParameter.set_ParamIn("CreateDirectoryStructureOnly", "0");
             obNxNXMLParameter.set_ParamIn("ApplyOnlyToExisting", "0");
@@ -326,7 +326,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 strAlienBrainPath = @"/Workspace/"+strAlienBrainPath;
             }
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strCommandName,
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -339,14 +339,14 @@ namespace rageUsefulCSharpToolClasses
             // This restores the working path captured at the start. At this point the files are
             // already in strLocalLocation, so a failure here is reported even though the get
             // itself worked.
-            strP4CommandName = "SetWorkingPath";
+            strCommandName = "SetWorkingPath";
             obNxNXMLParameter.Reset();
 
-            obNxNXMLParameter.Command = strP4CommandName;
+            obNxNXMLParameter.Command = strCommandName;
             obNxNXMLParameter.set_ParamIn("Path", strPrevWorkingPath);
 
             obNxNXMLParameter.VerboseLevel = 4;
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strAlienBrainPath, strCommandName,
                 obNxNXMLParameter.XML, 1);
             if (obNxNXMLParameter.WasSuccessful == 0)
             {
@@ -373,8 +373,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "CheckOut";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "CheckOut";
+			obNxNXMLParameter.Command = strCommandName;
 
             // An empty location leaves CheckOutPath out of the request entirely instead of sending
             // it as an empty value.
@@ -391,7 +391,7 @@ namespace rageUsefulCSharpToolClasses
 
 			// This and the later single-file commands prefix "\Workspace\" without normalising, so
 			// they expect a project-relative path such as "rage/art/a.mb".
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -417,8 +417,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "UndoCheckOut";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "UndoCheckOut";
+			obNxNXMLParameter.Command = strCommandName;
 
 			// bPromptUser only chooses between the two UpdatePolicy values. Dialogs stay hidden
 			// either way.
@@ -429,7 +429,7 @@ namespace rageUsefulCSharpToolClasses
 
 			obNxNXMLParameter.VerboseLevel = 4;
 			
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -457,8 +457,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "CheckIn";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "CheckIn";
+			obNxNXMLParameter.Command = strCommandName;
 
             // As with check-out, an empty location means no Filename parameter is sent.
             if (strLocalLocation != "")
@@ -471,7 +471,7 @@ namespace rageUsefulCSharpToolClasses
 			obNxNXMLParameter.set_ParamIn( "ShowMainDialog", "0" );
 
 			obNxNXMLParameter.VerboseLevel = 4;
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -497,8 +497,8 @@ namespace rageUsefulCSharpToolClasses
 			NxNXMLParameter	obNxNXMLParameter = new NxNXMLParameterClass( );
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "Rename";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "Rename";
+			obNxNXMLParameter.Command = strCommandName;
 
 			obNxNXMLParameter.set_ParamIn( "Name", strNewName );
 			
@@ -507,7 +507,7 @@ namespace rageUsefulCSharpToolClasses
 
 
 			obNxNXMLParameter.VerboseLevel = 4;
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -536,8 +536,8 @@ namespace rageUsefulCSharpToolClasses
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "Import";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "Import";
+			obNxNXMLParameter.Command = strCommandName;
 
 			// Unlike check-out and check-in, LocalPath is always sent here, even when it is empty.
 			obNxNXMLParameter.set_ParamIn( "LocalPath", strLocalLocation );
@@ -546,7 +546,7 @@ namespace rageUsefulCSharpToolClasses
 			obNxNXMLParameter.set_ParamIn( "ShowMainDialog", "0" );
 
 			obNxNXMLParameter.VerboseLevel = 4;
-			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strP4CommandName, 
+			obNxNXMLParameter.XML = obNxNNamespace.RunCommand( @"\Workspace\"+strAlienBrainPath, strCommandName, 
 				obNxNXMLParameter.XML, 0 );
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -581,12 +581,12 @@ namespace rageUsefulCSharpToolClasses
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
 			obNxNXMLParameter.Reset( );
 
-			string			strP4CommandName = "NxNBranch_GetBranchesForUser";
-			obNxNXMLParameter.Command = strP4CommandName;
+			string			strCommandName = "NxNBranch_GetBranchesForUser";
+			obNxNXMLParameter.Command = strCommandName;
 
 			obNxNXMLParameter.VerboseLevel = 4;
             // The branches command is run on the backslash form of the folder path.
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strNamespaceBranchesFolder.Replace("/","\\"), strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strNamespaceBranchesFolder.Replace("/","\\"), strCommandName,
                 obNxNXMLParameter.XML, 0);
 			if ( obNxNXMLParameter.WasSuccessful == 0 )
 			{
@@ -652,14 +652,14 @@ namespace rageUsefulCSharpToolClasses
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
             obNxNXMLParameter.Reset();
 
-            string strP4CommandName = "NxNBranch_SetActiveBranches";
-            obNxNXMLParameter.Command = strP4CommandName;
+            string strCommandName = "NxNBranch_SetActiveBranches";
+            obNxNXMLParameter.Command = strCommandName;
 
             // Only the one handle found above is sent as the active branch set.
             obNxNXMLParameter.set_ParamIn("Handles", strBranchID);
 
             obNxNXMLParameter.VerboseLevel = 4;
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strWorkspace, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strWorkspace, strCommandName,
                 obNxNXMLParameter.XML, 0);
             if (obNxNXMLParameter.WasSuccessful == 0)
             {
@@ -1122,7 +1122,7 @@ namespace rageUsefulCSharpToolClasses
             NxNXMLParameter obNxNXMLParameter = new NxNXMLParameterClass();
             obNxNXMLParameter.Reset();
 
-            string strP4CommandName = "VC_GetVersion";
+            string strCommandName = "VC_GetVersion";
             obNxNXMLParameter.Command = @"VC_GetVersion";
             obNxNXMLParameter.set_ParamIn("Label", strLabel);
             obNxNXMLParameter.set_ParamIn("Structural", "1");
@@ -1142,7 +1142,7 @@ namespace rageUsefulCSharpToolClasses
             
 
             obNxNXMLParameter.VerboseLevel = 4;
-            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strPath, strP4CommandName,
+            obNxNXMLParameter.XML = obNxNNamespace.RunCommand(strPath, strCommandName,
                 obNxNXMLParameter.XML, 1);
             if (obNxNXMLParameter.WasSuccessful == 0)
             {
