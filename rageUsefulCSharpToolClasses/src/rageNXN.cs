@@ -766,7 +766,7 @@ namespace rageUsefulCSharpToolClasses
         /// <returns>An arraylist of strings, each string being the entire AlienBrain path of the object</returns>
         public static ArrayList GetFileListForFolder(string strAlienBrainPath, out rageStatus obStatus)
         {
-            ArrayList asImageList = new ArrayList();
+            ArrayList asFileList = new ArrayList();
 
             string strChild = obNxNNamespace.GetFirstChild("\\Workspace\\" + strAlienBrainPath);
             // An empty first child is treated as a bad path and returned with an error. A null
@@ -774,7 +774,7 @@ namespace rageUsefulCSharpToolClasses
             if (strChild == "")
             {
                 obStatus = new rageStatus("Invalid AlienBrain path given to rageNXN.GetFileListForFolder (" +strAlienBrainPath+ ") path should be of the form rage/art/test/");
-                return asImageList;
+                return asFileList;
             }
 
             while (strChild != null)
@@ -787,7 +787,7 @@ namespace rageUsefulCSharpToolClasses
                 // are folders.
                 if (strType != "Folder" && strType != "" && strType != null)
                 {
-                    asImageList.Add(strFullChildPath);
+                    asFileList.Add(strFullChildPath);
                 }
                 // Iteration continues from the previous child name and ends when GetNextChild
                 // returns null.
@@ -795,7 +795,7 @@ namespace rageUsefulCSharpToolClasses
 	        }
 
             obStatus = new rageStatus();
-            return asImageList;
+            return asFileList;
         }
 
         /// <summary>
@@ -806,13 +806,13 @@ namespace rageUsefulCSharpToolClasses
         /// <returns>An arraylist of strings, each string being the entire AlienBrain path of the folders</returns>
         public static ArrayList GetFolderListForFolder(string strAlienBrainPath, out rageStatus obStatus)
         {
-            ArrayList asImageList = new ArrayList();
+            ArrayList asFolderList = new ArrayList();
 
             string strChild = obNxNNamespace.GetFirstChild("\\Workspace\\" + strAlienBrainPath);
             if (strChild == "")
             {
                 obStatus = new rageStatus("Invalid AlienBrain path given to rageNXN.GetFolderListForFolder (" + strAlienBrainPath + ") path should be of the form rage/art/test/");
-                return asImageList;
+                return asFolderList;
             }
 
             while (strChild != null)
@@ -823,13 +823,13 @@ namespace rageUsefulCSharpToolClasses
                 // trailing '/'.
                 if (strType == "Folder")
                 {
-                    asImageList.Add(strFullChildPath);
+                    asFolderList.Add(strFullChildPath);
                 }
                 strChild = obNxNNamespace.GetNextChild("\\Workspace\\" + strAlienBrainPath, strChild);
             }
 
             obStatus = new rageStatus();
-            return asImageList;
+            return asFolderList;
         }
 
         /// <summary>
