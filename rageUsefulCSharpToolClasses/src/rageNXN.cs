@@ -987,7 +987,7 @@ namespace rageUsefulCSharpToolClasses
         /// </summary>
         /// <param name="strPath">The full AlienBrain path to either the asset or folder you want to find the labels on</param>
         /// <param name="obStatus">rageStatus object indicating success or failure</param>
-        public static void GetLabels(string strPath, out rageNXNLabel[] astrLabels, out rageStatus obStatus)
+        public static void GetLabels(string strPath, out rageNXNLabel[] aobLabels, out rageStatus obStatus)
         {
             obStatus = new rageStatus();
             // The path is brought to the "/Workspace/.../" form with a trailing '/'. This lets
@@ -1007,7 +1007,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // A share returns an empty array and never looks for a History folder.
                 case "Share": // We can't get History folder on a share
-                    astrLabels = new rageNXNLabel[0];
+                    aobLabels = new rageNXNLabel[0];
                     break;
                 // Direct files are searched before subfolders. The result is the labels of the
                 // first file that has any, not a merge across the folder.
@@ -1019,10 +1019,10 @@ namespace rageUsefulCSharpToolClasses
                         string strChildType = obNxNNamespace.GetProperty(strFullChildPath, "WkspcItemType"); 
                         if (strChildType != "Folder" && strChildType != "" && strChildType!=null)
                         {
-                            // This recursive call overwrites astrLabels and obStatus on every file
+                            // This recursive call overwrites aobLabels and obStatus on every file
                             // tried. Only the call that returns here decides the result.
-                            GetLabels(strFullChildPath, out astrLabels, out obStatus);
-                            if (astrLabels.Length > 0)
+                            GetLabels(strFullChildPath, out aobLabels, out obStatus);
+                            if (aobLabels.Length > 0)
                             {
                                 return;
                             }
@@ -1040,8 +1040,8 @@ namespace rageUsefulCSharpToolClasses
                         {
                             // Subfolders are searched depth-first in child order. A trailing '/'
                             // is added so that the nested call treats the path as a folder path.
-                            GetLabels(strFullChildPath+"/", out astrLabels, out obStatus);
-                            if (astrLabels.Length > 0)
+                            GetLabels(strFullChildPath+"/", out aobLabels, out obStatus);
+                            if (aobLabels.Length > 0)
                             {
                                 return;
                             }
@@ -1050,12 +1050,12 @@ namespace rageUsefulCSharpToolClasses
                     }
 
                     // Failed to find any labels ANYWHERE, just return that there's no labels
-                    astrLabels = new rageNXNLabel[0];
+                    aobLabels = new rageNXNLabel[0];
                     return;
                 // Any type other than Share or Folder, including null, is read as a file's
                 // History.
                 default: // File
-                    GetLabelsFromFile(strPath, out astrLabels, out obStatus);
+                    GetLabelsFromFile(strPath, out aobLabels, out obStatus);
                     break;
             }
         }
@@ -1065,7 +1065,7 @@ namespace rageUsefulCSharpToolClasses
         /// </summary>
         /// <param name="strPath">The full AlienBrain path to the asset you want to find the labels on</param>
         /// <param name="obStatus">rageStatus object indicating success or failure</param>
-        private static void GetLabelsFromFile(string strPath, out rageNXNLabel[] astrLabels, out rageStatus obStatus)
+        private static void GetLabelsFromFile(string strPath, out rageNXNLabel[] aobLabels, out rageStatus obStatus)
         {
             // The History children are walked twice: first to count the labelled versions, then to
             // fill an array of exactly that size. Both passes must use the same filter, or the
@@ -1088,7 +1088,7 @@ namespace rageUsefulCSharpToolClasses
                 strChild = obNxNNamespace.GetNextChild(strHistory, strChild);
             }
 
-            astrLabels = new rageNXNLabel[iCurrLabel];
+            aobLabels = new rageNXNLabel[iCurrLabel];
 
             strChild = obNxNNamespace.GetFirstChild(strHistory);
             iCurrLabel = 0;
@@ -1103,7 +1103,7 @@ namespace rageUsefulCSharpToolClasses
                     string strLabelComment = obNxNNamespace.GetProperty(strFullChildPath, "Label_Comment");
                     
                     // Labels are stored in History child order.
-                    astrLabels[iCurrLabel] = new rageNXNLabel(strLabelName, strLabelDate, strLabelUser, strLabelComment);
+                    aobLabels[iCurrLabel] = new rageNXNLabel(strLabelName, strLabelDate, strLabelUser, strLabelComment);
                     iCurrLabel++;
                 }
                 strChild = obNxNNamespace.GetNextChild(strHistory, strChild);
