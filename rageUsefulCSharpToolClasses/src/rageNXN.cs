@@ -1148,8 +1148,7 @@ namespace rageUsefulCSharpToolClasses
             {
                 // Only the label, the source and the destination are reported. The reply XML is
                 // not included.
-                string strError = "Error unable to grab label " + strLabel + " of " + strPath + " to " + strDestinationPath;
-                obStatus = new rageStatus(strError);
+                obStatus = new rageStatus("Error unable to grab label " + strLabel + " of " + strPath + " to " + strDestinationPath);
                 return;
             }
 
