@@ -1194,8 +1194,7 @@ namespace rageUsefulCSharpToolClasses
             // before any deletion, and the message lists every holder.
             if (obProcessIDs.Count > 0)
             {
-                string strWriteAssertFiles = "";
-                strWriteAssertFiles = "Unable to delete " + strDestinationPath + " because the following processes are holding onto it:";
+                string strWriteAssertFiles = "Unable to delete " + strDestinationPath + " because the following processes are holding onto it:";
                 for (int i = 0; i < obProcessIDs.Count; i++)
                 {
                     strWriteAssertFiles += "\nError : " + astrNames[i] + " (pid:" + obProcessIDs[i] + ") is holding onto " + obHandles[i];
