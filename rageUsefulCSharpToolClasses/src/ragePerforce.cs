@@ -986,7 +986,7 @@ namespace rageUsefulCSharpToolClasses
             }
 
             List<string> astrLocalFilesAndFolders = rageFileUtilities.GetFilesAsStringList(strLocalFolder, "*"); //after this function the folders' paths will have slashes and the files don't
-            List<ragePerforceFile> obStrPerforceFilesAndFolders = GetFileList(strPerforceFolder); //may still contain backslashes that...I don't care about yet.
+            List<ragePerforceFile> obPerforceFilesAndFolders = GetFileList(strPerforceFolder); //may still contain backslashes that...I don't care about yet.
 
             obAStrFilesOnlyExistInLocalFolder = new List<string>();
             obAStrFilesOnlyExistInPerforceFolder = new List<string>();
@@ -995,7 +995,7 @@ namespace rageUsefulCSharpToolClasses
             obAStrFilesSameInBoth = new List<string>();
 
             // A failed depot listing leaves all the lists empty.
-            if (obStrPerforceFilesAndFolders == null)
+            if (obPerforceFilesAndFolders == null)
             {
                 return;
             }
@@ -1018,16 +1018,16 @@ namespace rageUsefulCSharpToolClasses
                 bool bLocalPathMatchesPerforcePath = false;
                 ragePerforceFile obPerforceFileMatch = null;
 
-                foreach (ragePerforceFile strPerforceFile in obStrPerforceFilesAndFolders)
+                foreach (ragePerforceFile obPerforceFile in obPerforceFilesAndFolders)
                 {
-                    string strPerforcePath = strPerforceFile.DepotFile;
+                    string strPerforcePath = obPerforceFile.DepotFile;
                     // The depot side is cut the same way and lowercased for a case-insensitive
                     // match. The first matching depot file wins.
                     string strPerforcePathRelativeToSearchFolder = strPerforcePath.Substring(strPerforceFolder.Length, strPerforcePath.Length - strPerforceFolder.Length).ToLower();
 
                     if (localPathLower == strPerforcePathRelativeToSearchFolder) //a match!
                     {
-                        obPerforceFileMatch = strPerforceFile;
+                        obPerforceFileMatch = obPerforceFile;
                         bLocalPathMatchesPerforcePath = true;
                         break;
                     }
@@ -1066,9 +1066,9 @@ namespace rageUsefulCSharpToolClasses
             }
 
             //Loop through Perforce again to catch those that exist in Perforce only
-            foreach (ragePerforceFile strPerforceFile in obStrPerforceFilesAndFolders)
+            foreach (ragePerforceFile obPerforceFile in obPerforceFilesAndFolders)
             {
-                string strPerforcePath = strPerforceFile.DepotFile;
+                string strPerforcePath = obPerforceFile.DepotFile;
                 string strPerforcePathRelativeToSearchFolder = strPerforcePath.Substring(strPerforceFolder.Length, strPerforcePath.Length - strPerforceFolder.Length);
                 string strPerforcePathRelativeToSearchFolderLower = strPerforcePathRelativeToSearchFolder.ToLower();
 
