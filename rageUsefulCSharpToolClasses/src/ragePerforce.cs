@@ -2172,10 +2172,10 @@ namespace rageUsefulCSharpToolClasses
                     // Split with an empty separator array splits on any whitespace. Tokens such as
                     // "noallwrite" or "unlocked" match no case, so those options keep their
                     // default of false.
-                    string[] Things = options.Split(new char[0]);
-                    foreach (string Thing in Things)
+                    string[] optionWords = options.Split(new char[0]);
+                    foreach (string optionWord in optionWords)
                     {
-                        switch (Thing)
+                        switch (optionWord)
                         {
                             case "allwrite":
                                 {
