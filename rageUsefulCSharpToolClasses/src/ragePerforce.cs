@@ -2784,8 +2784,8 @@ namespace rageUsefulCSharpToolClasses
                 builder.Append(Environment.NewLine);
                 // Each description line is written tab-indented, which is how the spec format
                 // marks continuation values.
-                string[] sub = Description.Split(new Char[] { '\n' });
-                foreach (string line in sub)
+                string[] descriptionLines = Description.Split(new Char[] { '\n' });
+                foreach (string line in descriptionLines)
                 {
                     builder.Append('\t');
                     builder.Append(line);
