@@ -85,13 +85,13 @@ namespace Rave.AutoSave
                     // Hash both files so a backup that is newer by timestamp only, with identical
                     // bytes, does not trigger a restore prompt.
                     var md5 = MD5.Create();
-                    var backedupStream = File.OpenRead(filePath);
-                    var backedupHash = md5.ComputeHash(backedupStream);
-                    backedupStream.Close();
-
-                    var liveVersionStream = File.OpenRead(latestBackedUpFile.FullName);
+                    var liveVersionStream = File.OpenRead(filePath);
                     var liveVersionHash = md5.ComputeHash(liveVersionStream);
                     liveVersionStream.Close();
+
+                    var backedupStream = File.OpenRead(latestBackedUpFile.FullName);
+                    var backedupHash = md5.ComputeHash(backedupStream);
+                    backedupStream.Close();
 
                     md5.Clear();
 
