@@ -326,8 +326,7 @@ namespace Rave.AutoSave
             // Lock the shared checked-out list so it is not modified while being iterated.
             lock (checkouts)
             {
-                var checkOutBanks = RaveInstance.CheckedOutBanks;
-                foreach (var bank in checkOutBanks)
+                foreach (var bank in RaveInstance.CheckedOutBanks)
                 {
                     SaveBank(bank);
                 }
