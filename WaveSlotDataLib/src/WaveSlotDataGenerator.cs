@@ -252,7 +252,7 @@ namespace WaveSlotDataLib
             reader.ReadBytes(3, BigEndian); // Padding
             UInt32 maxHeaderSize = reader.ReadUInt(); // MaxHeaderSize
             UInt32 size = reader.ReadUInt(); // Size
-            UInt32 bankIndex = reader.ReadUInt(); // StaticBank
+            UInt32 bankHash = reader.ReadUInt(); // StaticBank
             UInt32 maxMetadataSize = reader.ReadUInt(); // MaxMetadataSize
             UInt32 maxDataSize = reader.ReadUInt(); // MaxDataSize
 
@@ -290,12 +290,12 @@ namespace WaveSlotDataLib
             // StaticBank is emitted only for a real bank hash. A hash not found in Banks fails the
             // slot, and the slot element already added stays in the tree, though Run discards the
             // document.
-            if (bankIndex != 0 && bankIndex != zeroHash)
+            if (bankHash != 0 && bankHash != zeroHash)
             {
                 String bankPath;
-                if (!Banks.TryGetValue(bankIndex, out bankPath))
+                if (!Banks.TryGetValue(bankHash, out bankPath))
                 {
-                    Console.WriteLine("Failed to find static bank path for hash: " + bankIndex);
+                    Console.WriteLine("Failed to find static bank path for hash: " + bankHash);
                     return false;
                 }
 
