@@ -44,6 +44,8 @@ namespace Tests.Rave
                         Thread.Sleep(50);
                     }
                     Assert.True(File.Exists(backup));
+                    // The backup is written under the bank's lock: taking it waits until the write ends.
+                    lock (bank) { }
 
                     // A newer, different backup is offered, and restored on OK.
                     string edited = File.ReadAllText(backup).Replace("<ExportForGame>no</ExportForGame>", "<ExportForGame>yes</ExportForGame>");
