@@ -18,6 +18,7 @@ namespace Tests.Assets
     {
         public SampleDepot()
         {
+            Stubs.PutOnPath();
             Run("bash", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaveSample", "make-depot.sh") + "\" " + Folder);
         }
 

@@ -36,6 +36,7 @@ namespace Tests.Rave
         /// </summary>
         public RaveSample(string parent)
         {
+            Stubs.PutOnPath();
             m_Temp = new TempFolder(parent);
             string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaveSample");
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))

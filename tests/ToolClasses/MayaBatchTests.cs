@@ -22,7 +22,7 @@ namespace Tests.ToolClasses
         public MayaBatchTests()
         {
             string stubs = Stubs.Folder;
-            Environment.SetEnvironmentVariable("PATH", stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
+            Stubs.PutOnPath();
             Environment.SetEnvironmentVariable("TEMP", m_temp.Path);
             m_maya.SetMayaPathAndFilename(stubs + "/Maya/bin/mayabatch.exe");
             m_maya.SetBatFileToSetupEnvironment(stubs + "/Maya/bin/SetupEnvironmentForRageAndMaya.bat");

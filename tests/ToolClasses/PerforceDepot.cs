@@ -18,11 +18,7 @@ namespace Tests.ToolClasses
 
         public PerforceDepot()
         {
-            string stubs = Stubs.Folder;
-            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
-            {
-                Environment.SetEnvironmentVariable("PATH", stubs + "/Perforce:" + stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
-            }
+            Stubs.PutOnPath();
             Environment.SetEnvironmentVariable("TEMP", Temp.Path);
             Environment.SetEnvironmentVariable("COMPUTERNAME", "PC1");
             Environment.SetEnvironmentVariable("USERNAME", "bob");

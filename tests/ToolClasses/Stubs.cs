@@ -4,7 +4,8 @@ using System.IO;
 namespace Tests.ToolClasses
 {
     /// <summary>
-    /// The stubs folder of the repository, found upwards from the test assembly.
+    /// The stubs folder of the repository, found upwards from the test assembly, and its p4 and
+    /// cmd stand-ins put on PATH for the tests that run them.
     /// </summary>
     public static class Stubs
     {
@@ -18,6 +19,15 @@ namespace Tests.ToolClasses
                     root = Path.GetDirectoryName(root.TrimEnd('/'));
                 }
                 return Path.Combine(root, "stubs");
+            }
+        }
+
+        public static void PutOnPath()
+        {
+            string stubs = Folder;
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
+            {
+                Environment.SetEnvironmentVariable("PATH", stubs + "/Perforce:" + stubs + "/cmd:" + Environment.GetEnvironmentVariable("PATH"));
             }
         }
     }
